@@ -1,0 +1,17 @@
+using System;
+
+[Serializable]
+public class BallCollision
+{
+    public enum Type
+    {
+        Ball,
+        Cushion,
+        Cue
+    }
+
+    public Type  type;
+    public Ball  ball;
+    public float time;
+    public float severity;
+}

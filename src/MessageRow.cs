@@ -1,0 +1,41 @@
+using RTLTMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class MessageRow : MonoBehaviour
+{
+    [SerializeField] private Image typeImage;
+    [SerializeField] private RTLTextMeshPro senderLabel;
+    [SerializeField] private RTLTextMeshPro messageLabel;
+    [SerializeField] private ButtonManager button;
+    [SerializeField] private RectTransform buttonContainer;
+
+
+
+    public void Init(Message.Type messageType, string senderName, string message)
+    {
+        switch (messageType)
+        {
+            case Message.Type.request:
+
+                senderLabel.text = senderName;
+                messageLabel.text = message;
+
+                var acceptButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
+                acceptButton.Init("قبول کردن", SpritesName.Buttons.GreenButton, () =>
+                {
+                    Debug.Log("مثلا قبول کردیم", Color.green);
+                });
+
+                var rejectButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
+                rejectButton.Init("رد کردن", SpritesName.Buttons.RedButton, () =>
+                {
+                    Debug.Log("مثلا رد کردیم", Color.red);
+
+                });
+
+                break;
+        }
+    }
+}
