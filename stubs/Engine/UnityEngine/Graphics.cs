@@ -1,0 +1,294 @@
+// Stand-in for UnityEngine's rendering, animation and audio parts: they keep their values and draw nothing;
+// an Animator trigger fires the animation events that the scene gives it, by method name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+    }
+
+    public class Texture : Object { public int width { get; set; } = 1; public int height { get; set; } = 1; }
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public void Apply() { }
+    }
+
+    /// <summary>A blank placeholder picture, named after the art it stands for.</summary>
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; set; } = new Texture2D(1, 1);
+        public Rect rect => new Rect(0, 0, texture.width, texture.height);
+        public Bounds bounds => new Bounds(Vector3.zero, Vector3.one);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+    }
+
+    public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source?.shader; color = source?.color ?? Color.white; name = source?.name; if (source != null) foreach (var p in source.properties) properties[p.Key] = p.Value; }
+        public Shader shader { get; set; }
+        public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
+        public void SetFloat(string name, float value) => properties[name] = value;
+        public float GetFloat(string name) => properties.TryGetValue(name, out var v) ? (float)v : 0;
+        public void SetColor(string name, Color value) => properties[name] = value;
+        public Color GetColor(string name) => properties.TryGetValue(name, out var v) ? (Color)v : Color.white;
+        public void SetInt(string name, int value) => properties[name] = value;
+        public void SetTexture(string name, Texture value) => properties[name] = value;
+    }
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Bounds bounds { get; set; }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled { get; set; } = true;
+        public Material material { get; set; }
+        public Material sharedMaterial { get => material; set => material = value; }
+        public Material[] materials { get; set; } = new Material[0];
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; }
+        public Bounds bounds => new Bounds(transform.position, Vector3.one);
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+    }
+    public class MeshRenderer : Renderer { }
+    public class MeshFilter : Component { public Mesh mesh { get; set; } public Mesh sharedMesh { get => mesh; set => mesh = value; } }
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public Vector2 size { get; set; } = Vector2.one;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+    }
+    public class LineRenderer : Renderer
+    {
+        Vector3[] points = new Vector3[2];
+        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
+        public void SetPosition(int i, Vector3 p) => points[i] = p;
+        public Vector3 GetPosition(int i) => points[i];
+        public void SetPositions(Vector3[] p) => points = p.ToArray();
+        public float startWidth { get; set; }
+        public float endWidth { get; set; }
+        public Color startColor { get; set; }
+        public Color endColor { get; set; }
+    }
+    public class TrailRenderer : Renderer { public void Clear() { } public float time { get; set; } }
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public void Clear() { }
+    }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    /// <summary>An orthographic camera looking down the y axis onto the table: screen x, y map to world x, z.</summary>
+    public class Camera : Behaviour
+    {
+        public static Camera main => Engine.FindAll<Camera>(false).FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Engine.FindAll<Camera>(false).FirstOrDefault();
+        public float orthographicSize { get; set; } = 5;
+        public bool orthographic { get; set; } = true;
+        public float fieldOfView { get; set; } = 60;
+        public float aspect => (float)Screen.width / Screen.height;
+        public Color backgroundColor { get; set; }
+        public CameraClearFlags clearFlags { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            var x = (p.x / Screen.width - 0.5f) * 2 * orthographicSize * aspect;
+            var z = (p.y / Screen.height - 0.5f) * 2 * orthographicSize;
+            return transform.position + new Vector3(x, -transform.position.y, z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 w)
+        {
+            var d = w - transform.position;
+            return new Vector3((d.x / (2 * orthographicSize * aspect) + 0.5f) * Screen.width, (d.z / (2 * orthographicSize) + 0.5f) * Screen.height, 0);
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
+        public Vector3 WorldToViewportPoint(Vector3 w) => ScreenToViewportPoint(WorldToScreenPoint(w));
+        public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(p) + Vector3.up * 10, Vector3.down);
+    }
+
+    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
+    public class RuntimeAnimatorController : Object { }
+    /// <summary>Keeps its parameters; a trigger fires, after their delays, the animation events that the scene registered for it.</summary>
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, List<(float delay, string method)>> events = new Dictionary<string, List<(float, string)>>();
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public float speed { get; set; } = 1;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public string lastTrigger { get; private set; }
+        /// <summary>What the scene's animation clips do: at the end of the clip that a trigger plays, call a method.</summary>
+        public void OnTrigger(string trigger, string method, float delay = 0.25f)
+        {
+            if (!events.TryGetValue(trigger, out var list)) events[trigger] = list = new List<(float, string)>();
+            list.Add((delay, method));
+        }
+        public void SetTrigger(string name)
+        {
+            lastTrigger = name;
+            if (!events.TryGetValue(name, out var list)) return;
+            foreach (var (delay, method) in list)
+                Engine.Later(delay, () => { if (this && gameObject.activeInHierarchy) gameObject.SendMessage(method); });
+        }
+        public void ResetTrigger(string name) { }
+        public void SetBool(string name, bool value) => parameters[name] = value;
+        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && (bool)v;
+        public void SetInteger(string name, int value) => parameters[name] = value;
+        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) ? (int)v : 0;
+        public void SetFloat(string name, float value) => parameters[name] = value;
+        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) ? (float)v : 0;
+        public void Play(string state, int layer = -1, float time = 0) => lastTrigger = state;
+        public void Rebind() { }
+    }
+
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
+    }
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys = new Keyframe[0];
+        public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys.OrderBy(k => k.time).ToArray(); }
+        public int length => keys.Length;
+        public Keyframe this[int i] => keys[i];
+        public int AddKey(float time, float value) { keys = keys.Append(new Keyframe(time, value)).OrderBy(k => k.time).ToArray(); return Array.FindIndex(keys, k => k.time == time); }
+        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+        /// <summary>Linear between keys, held at the ends.</summary>
+        public float Evaluate(float t)
+        {
+            if (keys.Length == 0) return 0;
+            if (t <= keys[0].time) return keys[0].value;
+            for (var i = 1; i < keys.Length; i++)
+                if (t <= keys[i].time)
+                    return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
+            return keys[keys.Length - 1].value;
+        }
+    }
+    [Serializable]
+    public class Gradient
+    {
+        public Color Evaluate(float t) => Color.white;
+    }
+
+    public class AnimationClip : Object
+    {
+        readonly Dictionary<string, AnimationCurve> curves = new Dictionary<string, AnimationCurve>();
+        public bool legacy { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public float length => curves.Values.Select(c => c.keys.LastOrDefault().time).DefaultIfEmpty(0).Max();
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => curves[propertyName] = curve;
+        internal IReadOnlyDictionary<string, AnimationCurve> Curves => curves;
+    }
+    public class AnimationState { public string name; public float speed = 1; public float time; }
+    /// <summary>Plays legacy clips: their localPosition curves move the transform over the clip's length.</summary>
+    public class Animation : Behaviour, IEnumerable
+    {
+        readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
+        AnimationClip playing;
+        float started;
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public AnimationState this[string name] => new AnimationState { name = name };
+        public void AddClip(AnimationClip c, string name) { clips[name] = c; c.name = name; }
+        public void RemoveClip(string name) => clips.Remove(name);
+        public int GetClipCount() => clips.Count;
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string name)
+        {
+            if (!clips.TryGetValue(name, out playing) && (clip == null || clip.name != name)) return false;
+            playing ??= clip;
+            started = Time.time;
+            Engine.Updated -= Tick; Engine.Updated += Tick;
+            Tick();
+            return true;
+        }
+        public void Stop() { playing = null; Engine.Updated -= Tick; }
+        public bool isPlaying => playing != null;
+        public bool IsPlaying(string name) => playing != null && playing.name == name;
+        void Tick()
+        {
+            if (!this || playing == null) { Engine.Updated -= Tick; return; }
+            var t = Time.time - started;
+            var p = transform.localPosition;
+            foreach (var c in playing.Curves)
+            {
+                if (c.Key.EndsWith(".x")) p.x = c.Value.Evaluate(t);
+                if (c.Key.EndsWith(".y")) p.y = c.Value.Evaluate(t);
+                if (c.Key.EndsWith(".z")) p.z = c.Value.Evaluate(t);
+            }
+            transform.localPosition = p;
+            if (t >= playing.length) Stop();
+        }
+        public IEnumerator GetEnumerator() => clips.Keys.Select(k => this[k]).GetEnumerator();
+    }
+
+    /// <summary>A blank placeholder sound, named after the clip it stands for.</summary>
+    public class AudioClip : Object
+    {
+        public float length { get; set; } = 1;
+        public int samples => 44100;
+        public int frequency => 44100;
+    }
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1;
+        public static bool pause { get; set; }
+    }
+    /// <summary>Plays nothing; keeps what it was asked to play, so the host can show it.</summary>
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool mute { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool playOnAwake { get; set; }
+        public bool isPlaying { get; private set; }
+        public string lastPlayed { get; private set; }
+        public void Play() { isPlaying = clip != null; lastPlayed = clip?.name; }
+        public void PlayOneShot(AudioClip c, float volumeScale = 1) => lastPlayed = c?.name;
+        public void Stop() => isPlaying = false;
+        public void Pause() => isPlaying = false;
+        public void UnPause() => isPlaying = clip != null;
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1;
+        public static void ForceUpdateCanvases() { }
+    }
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+}

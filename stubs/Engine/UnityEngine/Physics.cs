@@ -1,0 +1,169 @@
+// Stand-in for UnityEngine's physics: plain rigid bodies moved by their velocity and slowed by drag;
+// queries find nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezePosition = 14, FreezeAll = 126 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction, staticFriction, bounciness;
+        public PhysicMaterialCombine frictionCombine, bounceCombine;
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public bool detectCollisions { get; set; } = true;
+        public float maxAngularVelocity { get; set; } = 7;
+        public float sleepThreshold { get; set; } = 0.005f;
+        public RigidbodyConstraints constraints { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 centerOfMass { get; set; }
+        bool sleeping;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            sleeping = false;
+            switch (mode)
+            {
+                case ForceMode.Force: velocity += force * Time.fixedDeltaTime / mass; break;
+                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                default: velocity += force; break;
+            }
+        }
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(force, mode);
+            var arm = position - transform.position;
+            AddTorque(Vector3.Cross(arm, force), mode);
+        }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque / mass : torque * Time.fixedDeltaTime / mass;
+        }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * force, mode);
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void Sleep() { sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() => sleeping = false;
+        public bool IsSleeping() => sleeping || velocity.sqrMagnitude < sleepThreshold * sleepThreshold && angularVelocity.sqrMagnitude < sleepThreshold * sleepThreshold;
+
+        internal void Step(float dt)
+        {
+            if (isKinematic || !gameObject.activeInHierarchy) return;
+            var v = velocity;
+            if (useGravity && (constraints & RigidbodyConstraints.FreezePositionY) == 0 && v.y != 0) v.y += Physics.gravity.y * dt;
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+            transform.position += v * dt;
+            var slow = Math.Max(drag, 0.5f);
+            v *= Math.Max(0, 1 - slow * dt);
+            if (v.magnitude < 0.05f) v = Vector3.zero;
+            velocity = v;
+            var w = angularVelocity * Math.Max(0, 1 - Math.Max(angularDrag, 0.5f) * dt);
+            angularVelocity = w.magnitude < 0.05f ? Vector3.zero : w;
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public PhysicMaterial material { get; set; }
+        public PhysicMaterial sharedMaterial { get => material; set => material = value; }
+        public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
+        public Bounds bounds => new Bounds(transform.position, Vector3.one);
+        public Vector3 ClosestPoint(Vector3 p) => transform.position;
+    }
+    public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; public Vector3 center { get; set; } }
+    public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
+    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
+    public class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2; }
+
+    public struct ContactPoint { public Vector3 point, normal; public Collider thisCollider, otherCollider; }
+    public class Collision
+    {
+        public GameObject gameObject { get; set; }
+        public Collider collider { get; set; }
+        public Rigidbody rigidbody { get; set; }
+        public Transform transform => gameObject?.transform;
+        public Vector3 relativeVelocity { get; set; }
+        public Vector3 impulse { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+        public int contactCount => contacts.Length;
+        public ContactPoint GetContact(int i) => contacts[i];
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point, normal;
+        public float distance;
+        public Collider collider;
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+    }
+
+    public struct LayerMask
+    {
+        public int value;
+        public static implicit operator int(LayerMask m) => m.value;
+        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+        static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static int NameToLayer(string name) { var i = names.IndexOf(name); if (i < 0) { names.Add(name); i = names.Count - 1; } return i; }
+        public static string LayerToName(int layer) => layer < names.Count ? names[layer] : "";
+        public static int GetMask(params string[] layers) => layers.Aggregate(0, (m, n) => m | 1 << NameToLayer(n));
+    }
+
+    public static class Physics
+    {
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        public static bool autoSimulation { get; set; } = true;
+        public static bool autoSyncTransforms { get; set; }
+        public static float bounceThreshold { get; set; } = 2;
+        public static float defaultContactOffset { get; set; } = 0.01f;
+        public static int defaultSolverIterations { get; set; } = 6;
+        public static int defaultSolverVelocityIterations { get; set; } = 1;
+        public static float sleepThreshold { get; set; } = 0.005f;
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+
+        /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds.</summary>
+        public static void Simulate(float step)
+        {
+            foreach (var rb in Engine.FindAll<Rigidbody>(false).ToList()) rb.Step(step);
+        }
+        public static void SyncTransforms() { }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) { hit = default; return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = default; return false; }
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) { hit = default; return false; }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => new RaycastHit[0];
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => new RaycastHit[0];
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+    }
+}
