@@ -173,7 +173,7 @@ public class BallObj : MonoBehaviour
         touches.Add(new BallCollision
         {
             ball = collision.collider.tag == Tags.BALL ? collision.collider.GetComponent<BallObj>().ball : 0,
-            type = collision.collider.tag == Tags.BALL ? BallCollision.Type.Ball : BallCollision.Type.Rail,
+            type = collision.collider.tag == Tags.BALL ? BallCollision.Type.Ball : BallCollision.Type.Cushion,
             severity = collision.relativeVelocity.magnitude,
             time = simulationTime
         });

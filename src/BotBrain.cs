@@ -190,7 +190,7 @@ public class BotBrain : MonoBehaviour
         // to toss for best answer
         holesPoints = Utils.Shuffle(holesPoints);
 
-        if (rule.foul != EightRule.Fouls.NoFoul)
+        if (rule.foul != EightRule.Foul.Ok)
         {
             Vector3 positionToDrag = FindPositionToDragCueBall();
 
@@ -287,7 +287,7 @@ public class BotBrain : MonoBehaviour
     {
         suit = (id == PlayerId.A) ? rule.suitPlayerA : rule.suitPlayerA.GetToggle();
 
-        if (suit == Suit.NoSuit) return;
+        if (suit == Suit.None) return;
 
         balls = new List<BallObj>(balls.Where(x => EightRule.BallSuit(x.ball) == suit).ToArray());
     }

@@ -160,7 +160,7 @@ public class Game : MonoBehaviour
         {
             int wins = players[0].account.GetWins();
             bool mayPlayerTurn = (rule.turn == players[0].self);
-            if (rule.suitPlayerA != Suit.Unknow && scoreBoard.sides[0].suit == Suit.Unknow)
+            if (rule.suitPlayerA != Suit.None && scoreBoard.sides[0].suit == Suit.None)
             {
                 Suit suit = (players[0].self == PlayerId.A ? rule.suitPlayerA : rule.suitPlayerA.GetToggle());
                 if (wins <= 1)
@@ -599,7 +599,7 @@ public class Game : MonoBehaviour
 
     bool CheckFoul()
     {
-        return rule.foul != Foul.None;
+        return rule.foul != EightRule.Foul.Ok;
     }
 
     public void SendChat(int chatId)

@@ -28,7 +28,7 @@ public class LevelupPopup : Popup
     public override async void Hide()
     {
         base.Hide();
-        var result = await Singleton<NakamaConnection>.Instance.RPC("update_level");
+        var result = await Singleton<NakamaConnection>.Instance.RPC("update_level", "");
         if (result.Payload.FromJson<Result<Dictionary<string, int>>>().response != 0)
         {
             return;

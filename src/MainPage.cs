@@ -143,7 +143,7 @@ public class MainPage : Page {
 
     public void OnMenuSelect() {
         if (Prefs.tutorStep < 10 || swiper.dataProvider[swiper.selectedIndex].id == "tutorials") {
-            GameData.playMode = Prefs.tutorStep < 10 ? PlayMode.TutorialMode : PlayMode.Offline;
+            GameData.playMode = Prefs.tutorStep < 10 ? PlayMode.Tutorial : PlayMode.Offline;
             if (GameData.playMode == PlayMode.Offline) Analytics.GUI(Analytics.GUIMode.Click, Analytics.Page.MainPage, "PlayPracticeMode");
 
             GameData.selectedBoard = CreateFakeBoard();

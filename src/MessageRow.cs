@@ -17,7 +17,7 @@ public class MessageRow : MonoBehaviour
     {
         switch (messageType)
         {
-            case Message.Type.request:
+            case Message.Type.FriendRequest:
 
                 senderLabel.text = senderName;
                 messageLabel.text = message;

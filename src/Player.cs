@@ -70,7 +70,7 @@ public abstract class Player : MonoBehaviour
 
     protected void OnFoul()
     {
-        if (rule.foul != EightRule.Foul.None)
+        if (rule.foul != EightRule.Foul.Ok)
         {
             if (rule.foul == EightRule.Foul.CueBallPocket || cueBall.IsPocketed())
             {

@@ -71,6 +71,7 @@ public class PopUpManager : Singleton<PopUpManager>
             Popup popup = GetPopUpInstance(currentPopup.mode);
             try
             {
+                activePopup = popup;
                 popup.Show(currentPopup);
             }
             catch (KeyNotFoundException exception)

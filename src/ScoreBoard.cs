@@ -31,7 +31,7 @@ public class ScoreBoard : MonoBehaviour
     public void Init(Player[] players, PlayerId myTurn)
     {
         prizeText.text = GameData.selectedBoard.winPrizes["coin"].N();
-        if (myTurn != PlayerId.You)
+        if (myTurn != PlayerId.A)
             sides.Reverse();
         for (var isides = 0; isides < sides.Count; isides += 1)
             sides[isides].Init((PlayerId)isides, players[isides]);
@@ -40,7 +40,7 @@ public class ScoreBoard : MonoBehaviour
     }
     public void SetSuit(Suit suitA)
     {
-        if (suitA == Suit.NotSet)
+        if (suitA == Suit.None)
             return;
         sides[0].SetSuit(suitA);
         sides[1].SetSuit(suitA == Suit.Solid ? Suit.Stripe : Suit.Solid);
