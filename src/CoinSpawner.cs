@@ -33,6 +33,11 @@ public partial class CoinSpawner : MonoBehaviour
         Play(0, 1000, 1100, 2100);
     }
 
+    public void Play(int startCoinFrom, int currentCoinFrom, int startCoinTo, int currentCoinTo)
+    {
+        StartCoroutine(AniamteValue(startCoinFrom, currentCoinFrom, startCoinTo, currentCoinTo));
+    }
+
     private IEnumerator AniamteValue(int startCoinFrom, int currentCoinFrom, int startCoinTo, int currentCoinTo)
     {
         float length = pathTime * 60;

@@ -1,11 +1,10 @@
-using static Globals;
 
 internal static class CommonExtentions
 {
     public static Suit GetSuit(this Ball ball)
     {
-        if (ball >= Ball.Ball1 && ball <= Ball.Ball7) return Suit.Solid;
-        if (ball >= Ball.Ball9 && ball <= Ball.Ball15) return Suit.Stripe;
+        if (ball >= Ball.S1 && ball <= Ball.S7) return Suit.Solid;
+        if (ball >= Ball.R9 && ball <= Ball.R15) return Suit.Stripe;
 
         return Suit.None;
     }

@@ -35,7 +35,7 @@ public class CueStickPanel: Page
 		for (int i = 0; i < items.Count; i++)
 		{
 			if (this.selectedTab == Tabs.OwnedCues) {
-				Instantiate(ownedCueItemtemplate, list.transform).Init(i, items[i], inhandCueID == items[i].powersData.idString ? ShopCueTemplate.State.InHand : ShopCueTemplate.State.InHome, SetInHandCue);
+				Instantiate(ownedCueItemtemplate, list.transform).Init(i, items[i], inhandCueID == items[i].powersData.idString ? ShopCueTemplate.State.InHand : ShopCueTemplate.State.Owned, SetInHandCue);
 			}
 			else Instantiate(cueItemtemplate, list.transform).Init(i, items[i], ShopCueTemplate.State.InShop, Purchase);
 		}

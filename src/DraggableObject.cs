@@ -53,7 +53,7 @@ public class DraggableObject : MonoBehaviour
     private Vector3 lastPosition;
     private bool initialized = false;
 
-    public void Init(List<BallObj> balls, Action<SVector> DragSend, Action DragStart, Action DragEnd)
+    public void Init(List<BallObj> balls, Action<SVector> DragSend = null, Action DragStart = null, Action DragEnd = null)
     {
         balls.Remove(cueBall);
         foreach (BallObj ball in balls) ballsTree.Add(ball);

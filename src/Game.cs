@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Firebase.Analytics;
 using System;
-using SingletonLib;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using Nakama;
@@ -92,7 +91,7 @@ public class Game : MonoBehaviour
         InitPlayers();
         InitTable();
         matchPanel.gameObject.SetActive(playMode == PlayMode.Online || playMode == PlayMode.Computer);
-        if (playMode == PlayMode.Local || playMode == PlayMode.Tutorial)
+        if (playMode == PlayMode.Offline || playMode == PlayMode.Tutorial)
         {
             matchPanel.gameObject.SetActive(true);
             matchPanel.ShowOverlayLoading();
@@ -473,7 +472,7 @@ public class Game : MonoBehaviour
     void InitPlayers()
     {
         players = new Player[2];
-        if (playMode == PlayMode.Local)
+        if (playMode == PlayMode.Offline)
         {
             players[0] = gameObject.AddComponent<LocalPlayer>();
             players[1] = gameObject.AddComponent<LocalPlayer>();

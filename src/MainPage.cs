@@ -36,7 +36,7 @@ public class MainPage : Page {
             }
 
             if (level < levelAcume && levelAcume == 3) {
-                Result<FortuneLuckyShot> result = await NakamaConnection.Instance.PerformFortune<Result<FortuneLuckyShot>>(Fortune.Type.luckyShot);
+                Result<FortuneLuckyShot> result = await NakamaConnection.Instance.PerformFortune<Result<FortuneLuckyShot>>(Fortune.Type.luckyShot, 0);
                 if (result != null && result.response == 0) {
                     GameData.fortuneLuckyShotData = result.data;
                 }

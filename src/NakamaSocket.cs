@@ -57,7 +57,7 @@ internal class NakamaSocket : MonoBehaviour
     #region Match
 
     public event Action<int> OnMatch;
-    public event Action OnClosed;
+    public event Action<string> OnClosed;
     public event Action OnConnected;
     public event Action OnReconnectFailed;
     public event Action<int> OnChat;
@@ -264,7 +264,7 @@ internal class NakamaSocket : MonoBehaviour
     /// Every close of a subscribed socket, including drops from the server, starts a new Connect;
     /// CloseLastSocket avoids this only by unsubscribing first.
     /// </summary>
-    private void ClosedUnexpected()
+    private void ClosedUnexpected(string reason)
     {
         UnityEngine.Debug.Log($"#net Socket closed.");
         Reconnect();

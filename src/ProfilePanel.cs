@@ -69,8 +69,8 @@ public class ProfilePanel : Page
         usernameText.text = account.username;
         totalCoinsText.text = account.wallet["totalCoin"].N();
         levelText.text = level.N();
-        xpSlider.value = xp;
         xpSlider.maxValue = maxXP;
+        xpSlider.value = xp;
         xpText.text = string.Format("{0} / {1}", xp, maxXP).N();
         trophyText.text = account.wallet["trophy"].N();
         stageText.text = string.Format("stage_{0}", Header.GetStage(level)).L();
@@ -98,7 +98,7 @@ public class ProfilePanel : Page
             selectedCueStick.Init(
                 0,
                 new ShopCueTemplate.CueItem(null, cueStickPowerData, (SpritesName.Cues)(cueStickPowerData.id - 1)),
-                ShopCueTemplate.State.InGameSelected
+                ShopCueTemplate.State.InGameSelected, null
             );
         }
     }

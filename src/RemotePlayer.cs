@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
-using NakamaRealtime;
 using Nakama.TinyJson;
 using UnityEngine.Events;
 
@@ -74,7 +73,7 @@ public class RemotePlayer : Player
 		print("OnSocketConnected: " + socket.IsConnected);
 	}
 
-	void OnSocketClosed()
+	void OnSocketClosed(string reason)
 	{
 		showNetAlert = true;
 		print("OnSocketClosed: " + socket.IsConnected);
@@ -290,7 +289,7 @@ public class RemotePlayer : Player
 		{
 			if (bufferedAimingData != null)
 			{
-				cueStick.AimToDirection(bufferedAimingData, 20, null);
+				cueStick.AimToDirection(bufferedAimingData, 20, (UnityAction)null);
 				bufferedAimingData = null;
 			}
 			if (bufferedShotData != null)

@@ -565,7 +565,7 @@ public class TunerPlayer : Player
 			new Vector3[2]
 			);
 		sample.records[0].expected.Add(
-			Ball.N1,
+			Ball.S1,
 			new Vector3[] {
 				new Vector3(1,1,1),
 				new Vector3(2,2,2)

@@ -22,7 +22,7 @@ class Acc
     public Dictionary<string, int[]> Boards = new();                 // board id -> win, lose, step
     public Dictionary<string, Fortune> Fortunes = new();
     public HashSet<string> Receipts = new();                         // purchase tokens already granted
-    public string TowerKey; public int TowerHealth, TowerStep;       // progress in the current tower period
+    public Dictionary<string, (string Period, int Health, int Step)> Towers = new();   // tower id -> progress
     public int W(string k) => Wallet.TryGetValue(k, out var v) ? v : 0;
     public void Add(string k, int v) => Wallet[k] = W(k) + v;
     public bool Has(JsonObject cost) => cost == null || cost.All(kv => W(kv.Key) >= (int)kv.Value);
@@ -202,7 +202,7 @@ class State
         if (Edge(b.Id, a.Id) != 2) Unset(b.Id, a.Id);
     }
 
-    // ---- leaderboards: every account, ranked by the wallet key named for the board in server.json ----
+    // ---- leaderboards: every account, ranked by the wallet key server.json names for the id ----
     public JsonObject Leaderboard(string id, string[] owners, int limit)
     {
         var key = (string)Server["leaderboards"]?[id] ?? (string)Server["leaderboards"]?["*"];
@@ -223,19 +223,20 @@ class State
         };
     }
 
-    // ---- storage: public objects from data/storage.json (collection -> key -> value) ----
-    public JsonObject ListStorage(string collection, string userId, int limit, string cursor)
+    // ---- storage: data/storage.json (collection -> key -> value), listed as owned by the asking user
+    // (the client lists with its own user id); "towers" values carry that user's progress ----
+    public JsonObject ListStorage(string collection, Acc me, int limit, string cursor)
     {
-        var all = (userId is null or "" ? Storage[collection] as JsonObject : null)?.ToList() ?? new();
+        var all = (Storage[collection] as JsonObject)?.ToList() ?? new();
         int skip = int.TryParse(cursor, out var c) ? c : 0;
         var objs = all.Skip(skip).Take(limit).Select(kv =>
         {
             var v = kv.Value.DeepClone().AsObject();
-            if (collection == "towers") v = TowerView(v, null);
+            if (collection == "towers") v = TowerView(v, me);
             var text = Js(v);
             return (JsonNode)new JsonObject
             {
-                ["collection"] = collection, ["key"] = kv.Key, ["user_id"] = "", ["value"] = text,
+                ["collection"] = collection, ["key"] = kv.Key, ["user_id"] = me.Id, ["value"] = text,
                 ["version"] = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant(),
                 ["permission_read"] = 2, ["permission_write"] = 0,
                 ["create_time"] = Time(DateTime.UtcNow), ["update_time"] = Time(DateTime.UtcNow)
@@ -247,24 +248,24 @@ class State
     }
 
     // ---- towers: a tower runs in periods of "duration" seconds; progress resets each period ----
-    public JsonObject TowerDef(int type) => Towers.Select(t => t.AsObject()).FirstOrDefault(t => (int)t["type"] == type);
+    // The current tower of a type: towers.json first, then the "towers" storage objects.
+    public JsonObject TowerDef(int type) => Towers.Concat((Storage["towers"] as JsonObject)?.Select(kv => kv.Value) ?? [])
+        .Select(t => t.AsObject()).FirstOrDefault(t => (int)t["type"] == type);
     public static long PeriodEnd(JsonObject def) { long d = (long)def["duration"]; return (Now() / d + 1) * d; }
 
-    public void SyncTower(Acc a, JsonObject def)
+    public (string Period, int Health, int Step) Progress(Acc a, JsonObject def)
     {
-        var k = def["id"] + ":" + PeriodEnd(def);
-        if (a.TowerKey == k) return;
-        a.TowerKey = k; a.TowerHealth = (int)def["health"]; a.TowerStep = 0;
+        var id = (string)def["id"]; var period = PeriodEnd(def).ToString();
+        if (!a.Towers.TryGetValue(id, out var p) || p.Period != period) a.Towers[id] = p = (period, (int)def["health"], 0);
+        return p;
     }
 
     public JsonObject TowerView(JsonObject def, Acc a)
     {
         var t = def.DeepClone().AsObject();
         t.Remove("duration");
-        if (a != null) SyncTower(a, def);
-        t["health"] = a?.TowerHealth ?? (int)def["health"];
-        t["step"] = a?.TowerStep ?? 0;
-        t["expireAt"] = PeriodEnd(def);
+        var p = Progress(a, def);
+        t["health"] = p.Health; t["step"] = p.Step; t["expireAt"] = PeriodEnd(def);
         return t;
     }
 }

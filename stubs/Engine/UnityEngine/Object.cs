@@ -88,7 +88,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components) : this(name, false, components) { }
-        internal GameObject(string name, bool rect, params Type[] types)
+        public GameObject(string name, bool rect, params Type[] types)
         {
             this.name = name;
             transform = rect ? new RectTransform() : new Transform();
@@ -99,8 +99,16 @@ namespace UnityEngine
             foreach (var t in types) AddComponent(t);
         }
 
+        internal bool isAsset;
+        /// <summary>A prefab: kept out of every scene, it only serves Instantiate.</summary>
+        public static GameObject Asset(string name, bool rect = false)
+        {
+            var go = new GameObject(name, rect) { isAsset = true };
+            Engine.Unroot(go);
+            return go;
+        }
         public bool activeSelf => activeSelfValue;
-        public bool activeInHierarchy => activeSelfValue && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => activeSelfValue && !destroyed && !isAsset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value)
         {
             if (activeSelfValue == value) return;

@@ -257,6 +257,15 @@ namespace UnityEngine
     }
 
     public static class Handheld { public static void Vibrate() { } }
+
+    /// <summary>The system clipboard: kept in memory.</summary>
+    public class TextEditor
+    {
+        public static string clipboard { get; private set; }
+        public string text = "";
+        public void SelectAll() { }
+        public void Copy() => clipboard = text;
+    }
 }
 
 namespace UnityEngine.SceneManagement

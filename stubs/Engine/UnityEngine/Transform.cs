@@ -31,10 +31,10 @@ namespace UnityEngine
             var wasActive = gameObject.activeInHierarchy;
             var pos = position; var rot = rotation;
             parentValue?.children.Remove(this);
-            if (parentValue == null) Engine.Unroot(gameObject);
+            if (parentValue == null || gameObject.isAsset) Engine.Unroot(gameObject);
             parentValue = p;
             if (p != null) p.children.Add(this);
-            else { Engine.Root(gameObject); gameObject.sceneValue = Scene.active; }
+            else if (!gameObject.isAsset) { Engine.Root(gameObject); gameObject.sceneValue = Scene.active; }
             if (worldPositionStays) { position = pos; rotation = rot; }
             if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, wasActive, false);
         }

@@ -63,6 +63,7 @@ namespace UnityEngine.Events
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData { }
+    public struct RaycastResult { public GameObject gameObject; public Vector3 worldPosition; }
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
@@ -74,6 +75,7 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject pointerEnter { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
     }
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
