@@ -18,9 +18,21 @@ static class Build
     /// <summary>A plain object under <paramref name="parent"/> with these components, wired.</summary>
     public static GameObject Node(string name, Transform parent, params Type[] components)
     {
-        var go = new GameObject(name, parent is RectTransform);
+        var go = Bare(name, parent, components);
+        foreach (var type in components) Wire(go.GetComponent(type));
+        return go;
+    }
+
+    /// <summary>An object with these components, not wired yet: others can point at it before <see cref="Wire"/>.</summary>
+    public static GameObject Bare(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, parent is RectTransform || parent == null && components.Any(t => t.Assembly == game));
         if (parent != null) go.transform.SetParent(parent, false);
-        foreach (var type in components) Wire(go.GetComponent(type) ?? go.AddComponent(type));
+        foreach (var type in components)
+        {
+            var c = go.GetComponent(type) ?? go.AddComponent(type);
+            if (type.Assembly == game && !Shared.ContainsKey(type)) Shared[type] = c;
+        }
         return go;
     }
 
@@ -29,12 +41,13 @@ static class Build
     public static T Make<T>(Transform parent) where T : Component => Make<T>(typeof(T).Name, parent);
 
     /// <summary>A prefab (kept out of the scenes) with component <typeparamref name="T"/>, wired.</summary>
-    public static T Prefab<T>(string name = null) where T : Component
+    public static T Prefab<T>(string name = null) where T : Component => (T)Prefab(typeof(T), name ?? typeof(T).Name);
+    public static Component Prefab(Type type, string name)
     {
-        var root = GameObject.Asset(name ?? typeof(T).Name, true);
+        var root = GameObject.Asset(name, true);
         var saved = new Dictionary<Type, Component>(Shared);
         Shared.Clear();
-        var c = root.AddComponent<T>();
+        var c = root.GetComponent(type) ?? root.AddComponent(type);
         Wire(c);
         Shared.Clear();
         foreach (var p in saved) Shared[p.Key] = p.Value;
@@ -59,7 +72,6 @@ static class Build
         var type = c.GetType();
         if (type.Assembly != game) return;
         if (!Shared.ContainsKey(type)) Shared[type] = c;
-        if (c is Page || c is Popup) c.GetComponent<Animator>();
         for (var t = type; t != null && t.Assembly == game; t = t.BaseType)
             foreach (var f in t.GetFields(Instance | BindingFlags.DeclaredOnly))
             {
@@ -73,6 +85,8 @@ static class Build
     {
         if (type == typeof(GameObject)) return Node(name, owner).gameObject;
         if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, owner).transform;
+        if ((typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) && (name.Contains("emplate") || name.Contains("refab")))
+            return type == typeof(GameObject) ? Prefab(typeof(Transform), name).gameObject : Prefab(type, name);
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
             if (type.Assembly == game && Shared.TryGetValue(type, out var shared)) return shared;

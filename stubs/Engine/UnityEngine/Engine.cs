@@ -55,12 +55,23 @@ namespace UnityEngine
                 done.Wait();
             }
             public override SynchronizationContext CreateCopy() => this;
+            internal void Clear() { while (queue.TryDequeue(out _)) { } }
             internal void Pump()
             {
                 var n = queue.Count;
                 while (n-- > 0 && queue.TryDequeue(out var item))
                     Guard(() => item.Item1(item.Item2));
             }
+        }
+
+        /// <summary>Ends every object of every scene (DontDestroyOnLoad too) and all that runs, for a fresh start.</summary>
+        public static void Reset()
+        {
+            foreach (var r in Roots().ToList()) DestroyNow(r);
+            roots.Clear(); coroutines.Clear(); timers.Clear(); invokes.Clear(); pendingDestroy.Clear(); pendingLoads.Clear(); loaded.Clear();
+            Scene.loaded.Clear(); Scene.active = null;
+            QuitRequested = false;
+            Context.Clear();
         }
 
         /// <summary>Makes this thread the main thread: async continuations come back to it.</summary>
