@@ -8,5 +8,11 @@ static partial class Scenes
         Build.Shared.Clear();
         var ui = Canvas();
         Build.Make<Game>(ui);
+        LuckyShotDetails(ui);
+        OnlineDetails(ui);
     }
+
+    // What the lucky shot and online play add to the Game scene, one file each.
+    static partial void LuckyShotDetails(Transform ui);
+    static partial void OnlineDetails(Transform ui);
 }
