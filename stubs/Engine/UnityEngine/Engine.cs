@@ -235,6 +235,8 @@ namespace UnityEngine
             var co = new Coroutine { owner = owner };
             if (routine == null) { co.done = true; return co; }
             co.stack.Push(routine);
+            // Started from another thread (a socket's callback): it begins on the loop, where coroutines run.
+            if (Thread.CurrentThread.ManagedThreadId != Context.mainThread) { Context.Post(_ => { coroutines.Add(co); Step(co); }, null); return co; }
             coroutines.Add(co);
             Step(co);
             return co;
