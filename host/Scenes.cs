@@ -55,9 +55,9 @@ static partial class Scenes
         }
     }
 
-    static Transform Canvas()
+    static Transform Canvas(string name = "UI")
     {
-        var ui = new GameObject("UI", true);
+        var ui = new GameObject(name, true);
         ui.AddComponent<Canvas>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
         return ui.transform;
@@ -68,7 +68,7 @@ static partial class Scenes
         Build.Shared.Clear();
         Build.Make<WriteLogToFile>(null);
         Build.Make<Sounds>(null);
-        var splash = Build.Make<SplashScreen>(Canvas());
+        var splash = Build.Make<SplashScreen>(Canvas("SplashCanvas"));
         var dots = Build.Get<Transform>(splash, "dotsContainer");
         for (var i = 0; i < 3; i++) Build.Node("dot" + i, dots, typeof(Image));
     }
