@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,6 +26,7 @@ static class Commands
                 case "click": Click(Require(parts[1])); break;
                 case "type": Type(Require(parts[1]), string.Join(" ", parts.Skip(2))); break;
                 case "key": Input.Press(Enum.Parse<KeyCode>(parts[1])); break;
+                case "push" when parts.Count == 1: Pushes(); break;
                 case "push": Firebase.Messaging.FirebaseMessaging.Deliver(parts.Skip(1).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")); break;
                 case "show": Console.Write(Show(parts.Count > 1 ? Require(parts[1]) : null)); break;
                 default: Console.WriteLine("unknown command: " + parts[0]); break;
@@ -32,6 +34,16 @@ static class Commands
         }
         catch (Exception e) { Console.WriteLine("command failed: " + line + ": " + (e.InnerException ?? e).Message); }
         return 0;
+    }
+
+    /// <summary>Delivers the pushes that the server stand-in kept for this device's user (push_message), as the push service would.</summary>
+    static void Pushes()
+    {
+        var url = (Scenes.Options.TryGetValue("server", out var server) ? server : "http://127.0.0.1:7350") + "/pushes/" + NakamaConnection.Instance.account.user_id;
+        using var http = new System.Net.Http.HttpClient();
+        foreach (var push in JsonNode.Parse(http.GetStringAsync(url).Result).AsArray())
+            Firebase.Messaging.FirebaseMessaging.Deliver(push["data"].AsObject().ToDictionary(p => p.Key, p => p.Value?.ToString()),
+                (string)push["notification"]?["title"], (string)push["notification"]?["body"]);
     }
 
     static List<string> Split(string line)

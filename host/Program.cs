@@ -7,6 +7,7 @@
 //   type <path> <text>                      set an input field's text
 //   key <KeyCode>                           press a key for one frame
 //   push key=value ...                      the device receives a push message
+//   push                                    the device receives the pushes the server kept for its user
 //   show [<path>]                           print the active objects under the path
 //   quit
 // Options: --scene <name> (first scene, default SplashScreen), --play-mode <PlayMode> (the Game

@@ -59,8 +59,8 @@ public class FriendTemplate : MonoBehaviour
 			var m = new PushMessage<MatchRequest>()
 			{
 				to = account.user_id,
-				notification = new Notification() { body = account.display_name + " تو را به رقابت دعوت می کنه", title = "رقابت بکنیم" },
-				data = new MatchRequest() { @type = "friendlyMatch", body = "friendl match", title = "Title of Your Notification in Title", displayname = account.display_name, friendlySecret = GameData.friendlySecret, userid = account.user_id, board = "board_0" }
+				notification = new Notification() { body = Singleton<NakamaConnection>.Instance.account.display_name + " تو را به رقابت دعوت می کنه", title = "رقابت بکنیم" },
+				data = new MatchRequest() { @type = "friendlyMatch", body = "friendl match", title = "Title of Your Notification in Title", displayname = Singleton<NakamaConnection>.Instance.account.display_name, friendlySecret = GameData.friendlySecret, userid = Singleton<NakamaConnection>.Instance.account.user_id, board = "board_0" }
 			};
 			
 			FindObjectOfType<Messaging>().PushMessage(m.ToJson());
