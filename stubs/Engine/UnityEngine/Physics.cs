@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's physics: plain rigid bodies moved by their velocity and slowed by drag;
-// queries find nothing.
+// bodies with sphere colliders bounce off each other, and a trigger sphere without a body stands for a
+// hole in the floor that a body falls through; queries find nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,7 +156,44 @@ namespace UnityEngine
         /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds.</summary>
         public static void Simulate(float step)
         {
-            foreach (var rb in Engine.FindAll<Rigidbody>(false).ToList()) rb.Step(step);
+            var bodies = Engine.FindAll<Rigidbody>(false).ToList();
+            foreach (var rb in bodies) rb.Step(step);
+            var spheres = bodies.Where(b => !b.isKinematic).Select(b => (body: b, collider: b.GetComponent<SphereCollider>()))
+                .Where(s => s.collider != null && s.collider.enabled && !s.collider.isTrigger).ToList();
+            for (var i = 0; i < spheres.Count; i++)
+                for (var j = i + 1; j < spheres.Count; j++) Bounce(spheres[i].body, spheres[i].collider, spheres[j].body, spheres[j].collider);
+            var down = gravity.normalized;
+            foreach (var hole in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null).ToList())
+                foreach (var (body, collider) in spheres)
+                {
+                    var centre = hole.transform.position;
+                    if (Vector3.ProjectOnPlane(body.position - centre, down).magnitude >= Radius(hole)) continue;
+                    body.position = Vector3.ProjectOnPlane(body.position, down) + Vector3.Project(centre, down) + down * Radius(collider);
+                    body.velocity = Vector3.zero;
+                }
+        }
+
+        static float Radius(SphereCollider c) => c.radius * Math.Abs(c.transform.lossyScale.x);
+
+        /// <summary>Two touching spheres that move towards each other part as an impulse along the line of their centres gives.</summary>
+        static void Bounce(Rigidbody a, SphereCollider ca, Rigidbody b, SphereCollider cb)
+        {
+            var apart = b.position - a.position;
+            var reach = Radius(ca) + Radius(cb);
+            if (apart.sqrMagnitude >= reach * reach || apart.sqrMagnitude < 1e-12f) return;
+            var normal = apart.normalized;
+            var relative = a.velocity - b.velocity;
+            var closing = Vector3.Dot(relative, normal);
+            if (closing <= 0) return;
+            var bounciness = ((ca.material?.bounciness ?? 1) + (cb.material?.bounciness ?? 1)) / 2;
+            var impulse = (1 + bounciness) * closing / (1 / a.mass + 1 / b.mass);
+            a.velocity -= normal * (impulse / a.mass);
+            b.velocity += normal * (impulse / b.mass);
+            var overlap = reach - apart.magnitude;
+            a.position -= normal * (overlap * b.mass / (a.mass + b.mass));
+            b.position += normal * (overlap * a.mass / (a.mass + b.mass));
+            a.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = b.gameObject, collider = cb, rigidbody = b, relativeVelocity = relative });
+            b.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = a.gameObject, collider = ca, rigidbody = a, relativeVelocity = -relative });
         }
         public static void SyncTransforms() { }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => false;
