@@ -56,10 +56,19 @@ static class Commands
         var all = Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>(true));
         foreach (var t in all.Where(t => t.name == parts[0]).OrderBy(t => t.gameObject.activeInHierarchy ? 0 : 1))
         {
-            var found = parts.Length == 1 ? t : t.Find(string.Join("/", parts.Skip(1)));
+            var found = parts.Skip(1).Aggregate(t, (at, part) => at == null ? null : Child(at, part));
             if (found != null) return found.gameObject;
         }
         return null;
+    }
+
+    /// <summary>The child named <paramref name="part"/>, an active one first; "name[n]" is the n-th (from 0) of the children so named.</summary>
+    static Transform Child(Transform t, string part)
+    {
+        var index = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+        var named = t.Cast<Transform>().Where(c => c.name == (index < 0 ? part : part.Substring(0, index)));
+        if (index < 0) return named.OrderBy(c => c.gameObject.activeSelf ? 0 : 1).FirstOrDefault();
+        return named.ElementAtOrDefault(int.Parse(part.Substring(index + 1, part.Length - index - 2)));
     }
 
     static GameObject Require(string path) => Find(path) ?? throw new ArgumentException("no object at " + path);
@@ -136,6 +145,8 @@ static class Commands
                     case SpriteRenderer sprite when sprite.sprite != null: text.Append(" [").Append(sprite.sprite.name).Append(']'); break;
                     case Slider slider: text.Append(" value=").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case Toggle toggle: text.Append(toggle.isOn ? " [on]" : " [off]"); break;
+                    case Animator animator when animator.lastTrigger != null: text.Append(" <").Append(animator.lastTrigger).Append('>'); break;
+                    case AudioSource audio: text.Append(audio.mute ? " [muted]" : " [audible]"); break;
                     case Button button when !button.interactable: text.Append(" (disabled)"); break;
                 }
             text.AppendLine();

@@ -9,6 +9,7 @@
 //   push key=value ...                      the device receives a push message
 //   show [<path>]                           print the active objects under the path
 //   quit
+// A path names objects from the first part down, active ones first; "name[n]" picks the n-th child so named.
 // Options: --scene <name> (first scene, default SplashScreen), --play-mode <PlayMode> (the Game
 // scene's own playMode), --server <scheme://host:port> (default http://127.0.0.1:7350), --device <id>,
 // --data <folder> (persistent data), and --until-maintain <epoch>, --force-version <n>,

@@ -214,6 +214,7 @@ public class Ads : MonoBehaviour
     public async void ShowIntrestitial()
     {
         var ad = ads[Placement.Interstitial];
+        ad.taskCompletionSource = new TaskCompletionSource<bool>();
         print($"Ads ShowIntrestitial {initialSDK} {ad.placementId}");
         if (initialSDK.Equals(SDK.Adivery))
             Adivery.Show(ad.placementId);
@@ -227,6 +228,7 @@ public class Ads : MonoBehaviour
     public async Task<bool> ShowRewarded()
     {
         var ad = ads[Placement.Rewarded];
+        ad.taskCompletionSource = new TaskCompletionSource<bool>();
         if (initialSDK.Equals(SDK.Adivery))
             Adivery.Show(ad.placementId);
         else
