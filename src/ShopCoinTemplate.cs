@@ -21,7 +21,7 @@ public class ShopCoinTemplate : MonoBehaviour
         this.countText.text = item.outcomes["coin"].N(true);
         this.coefText.text = "%" + (Mathf.Round(item.outcomesCoef * 100) - 100).N();
         this.finalText.text = Mathf.Round(item.outcomes["coin"] * item.outcomesCoef).N(true);
-        this.moreText.text = "+ " + Mathf.Round(item.outcomes["coin"] * (1 - item.outcomesCoef)).N(true) + " VIP";
+        this.moreText.text = "+ " + Mathf.Round(item.outcomes["coin"] * (item.outcomesCoef - 1)).N(true) + " VIP";
 
         this.badgeObject.SetActive(item.badgeMode > 0);
         if (item.badgeMode > 0)

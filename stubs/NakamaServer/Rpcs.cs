@@ -102,12 +102,18 @@ static class Rpcs
         return R(0, new JsonObject { ["id"] = id, ["category"] = category, ["costs"] = costs, ["outcomes"] = outcomes });
     }
 
-    // The store's receipt is taken as it comes (no store to ask here); 200 with the item's outcomes credited.
+    // The store's receipt is taken as it comes (no store to ask here); 200 with the item's outcomes,
+    // times its outcomesCoef, credited.
     static string Verify(State s, Acc me, JsonObject p)
     {
         if (string.IsNullOrEmpty((string)p["receipt"]) || s.Config["shop"]["items"][(string)p["sku"] ?? ""] is not JsonObject item) return R(-1);
         var outcomes = Obj(item["outcomes"]);
-        foreach (var kv in outcomes) me.Add(kv.Key, (int)kv.Value);
+        foreach (var kv in outcomes.ToList())
+        {
+            var credit = (int)Math.Round((int)kv.Value * ((double?)item["outcomesCoef"] ?? 1));
+            me.Add(kv.Key, credit);
+            outcomes[kv.Key] = credit;
+        }
         return R(200, outcomes);
     }
 
