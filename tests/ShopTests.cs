@@ -104,7 +104,7 @@ public class ShopTests
         Assert.False(Play.Active("UI/CueStickPanel/tutorOverlay"));
 
         CueStickPowerData selected = null;
-        Play.Get<CueStickPanel>("UI/CueStickPanel").onSelectedCueStickChange = c => selected = c;
+        Play.Get<CueStickPanel>("UI/CueStickPanel").onSelectedCueStickChange += c => selected = c;
         Tap(Card("CueStickPanel", 0));
         Play.Run(0.1f);
         Assert.Equal("cue_1", selected.idString);
