@@ -39,6 +39,12 @@ public class Loading : MonoBehaviour
         await NakamaConnection.Instance.Connect();
     }
 
+    // The variant (of GameAnalytics' remote configs) is looked up once a second until known.
+    void Update()
+    {
+        Analytics.UpdateVariantIDs();
+    }
+
     public void OnNakamaConnect(bool firstConnection)
     {
         NakamaConnection.Instance.OnConnect -= OnNakamaConnect;

@@ -114,10 +114,12 @@ public class MenuTests
     }
 
     [Fact]
-    public void SessionEventsAndAdsThatShowTwice()
+    public void SessionEventsTheVariantAndAdsThatShowTwice()
     {
         GameAnalytics.Events.Clear();
-        SignIn();
+        GameAnalytics.RemoteConfigs["tut_camp"] = "2";
+        try { SignIn(); }
+        finally { GameAnalytics.RemoteConfigs.Clear(); }
         Play.Until(() => Ads.instance.IsReady(Ads.Placement.Rewarded) && Ads.instance.IsReady(Ads.Placement.Interstitial), what: "the ads");
         Assert.Contains("Custom id: " + NakamaConnection.Instance.account.user_id, GameAnalytics.Events);
         Assert.Contains(GameAnalytics.Events, e => e.StartsWith("Design event: sessionStart_1 "));
@@ -133,6 +135,10 @@ public class MenuTests
         Ads.instance.ShowIntrestitial();
         Play.Until(() => Ads.instance.IsReady(Ads.Placement.Interstitial));
         Assert.Contains(GameAnalytics.Events, e => e.StartsWith("Ad event: Show Interstitial Google"));
+
+        var variant = Analytics.variant;
+        Analytics.variant = 0;
+        Assert.True(variant == 2 && PlayerPrefs.GetInt("prefVariant") == 2);
     }
 
     [Fact]
