@@ -23,7 +23,7 @@ public class Navigator : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKeyUp(KeyCode.Escape))
+        if (Input.GetKeyUp(KeyCode.Escape) && !PopUpManager.Instance.HasActivePopup)
         {
             if (activePage != Page.Mode.Main)
             {

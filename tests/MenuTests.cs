@@ -118,7 +118,7 @@ public class MenuTests
     {
         GameAnalytics.Events.Clear();
         GameAnalytics.RemoteConfigs["tut_camp"] = "2";
-        try { SignIn(); }
+        try { SignIn(); Play.Until(() => Analytics.variant == 2, what: "the variant"); }
         finally { GameAnalytics.RemoteConfigs.Clear(); }
         Play.Until(() => Ads.instance.IsReady(Ads.Placement.Rewarded) && Ads.instance.IsReady(Ads.Placement.Interstitial), what: "the ads");
         Assert.Contains("Custom id: " + NakamaConnection.Instance.account.user_id, GameAnalytics.Events);
@@ -195,6 +195,12 @@ public class MenuTests
         Input.Press(KeyCode.Escape);
         Play.Until(() => Play.Active("UI/SimplePopup(Clone)"), what: "the exit question");
         Assert.Equal("Exit the game?", Play.Text("UI/SimplePopup(Clone)/messageText"));
+        Input.Press(KeyCode.Escape);
+        Play.Until(() => !PopUpManager.Instance.HasActivePopup, what: "the popup to close");
+        Play.Run(0.5f);
+        Assert.False(PopUpManager.Instance.HasActivePopup);
+        Input.Press(KeyCode.Escape);
+        Play.Until(() => Play.Active("UI/SimplePopup(Clone)"), what: "the exit question again");
         Play.Call("UI/SimplePopup(Clone) Popup.OnDecline");
         Assert.True(Engine.QuitRequested);
     }
