@@ -16,6 +16,9 @@ static partial class Scenes
         swiper.itemTemplate = card;
         swiper.OnChanged.AddPersistentListener(panel, nameof(BoardPanel.OnBoardSelect));
         Figures(ui.GetComponentInChildren<Mentor>(true));
+        // Started with a play mode of its own (Tuning, Observing), the Menu holds the developer's Global,
+        // idle until called: its Start loads the Game scene with no mode set by the menu.
+        if (Options.ContainsKey("play-mode")) Build.Node("Global", null, typeof(Global)).SetActive(false);
     }
 
     static void Figures(Mentor mentor) =>

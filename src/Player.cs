@@ -48,6 +48,7 @@ public abstract class Player : MonoBehaviour
         networkProblem = (GameObject)args[6];
 
         account = NakamaConnection.Instance.account;
+        playerCueStick = new CueStickPowerData().ConvertToPlayerCueStick(NakamaConnection.Instance.remoteConfigs);
         dragBall = FindObjectOfType<DraggableObject>();
         tooltip.AddRange(Singleton<AddressableManager>.Instance.InstantiateMultipleByKey<Tooltip>("InGame/Tooltip", GameObject.Find("UI").transform, 2, false));
     }

@@ -552,6 +552,7 @@ public class TunerPlayer : Player
 				new TuningRecord {
 					balls = new Dictionary<Ball, Vector3> {},
 					expected = new Dictionary<Ball, Vector3[]> { },
+					final = new Dictionary<Ball, Vector3> { },
 				},
 			}
 		};
@@ -645,6 +646,7 @@ public class TunerPlayer : Player
 		Random.InitState(78451);
 		bedCollider = GameObject.Find(Tags.BED).GetComponent<MeshCollider>();
 		cushionCollider = GameObject.Find(Tags.CUSHION).GetComponent<MeshCollider>();
+		if (!File.Exists(tuningFileName)) SaveSampleTuningRecords();
 		LoadTuningRecords();
 		InitialPopulation();
 		System.IO.File.AppendAllText("fitness.txt", "----------------------\n\n");

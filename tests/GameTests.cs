@@ -20,6 +20,7 @@ public class GameTests
     {
         Play.Start("SplashScreen", server, options);
         Prefs.tutorStep = tutorStep;
+        Prefs.SetBool("terms", true);
         Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
     }
 
@@ -46,6 +47,57 @@ public class GameTests
             if (MyTurn) Shoot(0.3f);
             return false;
         }, seconds, what);
+    }
+
+    static void Board(string id)
+    {
+        Play.Until(() => Play.Active($"UI/BoardPanel/swiper/scrollHolder/{id}"), what: "the board cards");
+        Play.Click($"UI/BoardPanel/swiper/scrollHolder/{id}/button");
+        Play.Click($"UI/BoardPanel/swiper/scrollHolder/{id}/button");
+    }
+
+    [Fact]
+    public void BoardsShowTheirTermsAndThePracticeTablePlaysTheComputer()
+    {
+        SignIn(20);
+        Card("boards");
+        Board("board_0");
+        Assert.Equal("Park Table", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/titleText"));
+        Assert.Equal("50", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/costText"));
+        Assert.Equal("0 / 100", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/goalProgressText"));
+        Assert.True(Play.Active("UI/BoardPanel/swiper/scrollHolder/board_2/lockSign"));
+        Assert.Equal("100", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_2/unlockAt"));
+        Assert.False(Play.Active("UI/BoardPanel/swiper/scrollHolder/board_1/lockSign"));
+        Play.Until(() => Game != null && Play.Text("UI/scoreBoard/side1/nameText") == "Coach", what: "the match against the coach");
+        Assert.Equal(PlayMode.Computer, GameData.playMode);
+    }
+
+    [Fact]
+    public void ABoardBeyondTheWalletOffersCoinsFromTheShop()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "pool-tests", Guid.NewGuid().ToString("N"));
+        CopyDirectory(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"), data);
+        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "config.json")));
+        config["boards"]["items"]["board_1"]["cost"]["coin"] = 600;
+        File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
+        using var rich = new Server("--data", data);
+        Play.Start("SplashScreen", rich.Url);
+        Prefs.tutorStep = 20;
+        Prefs.SetBool("terms", true);
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        Card("boards");
+        Board("board_1");
+        Play.Until(() => Play.Active("UI/SimplePopup(Clone)"), what: "the coins popup");
+        Assert.Equal("You don't have enough coins for this table.", Play.Text("UI/SimplePopup(Clone)/messageText"));
+        Play.Call("UI/SimplePopup(Clone) Popup.OnDecline");
+        Play.Until(() => Play.Active("UI/ShopPanel") && !Play.Active("UI/BoardPanel"), what: "the shop");
+    }
+
+    static void CopyDirectory(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        foreach (var dir in Directory.GetDirectories(from)) CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
     }
 
     [Fact]

@@ -232,7 +232,7 @@ namespace UnityEngine
             if (!this || playing == null) { Engine.Updated -= Tick; return; }
             var t = Time.time - started;
             var p = transform.localPosition;
-            foreach (var c in playing.Curves)
+            foreach (var c in playing.Curves.Where(c => c.Key.StartsWith("localPosition.")))
             {
                 if (c.Key.EndsWith(".x")) p.x = c.Value.Evaluate(t);
                 if (c.Key.EndsWith(".y")) p.y = c.Value.Evaluate(t);

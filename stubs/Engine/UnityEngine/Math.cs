@@ -34,10 +34,11 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
-    [Serializable]
+    [Serializable, System.Runtime.Serialization.DataContract]
     public struct Vector3 : IEquatable<Vector3>
     {
-        public float x, y, z;
+        // Written to JSON as its three coordinates, as Unity's JSON converters write it.
+        [System.Runtime.Serialization.DataMember] public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
         public float this[int i]
