@@ -120,4 +120,78 @@ public class GameTests
         Play.Until(() => records.IsCompleted);
         Assert.Equal(1, records.GetAwaiter().GetResult().Payload.FromJson<Dictionary<string, BoardRecord>>()["board_1"].lose);
     }
+
+    /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
+    static void Leave()
+    {
+        Play.Click("UI/MenuButton");
+        Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
+        Play.Call("UI/popup Popup.OnDecline");
+        Play.Until(() => Game == null && Play.Active("UI/MainPanel"), 30, "the menu again");
+    }
+
+    [Fact]
+    public void PracticeGivesTwoPlayersOnTheDeviceTurnAbout()
+    {
+        SignIn(20);
+        Card("tutorials");
+        var shooters = new List<PlayerId>();
+        PlayUntil(() => { if (State == "Simulating" || State == "Animating") { if (shooters.Count < Rule.shotNumber + 1) shooters.Add(Rule.shooter); } return Rule?.shotNumber >= 2 && MyTurn; }, 40, "two shots");
+        Assert.Equal(PlayMode.Offline, GameData.playMode);
+        Assert.Equal(new[] { "Player 1", "Player 2" }, new[] { Play.Text("UI/scoreBoard/side0/nameText"), Play.Text("UI/scoreBoard/side1/nameText") });
+        Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<LocalPlayer>(p));
+        Assert.Contains(PlayerId.B, shooters);
+        Leave();
+    }
+
+    [Fact]
+    public void TheTutorialWalksTheNewPlayerToTheCue()
+    {
+        SignIn(0);
+        Card("boards");
+        Play.Until(() => Play.Text("UI/Mentor/messageText") == "Let's learn how to play.", what: "the mentor");
+        Assert.Equal(PlayMode.Tutorial, GameData.playMode);
+        Assert.False(Play.Active("UI/MenuButton"));
+        Assert.Equal(1, Prefs.tutorStep);
+        Play.Call("UI/Mentor Mentor.Tap");
+        Play.Until(() => Play.Text("UI/HintOverlay/messageText") == "Drag to aim the cue.", what: "the hint");
+        Play.Until(() => Prefs.tutorStep == 4, what: "the cue handed to the player");
+        Assert.False(Play.Active("UI/powerSlider"));
+    }
+
+    /// <summary>The developer's start: after a match that set a board (and a bot), the Menu's Global loads the Game scene in the host's own play mode.</summary>
+    void StartOwnMode(string mode, string card)
+    {
+        SignIn(card == "boards" ? 12 : 20, ("play-mode", mode));
+        Card(card);
+        Play.Until(() => MyTurn || State == "Aiming" && Rule.shooter == PlayerId.B, 30, "a turn");
+        Leave();
+        Play.Call("Global Global.Start");
+        Play.Until(() => Game != null && GameData.playMode == null && State == "Pending", what: "the Game scene in its own mode");
+    }
+
+    [Fact]
+    public void ObservingLetsTwoBotsPlayEachOther()
+    {
+        StartOwnMode("Observing", "boards");
+        Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<BotPlayer>(p));
+        Play.Until(() => Rule.shotNumber >= 2, 40, "the bots' shots");
+    }
+
+    [Fact]
+    public void TuningWritesASampleAndLogsEachGeneration()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "pool-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var before = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = folder;
+        try
+        {
+            StartOwnMode("Tuning", "tutorials");
+            Play.Until(() => File.Exists("fitness.txt") && File.ReadAllText("fitness.txt").Contains("A generation is evaluated"), what: "a generation");
+            Assert.Contains("\"Cue\"", File.ReadAllText("tuning.json"));
+            Assert.Contains("ball mass : 1.701", File.ReadAllText("fitness.txt"));
+        }
+        finally { Environment.CurrentDirectory = before; }
+    }
 }
