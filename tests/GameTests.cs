@@ -20,6 +20,7 @@ public class GameTests
     {
         Play.Start("SplashScreen", server, options);
         Prefs.tutorStep = tutorStep;
+        Prefs.SetBool("terms", true);
         Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
     }
 
@@ -48,6 +49,57 @@ public class GameTests
         }, seconds, what);
     }
 
+    static void Board(string id)
+    {
+        Play.Until(() => Play.Active($"UI/BoardPanel/swiper/scrollHolder/{id}"), what: "the board cards");
+        Play.Click($"UI/BoardPanel/swiper/scrollHolder/{id}/button");
+        Play.Click($"UI/BoardPanel/swiper/scrollHolder/{id}/button");
+    }
+
+    [Fact]
+    public void BoardsShowTheirTermsAndThePracticeTablePlaysTheComputer()
+    {
+        SignIn(20);
+        Card("boards");
+        Board("board_0");
+        Assert.Equal("Park Table", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/titleText"));
+        Assert.Equal("50", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/costText"));
+        Assert.Equal("0 / 100", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/goalProgressText"));
+        Assert.True(Play.Active("UI/BoardPanel/swiper/scrollHolder/board_2/lockSign"));
+        Assert.Equal("100", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_2/unlockAt"));
+        Assert.False(Play.Active("UI/BoardPanel/swiper/scrollHolder/board_1/lockSign"));
+        Play.Until(() => Game != null && Play.Text("UI/scoreBoard/side1/nameText") == "Coach", what: "the match against the coach");
+        Assert.Equal(PlayMode.Computer, GameData.playMode);
+    }
+
+    [Fact]
+    public void ABoardBeyondTheWalletOffersCoinsFromTheShop()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "pool-tests", Guid.NewGuid().ToString("N"));
+        CopyDirectory(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"), data);
+        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "config.json")));
+        config["boards"]["items"]["board_1"]["cost"]["coin"] = 600;
+        File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
+        using var rich = new Server("--data", data);
+        Play.Start("SplashScreen", rich.Url);
+        Prefs.tutorStep = 20;
+        Prefs.SetBool("terms", true);
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        Card("boards");
+        Board("board_1");
+        Play.Until(() => Play.Active("UI/SimplePopup(Clone)"), what: "the coins popup");
+        Assert.Equal("You don't have enough coins for this table.", Play.Text("UI/SimplePopup(Clone)/messageText"));
+        Play.Call("UI/SimplePopup(Clone) Popup.OnDecline");
+        Play.Until(() => Play.Active("UI/ShopPanel") && !Play.Active("UI/BoardPanel"), what: "the shop");
+    }
+
+    static void CopyDirectory(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        foreach (var dir in Directory.GetDirectories(from)) CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
+    }
+
     [Fact]
     public void ComputerMatchPlaysTurnsAndLeavingLosesTheBoardsCost()
     {
@@ -67,5 +119,79 @@ public class GameTests
         var records = NakamaConnection.Instance.RPC("board_records_get", "");
         Play.Until(() => records.IsCompleted);
         Assert.Equal(1, records.GetAwaiter().GetResult().Payload.FromJson<Dictionary<string, BoardRecord>>()["board_1"].lose);
+    }
+
+    /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
+    static void Leave()
+    {
+        Play.Click("UI/MenuButton");
+        Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
+        Play.Call("UI/popup Popup.OnDecline");
+        Play.Until(() => Game == null && Play.Active("UI/MainPanel"), 30, "the menu again");
+    }
+
+    [Fact]
+    public void PracticeGivesTwoPlayersOnTheDeviceTurnAbout()
+    {
+        SignIn(20);
+        Card("tutorials");
+        var shooters = new List<PlayerId>();
+        PlayUntil(() => { if (State == "Simulating" || State == "Animating") { if (shooters.Count < Rule.shotNumber + 1) shooters.Add(Rule.shooter); } return Rule?.shotNumber >= 2 && MyTurn; }, 40, "two shots");
+        Assert.Equal(PlayMode.Offline, GameData.playMode);
+        Assert.Equal(new[] { "Player 1", "Player 2" }, new[] { Play.Text("UI/scoreBoard/side0/nameText"), Play.Text("UI/scoreBoard/side1/nameText") });
+        Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<LocalPlayer>(p));
+        Assert.Contains(PlayerId.B, shooters);
+        Leave();
+    }
+
+    [Fact]
+    public void TheTutorialWalksTheNewPlayerToTheCue()
+    {
+        SignIn(0);
+        Card("boards");
+        Play.Until(() => Play.Text("UI/Mentor/messageText") == "Let's learn how to play.", what: "the mentor");
+        Assert.Equal(PlayMode.Tutorial, GameData.playMode);
+        Assert.False(Play.Active("UI/MenuButton"));
+        Assert.Equal(1, Prefs.tutorStep);
+        Play.Call("UI/Mentor Mentor.Tap");
+        Play.Until(() => Play.Text("UI/HintOverlay/messageText") == "Drag to aim the cue.", what: "the hint");
+        Play.Until(() => Prefs.tutorStep == 4, what: "the cue handed to the player");
+        Assert.False(Play.Active("UI/powerSlider"));
+    }
+
+    /// <summary>The developer's start: after a match that set a board (and a bot), the Menu's Global loads the Game scene in the host's own play mode.</summary>
+    void StartOwnMode(string mode, string card)
+    {
+        SignIn(card == "boards" ? 12 : 20, ("play-mode", mode));
+        Card(card);
+        Play.Until(() => MyTurn || State == "Aiming" && Rule.shooter == PlayerId.B, 30, "a turn");
+        Leave();
+        Play.Call("Global Global.Start");
+        Play.Until(() => Game != null && GameData.playMode == null && State == "Pending", what: "the Game scene in its own mode");
+    }
+
+    [Fact]
+    public void ObservingLetsTwoBotsPlayEachOther()
+    {
+        StartOwnMode("Observing", "boards");
+        Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<BotPlayer>(p));
+        Play.Until(() => Rule.shotNumber >= 2, 40, "the bots' shots");
+    }
+
+    [Fact]
+    public void TuningWritesASampleAndLogsEachGeneration()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "pool-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var before = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = folder;
+        try
+        {
+            StartOwnMode("Tuning", "tutorials");
+            Play.Until(() => File.Exists("fitness.txt") && File.ReadAllText("fitness.txt").Contains("A generation is evaluated"), what: "a generation");
+            Assert.Contains("\"Cue\"", File.ReadAllText("tuning.json"));
+            Assert.Contains("ball mass : 1.701", File.ReadAllText("fitness.txt"));
+        }
+        finally { Environment.CurrentDirectory = before; }
     }
 }
