@@ -155,6 +155,7 @@ static class Commands
                         if (image.type == Image.Type.Filled) text.Append(" fill=").Append(image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
                         break;
                     case SpriteRenderer sprite when sprite.sprite != null: text.Append(" [").Append(sprite.sprite.name).Append(']'); break;
+                    case Spine.Unity.SkeletonGraphic spine when spine.AnimationState.GetCurrent(0) != null: text.Append(" [").Append(spine.AnimationState.GetCurrent(0).Animation.Name).Append(']'); break;
                     case Slider slider: text.Append(" value=").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case Toggle toggle: text.Append(toggle.isOn ? " [on]" : " [off]"); break;
                     case Animator animator when animator.lastTrigger != null: text.Append(" <").Append(animator.lastTrigger).Append('>'); break;

@@ -378,8 +378,7 @@ public class RemotePlayer : Player
 
 	public override bool EndGame()
 	{
-		if (!base.EndGame())
-			return false;
+		base.EndGame();
 		if (!rule.winner.HasValue)
 			return false;
 		socket.RequestEnd(rule.winner);

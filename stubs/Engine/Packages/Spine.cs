@@ -29,6 +29,8 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop) =>
             tracks[trackIndex] = new TrackEntry { TrackIndex = trackIndex, Animation = animation, Loop = loop };
+
+        public TrackEntry GetCurrent(int trackIndex) => tracks.TryGetValue(trackIndex, out var entry) ? entry : null;
     }
 }
 
@@ -43,6 +45,8 @@ namespace Spine.Unity
     public class SkeletonGraphic : UnityEngine.UI.MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public AnimationState AnimationState { get; } = new AnimationState();
+        AnimationState state;
+        // Made on first use, so that a copy made by Instantiate plays on its own.
+        public AnimationState AnimationState => state ??= new AnimationState();
     }
 }
