@@ -23,6 +23,7 @@ public class FriendsPanel : Page
 		base.Open(data);
 		username.text = Singleton<NakamaConnection>.Instance.account.username;
 		await Singleton<NakamaConnection>.Instance.FetchFriends();
+		selectedTab = -1;
 		SelectTab(0);
 	}
 

@@ -90,6 +90,22 @@ public class SocialTests
         Play.Until(() => Play.Active(Friends + "/BlockPage/list/errorFallback"), what: "an empty block list");
     }
 
+    [Fact]
+    public void ReopenedFriendsPageShowsAFriendWhoAcceptedMeanwhile()
+    {
+        var (client, session) = Other(server, Guid.NewGuid().ToString("N"));
+        SignIn(Guid.NewGuid().ToString("N"));
+        OpenFriends();
+        Search(session.Username);
+        Play.Until(() => Play.Active(Found + "/addFriend"), what: "the other in the search");
+        Play.Call(Found + " AccountTemplate.AddFriend");
+        Play.Until(() => !Play.Active(Found + "/addFriend"), what: "the request");
+        Play.Run(0.5f);
+        Task.Run(() => client.AddFriendsAsync(session, new[] { NakamaConnection.Instance.account.user_id })).GetAwaiter().GetResult();
+        OpenFriends();
+        Play.Until(() => Play.Active(Row("Normal") + "/playItems"), what: "the new friend under Normal");
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
