@@ -36,7 +36,7 @@ static partial class Scenes
         foreach (var prize in Sprites(Enum.GetNames(typeof(SpritesName.Prizes))))
             Build.Node(prize.name, prizes, typeof(Image)).GetComponent<Image>().sprite = prize;
         var cue = Build.Get<ShopCueTemplate>(profile, "selectedCueStick");
-        cue.gameObject.AddComponent<Button>();
+        CueCard(cue);
         Build.Get<Transform>(profile, "selectCueStickButton").SetParent(cue.transform, false);
 
         var box = ui.GetComponentInChildren<MessageBoxPanel>(true);
