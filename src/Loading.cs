@@ -45,7 +45,7 @@ public class Loading : MonoBehaviour
         Analytics.UpdateVariantIDs();
     }
 
-    public void OnNakamaConnect(bool firstConnection)
+    public async void OnNakamaConnect(bool firstConnection)
     {
         NakamaConnection.Instance.OnConnect -= OnNakamaConnect;
 
@@ -56,6 +56,9 @@ public class Loading : MonoBehaviour
             NakamaConnection.Instance.remoteConfigs = PlayerPrefs.GetString("remoteConfigs").FromJson<RemoteConfigs>();
             NakamaConnection.Instance.remoteConfigs.Init();
         }
+        else
+            // The main page counts the friend requests from this list.
+            await NakamaConnection.Instance.FetchFriends();
 
         Navigator.instance.OpenPage(Page.Mode.Main);
         Navigator.instance.UpdateHeader();

@@ -197,6 +197,7 @@ public class SocialTests
 
         SignIn(device);
         Play.Until(() => Play.Active("UI/MainPanel/messagesPendingBadge") && Play.Text("UI/MainPanel/messagesPendingBadge/messagesPending") == "1", what: "the message count");
+        Assert.Equal("1", Play.Text("UI/MainPanel/friendsPendingBadge/friendsPending"));
         Play.Call("UI/MainPanel MainPage.OpenMessageBox");
         const string row = "UI/MessageBoxPanel/messagesContainer/messageRow(Clone)";
         Play.Until(() => Play.Active(row), what: "the message row");
