@@ -1,6 +1,5 @@
 // The host's Menu details for choosing a board: the board cards of BoardPanel's swiper and its
-// selection, the mentor's figures that the first cards' tips show, and the menu's effects that pop up
-// a board prize won in the last match.
+// selection, and the mentor's figures that the first cards' tips show.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -17,7 +16,6 @@ static partial class Scenes
         swiper.itemTemplate = card;
         swiper.OnChanged.AddPersistentListener(panel, nameof(BoardPanel.OnBoardSelect));
         Figures(ui.GetComponentInChildren<Mentor>(true));
-        Build.Make<MainmenuEffects>("MainmenuEffects");
         // Started with a play mode of its own (Tuning, Observing), the Menu holds the developer's Global,
         // idle until called: its Start loads the Game scene with no mode set by the menu.
         if (Options.ContainsKey("play-mode")) Build.Node("Global", null, typeof(Global)).SetActive(false);
