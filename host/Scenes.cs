@@ -95,6 +95,7 @@ static partial class Scenes
         Build.Set(loading, "forceVersion", int.Parse(Option("force-version", "0")));
         Build.Set(loading, "noticeVersion", int.Parse(Option("notice-version", "0")));
         Build.Make<Messaging>(null);
+        Build.Make<MainmenuEffects>(null);
         var ads = Build.Make<Ads>(null);
         Build.Set(ads, "sdkKeys", new List<Ads.SDKKey> { new Ads.SDKKey { sdk = Ads.SDK.Adivery, key = "adivery-app" }, new Ads.SDKKey { sdk = Ads.SDK.Google, key = "google-app" } });
         Build.Set(ads, "initialAds", new[] { Ads.Placement.Interstitial, Ads.Placement.Rewarded }.Select(p =>

@@ -67,7 +67,8 @@ namespace UnityEngine
         /// <summary>Ends every object of every scene (DontDestroyOnLoad too) and all that runs, for a fresh start.</summary>
         public static void Reset()
         {
-            foreach (var r in Roots().ToList()) DestroyNow(r);
+            // OnDestroy may make new objects (a singleton asked for): those go too.
+            for (var pass = 0; pass < 3; pass++) foreach (var r in Roots().ToList()) DestroyNow(r);
             roots.Clear(); coroutines.Clear(); timers.Clear(); invokes.Clear(); pendingDestroy.Clear(); pendingLoads.Clear(); loaded.Clear();
             Scene.loaded.Clear(); Scene.active = null;
             QuitRequested = false;
