@@ -15,21 +15,45 @@ public class OnlineTests
 
     static readonly FieldInfo current = typeof(Singleton<NakamaConnection>).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
 
-    /// <summary>A device signed in on a connection of its own, the one the game's code finds from now on (a socket keeps
-    /// the one found when it connects).</summary>
+    /// <summary>Another device signed in on a connection of its own; the connection the game's code finds stays as it was
+    /// (a socket keeps the one found when it connects: <see cref="Connect"/>).</summary>
     static NakamaConnection SignIn(string url, string device)
     {
+        var before = current.GetValue(null);
         current.SetValue(null, null);
-        SystemInfo.deviceUniqueIdentifier = device;
         var connection = new GameObject(device).AddComponent<NakamaConnection>();
+        current.SetValue(null, before);
+        SystemInfo.deviceUniqueIdentifier = device;
         var uri = new Uri(url);
         connection.configs = new Configs { scheme = uri.Scheme, host = uri.Host, port = uri.Port, serverKey = "defaultkey", timezone = "UTC", location = "US" };
         var connected = false;
         connection.OnConnect += _ => connected = true;
         _ = connection.Connect();
         Play.Until(() => connected, what: device + " to sign in");
-        GameData.selectedBoard = connection.remoteConfigs.boards.items["board_1"];
+        GameData.selectedBoard ??= connection.remoteConfigs.boards.items["board_1"];
         return connection;
+    }
+
+    /// <summary>A socket of that device's, connected and searching.</summary>
+    static NakamaSocket Connect(NakamaConnection connection, string name)
+    {
+        var before = current.GetValue(null);
+        current.SetValue(null, connection);
+        var socket = new GameObject(name).AddComponent<NakamaSocket>();
+        socket.Connect();
+        current.SetValue(null, before);
+        return socket;
+    }
+
+    /// <summary>This device, past the tutorials, on the boards page.</summary>
+    static void Boards(string url)
+    {
+        Play.Start("SplashScreen", url);
+        Prefs.tutorStep = 30;
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        Play.Click("UI/MainPanel/swiper/scrollHolder/boards/button");
+        Play.Call("UI/MainPanel MainPage.OnMenuSelect");
+        Play.Until(() => Play.Active("UI/BoardPanel/swiper/scrollHolder/board_1"), what: "the boards");
     }
 
     static void Empty(string url)
@@ -47,16 +71,12 @@ public class OnlineTests
         GameData.friendlySecret = friendlySecret;
         var b = SignIn(server, "online-b-" + Guid.NewGuid().ToString("N"));
         var a = SignIn(server, "online-a-" + Guid.NewGuid().ToString("N"));
-        var socketA = new GameObject("socketA").AddComponent<NakamaSocket>();
-        var socketB = new GameObject("socketB").AddComponent<NakamaSocket>();
-        int? turnA = null, turnB = null;
-        socketA.OnMatch += t => turnA = t;
-        socketB.OnMatch += t => turnB = t;
-        current.SetValue(null, b);
-        socketB.Connect();
         current.SetValue(null, a);
-        socketA.Connect();
-
+        int? turnA = null, turnB = null;
+        var socketB = Connect(b, "socketB");
+        socketB.OnMatch += t => turnB = t;
+        var socketA = Connect(a, "socketA");
+        socketA.OnMatch += t => turnA = t;
         Play.Until(() => turnA != null && turnB != null, what: "both sides matched");
         Assert.Equal(1, turnA + turnB);
         Assert.Equal(b.account.user_id, socketA.matchUsers[1 - turnA.Value].StringProperties["account"].FromJson<Account>().user_id);
@@ -89,6 +109,53 @@ public class OnlineTests
         Assert.Equal(4, ack.shotNumber);
     }
 
+    static Game Game => UnityEngine.Object.FindObjectOfType<Game>();
+    static EightRule Rule => Build.Get<EightRule>(Game, "rule");
+    static bool Aiming(PlayerId shooter) => Build.Get<object>(Game, "state").ToString() == "Aiming" && Rule.shooter == shooter;
+
+    [Fact]
+    public void AnOnlineMatchSendsAndReplaysShotsAndChatAndLeavingEndsItOnTheOtherSide()
+    {
+        Boards(server);
+        Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
+        Play.Until(() => Build.Get<Nakama.IMatchmakerTicket>(UnityEngine.Object.FindObjectOfType<NakamaSocket>(), "matchmakerTicket") != null, what: "the search");
+        var other = Connect(SignIn(server, "online-other-" + Guid.NewGuid().ToString("N")), "other");
+        ShotData shot = null;
+        ShotAckData ack = null;
+        int? chat = null;
+        PlayerId? end = null;
+        other.OnShot += s => shot = s;
+        other.OnShotAck += s => ack = s;
+        other.OnChat += c => chat = c;
+        other.OnEnd += w => end = w;
+
+        Play.Until(() => Aiming(PlayerId.A) && Play.Get<UnityEngine.UI.Slider>("UI/powerSlider/slider").interactable, what: "the break");
+        Assert.Equal(1, other.turn);
+        Play.Call("UI/powerSlider/slider Slider.set_value 0.08");
+        Play.Call("UI/powerSlider PowerSlider.MouseUp");
+        Play.Until(() => shot != null, what: "the shot on the other side");
+        Assert.Equal((0, 1, 16), (shot.shotNumber, shot.rule.shotNumber, shot.snapshots.Length));
+        Assert.Equal(PlayerId.B, shot.rule.turn);
+        other.SendShotAckData(new ShotAckData { shotNumber = shot.shotNumber });
+        Play.Until(() => Aiming(PlayerId.B), what: "the other's turn");
+
+        (shot.rule.shooter, shot.rule.turn, shot.rule.shotNumber) = (PlayerId.B, PlayerId.A, 2);
+        other.SendShots(new ShotData { shotNumber = 1, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        Play.Until(() => ack?.shotNumber == 1 && Aiming(PlayerId.A), what: "the replay and its ack");
+
+        other.SendChat(5);
+        Play.Until(() => UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonGraphic>().Any(g => g.AnimationState.GetCurrent(0)?.Animation.Name == "emoji_5"), what: "the other's emoji");
+        Play.Click("UI/ChatPanel/emoji3");
+        Play.Until(() => chat == 3, what: "the emoji on the other side");
+
+        Play.Click("UI/MenuButton");
+        Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
+        Play.Call("UI/popup Popup.OnDecline");
+        Play.Until(() => end != null && Play.Active("UI/matchPanel/resultGroup"), what: "the end on both sides");
+        Assert.Equal(PlayerId.B, end);
+        Assert.Equal("match_lose", Play.Text("UI/matchPanel/resultText"));
+    }
+
     /// <summary>The server's data with matchmaking rounds of one second each.</summary>
     static string ShortRounds()
     {
@@ -107,20 +174,17 @@ public class OnlineTests
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void ALoneDeviceGetsAComputerMatchAfterTheRoundsOrWhenTheServerForcesABot(bool forceBot)
+    public void ALonePlayerOnAnOnlineBoardGetsAComputerMatchAfterTheRoundsOrWhenTheServerForcesABot(bool forceBot)
     {
         using var lone = new Server("--data", ShortRounds(), "--force-bot", forceBot ? "true" : "false");
-        Empty(lone.Url);
-        SignIn(lone.Url, "online-lone-" + Guid.NewGuid().ToString("N"));
-        var socket = new GameObject("socket").AddComponent<NakamaSocket>();
-        var matched = false;
-        socket.OnMatch += _ => matched = true;
-        socket.Connect();
+        Boards(lone.Url);
+        Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
+        Play.Until(() => UnityEngine.Object.FindObjectOfType<RemotePlayer>() != null, what: "the online match");
+        Assert.True(Play.Active("UI/matchPanel/searchingObject"));
         var start = Time.time;
-        Play.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game", what: "the computer match");
+        Play.Until(() => UnityEngine.Object.FindObjectOfType<BotPlayer>() != null, what: "the computer match");
         Assert.True(Time.time - start >= 2, "both rounds of a second, or the bot's two seconds at least");
         Assert.Equal(PlayMode.Computer, GameData.playMode);
-        Assert.NotNull(GameData.options);
-        Assert.False(matched);
+        Assert.Equal("board_1", GameData.selectedBoard.id);
     }
 }
