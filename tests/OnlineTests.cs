@@ -65,7 +65,7 @@ public class OnlineTests
     [Theory]
     [InlineData(0u)]
     [InlineData(4821u)]
-    public void TwoDevicesAreMatchedAndAShotCrossesWholeAndItsAckReturns(uint friendlySecret)
+    public void TwoDevicesAreMatchedAShotCrossesWholeItsAckReturnsAndADroppedSocketRejoins(uint friendlySecret)
     {
         Empty(server);
         GameData.friendlySecret = friendlySecret;
@@ -107,6 +107,14 @@ public class OnlineTests
         socketB.SendShotAckData(new ShotAckData { shotNumber = received.shotNumber });
         Play.Until(() => ack != null, what: "the ack");
         Assert.Equal(4, ack.shotNumber);
+
+        // A dropped socket connects again and rejoins the match.
+        var (dropped, joined) = (Build.Get<Nakama.ISocket>(socketA, "socket"), socketA.match);
+        dropped.CloseAsync();
+        Play.Until(() => socketA.match != joined && socketA.IsConnected, what: "the match rejoined");
+        received = null;
+        socketA.SendShots(shot);
+        Play.Until(() => received != null, what: "the shot after reconnect");
     }
 
     static Game Game => UnityEngine.Object.FindObjectOfType<Game>();
