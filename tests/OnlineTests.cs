@@ -117,6 +117,8 @@ public class OnlineTests
         Play.Until(() => received != null, what: "the shot after reconnect");
     }
 
+    static void Searching() => Play.Until(() => Build.Get<Nakama.IMatchmakerTicket>(UnityEngine.Object.FindObjectOfType<NakamaSocket>(), "matchmakerTicket") != null, what: "the search");
+
     static Game Game => UnityEngine.Object.FindObjectOfType<Game>();
     static EightRule Rule => Build.Get<EightRule>(Game, "rule");
     static bool Aiming(PlayerId shooter) => Build.Get<object>(Game, "state").ToString() == "Aiming" && Rule.shooter == shooter;
@@ -126,7 +128,7 @@ public class OnlineTests
     {
         Boards(server);
         Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
-        Play.Until(() => Build.Get<Nakama.IMatchmakerTicket>(UnityEngine.Object.FindObjectOfType<NakamaSocket>(), "matchmakerTicket") != null, what: "the search");
+        Searching();
         var other = Connect(SignIn(server, "online-other-" + Guid.NewGuid().ToString("N")), "other");
         ShotData shot = null;
         ShotAckData ack = null;
@@ -164,15 +166,41 @@ public class OnlineTests
         Assert.Equal("match_lose", Play.Text("UI/matchPanel/resultText"));
     }
 
+    [Fact]
+    public void AFriendInvitedFromTheFriendsPageGetsTheInvitersNameAndSecretAndIsMatchedByIt()
+    {
+        Play.Start("SplashScreen", server);
+        Prefs.tutorStep = 30;
+        Play.Until(() => Play.Active("UI/MainPanel") && NakamaConnection.Instance.account != null, what: "the main page");
+        var me = NakamaConnection.Instance;
+        var friend = SignIn(server, "online-friend-" + Guid.NewGuid().ToString("N"));
+        var requests = Task.WhenAll(me.AddFriendRequest(friend.account.user_id), friend.AddFriendRequest(me.account.user_id));
+        Play.Until(() => requests.IsCompleted);
+        Play.Call("UI/MainPanel Page.OpenPage 3");
+        Play.Until(() => Play.Active("UI/FriendsPanel/NormalPage/list/friendTemplate(Clone)"), what: "the friend");
+        Play.Call("UI/FriendsPanel/NormalPage/list/friendTemplate(Clone) FriendTemplate.OnPlay");
+        Searching();
+
+        using var http = new HttpClient();
+        var push = JsonNode.Parse(http.GetStringAsync(server + "/pushes/" + friend.account.user_id).Result)[0]["data"];
+        Assert.Equal((me.account.user_id, "friendlyMatch", GameData.friendlySecret, "board_0"),
+            ((string)push["userid"], (string)push["type"], (uint)push["friendlySecret"], (string)push["board"]));
+        var accepted = Connect(friend, "friend");
+        Play.Until(() => accepted.matchUsers != null && Aiming(PlayerId.A), what: "the friendly match");
+        Assert.Equal(me.account.user_id, accepted.matchUsers[0].Presence.UserId);
+    }
+
     /// <summary>The server's data with matchmaking rounds of one second each.</summary>
     static string ShortRounds()
     {
         var data = Path.Combine(Path.GetTempPath(), "pool-tests", "short-rounds");
         var source = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"));
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, Path.GetRelativePath(source, file))));
-        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            File.Copy(file, Path.Combine(data, Path.GetRelativePath(source, file)), true);
+        {
+            var copy = Path.Combine(data, Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy, true);
+        }
         var config = JsonNode.Parse(File.ReadAllText(Path.Combine(source, "config.json")));
         config["match"]["waitingDeadlines"] = new JsonArray(1, 1);
         File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
