@@ -94,7 +94,7 @@ namespace UnityEngine
     }
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    /// <summary>An orthographic camera looking down the y axis onto the table: screen x, y map to world x, z.</summary>
+    /// <summary>An orthographic camera: screen x, y map along its right and up, screen z along its forward.</summary>
     public class Camera : Behaviour
     {
         public static Camera main => Engine.FindAll<Camera>(false).FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Engine.FindAll<Camera>(false).FirstOrDefault();
@@ -108,17 +108,18 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             var x = (p.x / Screen.width - 0.5f) * 2 * orthographicSize * aspect;
-            var z = (p.y / Screen.height - 0.5f) * 2 * orthographicSize;
-            return transform.position + new Vector3(x, -transform.position.y, z);
+            var y = (p.y / Screen.height - 0.5f) * 2 * orthographicSize;
+            return transform.position + transform.right * x + transform.up * y + transform.forward * p.z;
         }
         public Vector3 WorldToScreenPoint(Vector3 w)
         {
             var d = w - transform.position;
-            return new Vector3((d.x / (2 * orthographicSize * aspect) + 0.5f) * Screen.width, (d.z / (2 * orthographicSize) + 0.5f) * Screen.height, 0);
+            return new Vector3((Vector3.Dot(d, transform.right) / (2 * orthographicSize * aspect) + 0.5f) * Screen.width,
+                (Vector3.Dot(d, transform.up) / (2 * orthographicSize) + 0.5f) * Screen.height, Vector3.Dot(d, transform.forward));
         }
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
         public Vector3 WorldToViewportPoint(Vector3 w) => ScreenToViewportPoint(WorldToScreenPoint(w));
-        public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(p) + Vector3.up * 10, Vector3.down);
+        public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0)), transform.forward);
     }
 
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
