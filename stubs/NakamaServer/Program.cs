@@ -1,6 +1,7 @@
 // Stand-in for the Nakama game server: options and the HTTP API routes the NakamaClient uses.
 // Start: dotnet run --project stubs/NakamaServer -- --urls http://127.0.0.1:7350 [--ban true] [--force-bot true]
-//        [--token-expiry SECONDS] [--data DIR]   (or env NAKAMA_BAN, NAKAMA_FORCE_BOT, NAKAMA_TOKEN_EXPIRY, NAKAMA_DATA)
+//        [--token-expiry SECONDS] [--data DIR] [--start-wallet KEY=N,...]
+//        (or env NAKAMA_BAN, NAKAMA_FORCE_BOT, NAKAMA_TOKEN_EXPIRY, NAKAMA_DATA, NAKAMA_START_WALLET)
 using System.Text.Json;
 using System.Text.Json.Nodes;
 

@@ -37,7 +37,7 @@ class State
     public readonly JsonArray Towers;
     public readonly bool Ban, ForceBot;
     public readonly int TokenExpiry;
-    public readonly string DataDir;
+    public readonly string DataDir, StartWallet;
     public readonly Dictionary<string, Acc> Users = new();
     public readonly Dictionary<string, string> ByCustom = new();
     // Edges[a][b] = b's state seen from a, numbered as the game's FriendAccount.State:
@@ -56,6 +56,7 @@ class State
         Ban = opt("ban") == "true";
         ForceBot = opt("force-bot") == "true";
         TokenExpiry = int.TryParse(opt("token-expiry"), out var e) ? e : 7200;
+        StartWallet = opt("start-wallet");
         Config = Load("config.json").AsObject();
         Server = Load("server.json").AsObject();
         Towers = Load("towers.json").AsArray();
@@ -130,6 +131,8 @@ class State
                     Meta = Server["startMetadata"].DeepClone().AsObject()
                 };
                 a.DisplayName = (string)Locale(a.Location)["guest"];
+                foreach (var kv in (StartWallet ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')))
+                    a.Wallet[kv[0]] = int.Parse(kv[1]);
                 Users[a.Id] = a; ByCustom[customId] = id = a.Id; created = true;
             }
             var acc = Users[id];
