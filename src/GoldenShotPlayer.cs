@@ -141,7 +141,7 @@ public class GoldenShotPlayer : Player
     private int CheckResult()
     {
         var target = fortuneLuckyShot.item.targetPosition;
-        var distance = Vector3.Distance(target, balls[1].transform.position);
+        var distance = Vector2.Distance(target, balls[1].transform.position);
         var index = radiuses.IndexOf(radiuses.FirstOrDefault(x => distance < x));
 
         int prize = -1;

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,9 +16,11 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>
     readonly string server;
     public MiniGameTests(MiniGamesServer fixture) { server = fixture.Server.Url; }
 
-    /// <summary>A player past the tutorials and the terms signs in; the mini-games page opens by itself.</summary>
+    /// <summary>A player past the tutorials and the terms starts the game and signs in; the mini-games page opens by itself.</summary>
     static MiniGamesPanel OpenMiniGames(string server)
     {
+        foreach (var seen in new[] { "isWheelChecked", "isLuckyShotChecked" })
+            typeof(MiniGamesPanel).GetField(seen, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         Play.Start("SplashScreen", server);
         PlayerPrefs.SetInt("tutorStep", 30);
         Prefs.SetBool("terms", true);
@@ -47,5 +50,82 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>
         Assert.Equal((fortune.prizes.Last()["coin"] * 3).ToString(), Play.Text(Wheel + "/goldenWheelRoot/wheel/items/item7"));
         Play.Call(Wheel + " WheelOfFortune.BtnPurchaseGoldenSpin");
         Play.Until(() => Play.Text("UI/SimplePopup(Clone)/messageText") == "The purchase failed.", what: "the purchase-error popup");
+    }
+
+    static Game Game => UnityEngine.Object.FindObjectOfType<Game>();
+    static GoldenShotPlayer Player => Game.GetComponent<GoldenShotPlayer>();
+    static bool Aiming => Build.Get<object>(Game, "state").ToString() == "Aiming";
+
+    /// <summary>From the mini-games page, the lucky shot's card loads the Game scene, ready to aim.</summary>
+    static FortuneLuckyShot OpenLuckyShot(string server)
+    {
+        OpenMiniGames(server);
+        Play.Call("UI/MiniGamesPanel MiniGamesPanel.BtnLuckyShot");
+        Play.Until(() => Aiming && Play.Active("UI/goldenShotPopUp/body"), what: "the lucky shot");
+        return GameData.fortuneLuckyShotData;
+    }
+
+    /// <summary>The play button, then a pull of the power slider; answers when the server has the shot's result.</summary>
+    static int Shot(int availablesAfter)
+    {
+        Play.Call("UI/goldenShotPopUp GoldenShotPopUp.ShowBody false");
+        Play.Call("UI/powerSlider/slider Slider.set_value 0.1");
+        Play.Call("UI/powerSlider PowerSlider.MouseUp");
+        Play.Until(() => Aiming && GameData.fortuneLuckyShotData.availables == availablesAfter, what: "the shot's result");
+        return Build.Get<int>(Player, "prize");
+    }
+
+    [Fact]
+    public void ALuckyShotIsPlayedAndItsRingPaidAsTheServerCounts()
+    {
+        var fortune = OpenLuckyShot(server);
+        Assert.Equal(new[] { "25", "50", "100", "250" }, Enumerable.Range(1, 4).Select(i => Play.Text($"UI/goldenShotPopUp/header/prize{i}/prizeCount")));
+        var item = fortune.item;
+        Assert.Equal(new Vector2[] { item.cueBallPosition, item.goldenBallPosition, item.targetPosition },
+            new[] { "Cue", "S1", "Target" }.Select(name => (Vector2)Play.Find(name).transform.position));
+
+        var won = 0;
+        foreach (var left in new[] { 1, 0 })
+        {
+            var prize = Shot(left);
+            var coins = prize > 0 ? fortune.prizes[prize - 1]["coin"] : 0;
+            Assert.Equal(prize > 0, Play.Active("UI/goldenShotPopUp/footer"));
+            if (prize > 0)
+            {
+                Assert.Equal(coins.ToString(), Play.Text("UI/goldenShotPopUp/footer/prizeText"));
+                Play.Call("UI/goldenShotPopUp GoldenShotPopUp.CollectPrize false");
+            }
+            won += coins;
+        }
+        // None left: the golden shot is for sale, and billing answers unpaid.
+        Play.Until(() => Play.Active("UI/goldenShotPopUp/body/purchaseButton"), what: "the golden shot's price");
+        Assert.Equal("Buy for 19", Play.Text("UI/goldenShotPopUp/body/purchaseButton/priceText"));
+        Play.Call("UI/goldenShotPopUp GoldenShotPopUp.BuyShot");
+        Play.Until(() => Play.Text("UI/SimplePopup(Clone)/messageText") == "The purchase failed.", what: "the purchase-error popup");
+
+        Play.Call("UI/goldenShotPopUp GoldenShotPopUp.GoToMenu");
+        Play.Until(() => Play.Active("UI/MainPanel") && Play.Text("UI/Header/coinIndicator/valueText") == (500 + won).ToString(), what: "the menu with the prizes paid");
+        // Back on the mini-games page, the lucky shot's card counts down to the next one.
+        Play.Click("UI/MainPanel/swiper/scrollHolder/miniGames/button");
+        Play.Call("UI/MainPanel MainPage.OnMenuSelect");
+        Play.Until(() => Play.Active("UI/MiniGamesPanel/luckyShotCard/timer") && !Play.Active("UI/MiniGamesPanel/luckyShotCard/counter"), what: "the countdown");
+        Assert.StartsWith("03:59:", Play.Text("UI/MiniGamesPanel/luckyShotCard/timer/timerTextLuckyShot"));
+    }
+
+    /// <summary>The golden ball resting this far from the target's centre wins the prize of the ring it lies in (-1: none).</summary>
+    [Theory]
+    [InlineData(7.3f, 4)]
+    [InlineData(7.5f, 3)]
+    [InlineData(14.3f, 3)]
+    [InlineData(14.5f, 2)]
+    [InlineData(21.3f, 2)]
+    [InlineData(21.5f, 1)]
+    [InlineData(28.3f, 1)]
+    [InlineData(28.5f, -1)]
+    public void TheGoldenBallsDistanceFromTheTargetPicksTheRing(float distance, int prize)
+    {
+        var target = OpenLuckyShot(server).item.targetPosition;
+        Play.Find("S1").transform.position = new Vector3(target.x, target.y, -3.5f) + new Vector3(0.6f, -0.8f) * distance;
+        Assert.Equal(prize, typeof(GoldenShotPlayer).GetMethod("CheckResult", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Player, null));
     }
 }

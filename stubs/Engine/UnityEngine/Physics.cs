@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's physics: plain rigid bodies moved by their velocity and slowed by drag;
-// bodies with sphere colliders bounce off each other, and a trigger sphere without a body stands for a
-// hole in the floor that a body falls through; queries find nothing.
+// bodies with sphere colliders bounce off each other, and a trigger sphere without a body on the "Hole"
+// layer stands for a hole in the floor that a body falls through; queries find nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,7 +163,7 @@ namespace UnityEngine
             for (var i = 0; i < spheres.Count; i++)
                 for (var j = i + 1; j < spheres.Count; j++) Bounce(spheres[i].body, spheres[i].collider, spheres[j].body, spheres[j].collider);
             var down = gravity.normalized;
-            foreach (var hole in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null).ToList())
+            foreach (var hole in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null && c.gameObject.layer == LayerMask.NameToLayer("Hole")).ToList())
                 foreach (var (body, collider) in spheres)
                 {
                     var centre = hole.transform.position;
