@@ -1,6 +1,6 @@
 // What the lucky shot adds to the Game scene: the golden-shot popup (the four prizes in its header and
-// body, the play and purchase buttons, the footer with the won prize) and the target on the table,
-// whose rings, from the centre out, pay the prizes 4 down to 1.
+// body, the play and purchase buttons, the footer with the won prize), the target on the table, whose
+// rings, from the centre out, pay the prizes 4 down to 1, and ball 1 as the one the table dresses golden.
 using System.Linq;
 using RTLTMPro;
 using UnityEngine;
@@ -25,6 +25,12 @@ static partial class Scenes
         Within(popUp, "footer", "prizeText");
         Within(popUp, "footer", "prizeTextAd");
         foreach (var part in new[] { "body", "footer", "dimPanel" }) Build.Get<GameObject>(popUp, part).SetActive(false);
+
+        var table = (TableDesigner)Build.Shared[typeof(TableDesigner)];
+        var golden = Build.Get<BallObj[]>(Build.Shared[typeof(Game)], "balls")[1];
+        Build.Set(table, "ballRenderer", golden.GetComponent<MeshRenderer>());
+        foreach (var mesh in new[] { "goldenBallMesh", "normalBallMesh" })
+            Build.Set(table, mesh, new Mesh { name = mesh, bounds = golden.GetComponent<MeshFilter>().mesh.bounds });
 
         var target = new GameObject("Target") { tag = "Target" };
         for (var prize = 4; prize > 0; prize--) Build.Node("ring" + prize, target.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().enabled = false;

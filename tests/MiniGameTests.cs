@@ -83,6 +83,7 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>
         var item = fortune.item;
         Assert.Equal(new Vector2[] { item.cueBallPosition, item.goldenBallPosition, item.targetPosition },
             new[] { "Cue", "S1", "Target" }.Select(name => (Vector2)Play.Find(name).transform.position));
+        Assert.Equal("goldenBallMaterial", Play.Get<MeshRenderer>("S1").material.name);
 
         var won = 0;
         foreach (var left in new[] { 1, 0 })
