@@ -39,7 +39,13 @@ public class Loading : MonoBehaviour
         await NakamaConnection.Instance.Connect();
     }
 
-    public void OnNakamaConnect(bool firstConnection)
+    // The variant (of GameAnalytics' remote configs) is looked up once a second until known.
+    void Update()
+    {
+        Analytics.UpdateVariantIDs();
+    }
+
+    public async void OnNakamaConnect(bool firstConnection)
     {
         NakamaConnection.Instance.OnConnect -= OnNakamaConnect;
 
@@ -50,6 +56,9 @@ public class Loading : MonoBehaviour
             NakamaConnection.Instance.remoteConfigs = PlayerPrefs.GetString("remoteConfigs").FromJson<RemoteConfigs>();
             NakamaConnection.Instance.remoteConfigs.Init();
         }
+        else
+            // The main page counts the friend requests from this list.
+            await NakamaConnection.Instance.FetchFriends();
 
         Navigator.instance.OpenPage(Page.Mode.Main);
         Navigator.instance.UpdateHeader();
