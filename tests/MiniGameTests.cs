@@ -10,17 +10,26 @@ public sealed class MiniGamesServer : IDisposable
     public void Dispose() => Server.Dispose();
 }
 
-public class MiniGameTests : IClassFixture<MiniGamesServer>
+public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
 {
     const string Wheel = "UI/MiniGamesPanel/wheelPanel/wheelOfFortune";
     readonly string server;
     public MiniGameTests(MiniGamesServer fixture) { server = fixture.Server.Url; }
 
-    /// <summary>A player past the tutorials and the terms starts the game and signs in; the mini-games page opens by itself.</summary>
-    static MiniGamesPanel OpenMiniGames(string server)
+    /// <summary>What a new start of the game has, and leaves to the next test: no mini-game seen, no mini-game alert due.</summary>
+    public void Dispose() => NewStart();
+    static void NewStart()
     {
         foreach (var seen in new[] { "isWheelChecked", "isLuckyShotChecked" })
             typeof(MiniGamesPanel).GetField(seen, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        foreach (var due in new[] { "wheelOfFourtuneTime", "luckyShotTime" })
+            typeof(LocalNotification).GetField(due, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+    }
+
+    /// <summary>A player past the tutorials and the terms starts the game and signs in; the mini-games page opens by itself.</summary>
+    static MiniGamesPanel OpenMiniGames(string server)
+    {
+        NewStart();
         Play.Start("SplashScreen", server);
         PlayerPrefs.SetInt("tutorStep", 30);
         Prefs.SetBool("terms", true);
@@ -65,10 +74,11 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>
         return GameData.fortuneLuckyShotData;
     }
 
-    /// <summary>The play button, then a pull of the power slider; answers when the server has the shot's result.</summary>
+    /// <summary>The play button, a second for the cue to turn to its ball, then a pull of the power slider; answers when the server has the shot's result.</summary>
     static int Shot(int availablesAfter)
     {
         Play.Call("UI/goldenShotPopUp GoldenShotPopUp.ShowBody false");
+        Play.Run(1);
         Play.Call("UI/powerSlider/slider Slider.set_value 0.1");
         Play.Call("UI/powerSlider PowerSlider.MouseUp");
         Play.Until(() => Aiming && GameData.fortuneLuckyShotData.availables == availablesAfter, what: "the shot's result");
