@@ -73,6 +73,8 @@ namespace UnityEngine
         public void WakeUp() => sleeping = false;
         public bool IsSleeping() => sleeping || velocity.sqrMagnitude < sleepThreshold * sleepThreshold && angularVelocity.sqrMagnitude < sleepThreshold * sleepThreshold;
 
+        const float RollingResistance = 30;
+
         internal void Step(float dt)
         {
             if (isKinematic || !gameObject.activeInHierarchy) return;
@@ -82,9 +84,11 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             transform.position += v * dt;
-            var slow = Math.Max(drag, 0.5f);
+            // Drag and the cloth's rolling resistance slow a body down, so that a shot ends in a few seconds.
+            var slow = Math.Max(drag, 1.5f);
             v *= Math.Max(0, 1 - slow * dt);
-            if (v.magnitude < 0.05f) v = Vector3.zero;
+            var speed = v.magnitude;
+            v = speed > RollingResistance * dt ? v * (1 - RollingResistance * dt / speed) : Vector3.zero;
             velocity = v;
             var w = angularVelocity * Math.Max(0, 1 - Math.Max(angularDrag, 0.5f) * dt);
             angularVelocity = w.magnitude < 0.05f ? Vector3.zero : w;
