@@ -26,6 +26,7 @@ static class Commands
                 case "click": Click(Require(parts[1])); break;
                 case "type": Type(Require(parts[1]), string.Join(" ", parts.Skip(2))); break;
                 case "key": Input.Press(Enum.Parse<KeyCode>(parts[1])); break;
+                case "mouse": Mouse(parts.Skip(1).ToList()); break;
                 case "push" when parts.Count == 1: Pushes(); break;
                 case "push": Firebase.Messaging.FirebaseMessaging.Deliver(parts.Skip(1).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")); break;
                 case "show": Console.Write(Show(parts.Count > 1 ? Require(parts[1]) : null)); break;
@@ -117,6 +118,16 @@ static class Commands
         if (type == typeof(string)) return value;
         if (type == typeof(object)) return value;
         return System.Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The pointer at screen x y (or over an object) going down, up, or only moving.</summary>
+    static void Mouse(List<string> args)
+    {
+        Input.mousePosition = args[0].StartsWith("@")
+            ? Camera.main.WorldToScreenPoint(Require(args[0].Substring(1)).transform.position)
+            : new Vector3(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture));
+        var action = args.Last();
+        if (action == "down" || action == "up") Input.PressMouse(0, action == "down");
     }
 
     static void Click(GameObject target)

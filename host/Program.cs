@@ -6,6 +6,7 @@
 //   click <path>                            invoke that object's Button.onClick
 //   type <path> <text>                      set an input field's text
 //   key <KeyCode>                           press a key for one frame
+//   mouse <x> <y>|@<path> down|up|move      the pointer at a screen point (or over an object)
 //   push key=value ...                      the device receives a push message
 //   push                                    the device receives the pushes the server kept for its user
 //   show [<path>]                           print the active objects under the path

@@ -157,6 +157,11 @@ public class GameTests
         Play.Until(() => Play.Text("UI/HintOverlay/messageText") == "Drag to aim the cue.", what: "the hint");
         Play.Until(() => Prefs.tutorStep == 4, what: "the cue handed to the player");
         Assert.False(Play.Active("UI/powerSlider"));
+
+        // A tap on the ball aims the cue at it; holding the cue there finds the ball and hands over the power slider.
+        foreach (var step in new[] { "down", "up", "wait", "down", "wait", "up" })
+            if (step == "wait") Play.Run(0.5f); else Commands.Run("mouse @S2 " + step);
+        Play.Until(() => Play.Active("UI/powerSlider") && Prefs.tutorStep == 5, what: "the power slider");
     }
 
     /// <summary>The developer's start: after a match that set a board (and a bot), the Menu's Global loads the Game scene in the host's own play mode.</summary>

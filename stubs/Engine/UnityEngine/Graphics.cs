@@ -133,6 +133,14 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public string lastTrigger { get; private set; }
+        /// <summary>What the scene's clip does to the object while the Animator is enabled: it moves it this far a second.</summary>
+        public Vector3 motion { get; set; }
+        public Animator() { Engine.Updated += Move; }
+        void Move()
+        {
+            if (destroyed) Engine.Updated -= Move;
+            else if (enabled && motion != Vector3.zero && gameObject.activeInHierarchy) transform.position += motion * Time.deltaTime;
+        }
         /// <summary>What the scene's animation clips do: at the end of the clip that a trigger plays, call a method.</summary>
         public void OnTrigger(string trigger, string method, float delay = 0.25f)
         {

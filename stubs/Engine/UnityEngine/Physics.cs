@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's physics: plain rigid bodies moved by their velocity and slowed by drag;
 // bodies with sphere colliders bounce off each other, and a trigger sphere without a body on the "Hole"
-// layer stands for a hole in the floor that a body falls through; queries find nothing.
+// layer stands for a hole in the floor that a body falls through; ray and sphere casts find sphere colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -200,14 +200,38 @@ namespace UnityEngine
             b.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = a.gameObject, collider = ca, rigidbody = a, relativeVelocity = -relative });
         }
         public static void SyncTransforms() { }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) { hit = default; return false; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = default; return false; }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) { hit = default; return false; }
-        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => false;
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => new RaycastHit[0];
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => new RaycastHit[0];
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => Raycast(origin, direction, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(origin, 0, direction, out hit, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCast(ray.origin, 0, ray.direction, out hit, maxDistance, layerMask);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            hit = SphereCastAll(origin, radius, direction, maxDistance, layerMask).OrderBy(h => h.distance).FirstOrDefault();
+            return hit.collider != null;
+        }
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, layerMask);
+        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCast(ray.origin, radius, ray.direction, out _, maxDistance, layerMask);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask);
+        /// <summary>Sweeps a sphere along a ray against the sphere colliders of the mask's layers (those it starts in are passed by).</summary>
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5)
+        {
+            var d = direction.normalized;
+            var hits = new List<RaycastHit>();
+            foreach (var c in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0))
+            {
+                var center = c.transform.TransformPoint(c.center);
+                var r = c.radius * Math.Abs(c.transform.lossyScale.x);
+                var oc = origin - center;
+                var b = Vector3.Dot(oc, d);
+                var inside = oc.sqrMagnitude - (r + radius) * (r + radius);
+                var disc = b * b - inside;
+                if (inside <= 0 || disc < 0) continue;
+                var t = -b - (float)Math.Sqrt(disc);
+                if (t < 0 || t > maxDistance) continue;
+                var normal = (origin + d * t - center).normalized;
+                hits.Add(new RaycastHit { distance = t, point = center + normal * r, normal = normal, collider = c });
+            }
+            return hits.ToArray();
+        }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
     }
