@@ -83,10 +83,10 @@ static class Build
 
     static object Reference(Type type, string name, Transform owner)
     {
-        if (type == typeof(GameObject)) return Node(name, owner).gameObject;
-        if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, owner).transform;
         if ((typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) && (name.Contains("emplate") || name.Contains("refab")))
             return type == typeof(GameObject) ? Prefab(typeof(Transform), name).gameObject : Prefab(type, name);
+        if (type == typeof(GameObject)) return Node(name, owner).gameObject;
+        if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, owner).transform;
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
             if (type.Assembly == game && Shared.TryGetValue(type, out var shared)) return shared;

@@ -25,7 +25,6 @@ static partial class Scenes
 
         var ranking = ui.GetComponentInChildren<RankingPanel>(true);
         Build.Set(ranking, "tabs", Tabs(ranking, new[] { "Main", "Weekly" }));
-        Prefab(ranking, "emptyTemplate", Build.Prefab<Transform>("emptyTemplate"));
         var row = Build.Get<RankingItem>(ranking, "itemTemplate");
         Build.Set(row, "backgroundSprites", Sprites("RowOther", "RowMine"));
         Build.Set(row, "medalSprites", Sprites("MedalGold", "MedalSilver", "MedalBronze"));

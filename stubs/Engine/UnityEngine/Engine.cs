@@ -177,7 +177,7 @@ namespace UnityEngine
             Enable(mb);
         }
 
-        internal static void ActiveChanged(GameObject go, bool wasActive, bool unused = true)
+        internal static void ActiveChanged(GameObject go, bool wasActive)
         {
             var now = go.activeInHierarchy;
             if (now == wasActive) return;
@@ -407,7 +407,7 @@ namespace UnityEngine
             if (original is GameObject go) return CloneTree(go, parent, worldStays);
             if (original is Component c)
             {
-                var tree = CloneTree(c.gameObject, parent, worldStays, out var map);
+                CloneTree(c.gameObject, parent, worldStays, out var map);
                 return map[c];
             }
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);

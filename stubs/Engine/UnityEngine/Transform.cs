@@ -36,7 +36,7 @@ namespace UnityEngine
             if (p != null) p.children.Add(this);
             else if (!gameObject.isAsset) { Engine.Root(gameObject); gameObject.sceneValue = Scene.active; }
             if (worldPositionStays) { position = pos; rotation = rot; }
-            if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, wasActive, false);
+            if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, wasActive);
         }
         internal void SetParentSilently(Transform p) { parentValue = p; p.children.Add(this); }
         public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
