@@ -219,7 +219,7 @@ namespace UnityEngine
             foreach (var c in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0))
             {
                 var center = c.transform.TransformPoint(c.center);
-                var r = c.radius * Math.Abs(c.transform.lossyScale.x);
+                var r = Radius(c);
                 var oc = origin - center;
                 var b = Vector3.Dot(oc, d);
                 var inside = oc.sqrMagnitude - (r + radius) * (r + radius);
