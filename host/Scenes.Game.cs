@@ -77,9 +77,9 @@ static partial class Scenes
         collider.material = new PhysicMaterial { name = "ball", bounciness = 0.95f, dynamicFriction = 0.07f, staticFriction = 0.05f };
         go.GetComponent<MeshFilter>().mesh = new Mesh { name = "ball", bounds = new Bounds(Vector3.zero, Vector3.one * BallRadius * 2) };
         go.transform.position = new Vector3(-60, 0, -3.5f);
-        // The return-rail clip, played once the ball is pocketed: it rolls the ball down the rail.
+        // The return-rail clip, played once the ball is pocketed: it takes the ball under the table and down the rail.
         var rail = go.GetComponent<Animator>();
-        (rail.enabled, rail.motion) = (false, new Vector3(0, -150, 0));
+        (rail.enabled, rail.motion) = (false, new Vector3(0, -150, 150));
         var ball = go.GetComponent<BallObj>();
         ball.ball = (Ball)number;
         Build.Wire(ball);

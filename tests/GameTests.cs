@@ -145,7 +145,7 @@ public class GameTests
     }
 
     [Fact]
-    public void TheTutorialWalksTheNewPlayerToTheCue()
+    public void TheTutorialWalksTheNewPlayerToAPocketedBall()
     {
         SignIn(0);
         Card("boards");
@@ -162,6 +162,13 @@ public class GameTests
         foreach (var step in new[] { "down", "up", "wait", "down", "wait", "up" })
             if (step == "wait") Play.Run(0.5f); else Commands.Run("mouse @S2 " + step);
         Play.Until(() => Play.Active("UI/powerSlider") && Prefs.tutorStep == 5, what: "the power slider");
+
+        // Pocketing the single ball ends the tutorial with the request for a computer match.
+        Play.Call("UI/powerSlider/slider Slider.set_value 0.5");
+        Play.Call("UI/powerSlider PowerSlider.MouseUp");
+        Play.Until(() => Play.Text("UI/Mentor/messageText") == "Well done! You are ready to play.", what: "the mentor's end");
+        Play.Call("UI/Mentor Mentor.Tap");
+        Play.Until(() => GameData.playMode == PlayMode.Computer && State == "Aiming", what: "the computer match");
     }
 
     /// <summary>The developer's start: after a match that set a board (and a bot), the Menu's Global loads the Game scene in the host's own play mode.</summary>

@@ -73,7 +73,7 @@ namespace UnityEngine
         public void WakeUp() => sleeping = false;
         public bool IsSleeping() => sleeping || velocity.sqrMagnitude < sleepThreshold * sleepThreshold && angularVelocity.sqrMagnitude < sleepThreshold * sleepThreshold;
 
-        const float RollingResistance = 30;
+        const float RollingResistance = 10;
 
         internal void Step(float dt)
         {
