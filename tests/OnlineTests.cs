@@ -167,6 +167,24 @@ public class OnlineTests
     }
 
     [Fact]
+    public void AWinWhenTheOtherGivesUpPaysThePrizesAndTheBoardsGoalPrizePopsUpInTheMenu()
+    {
+        using var shortGoal = new Server("--data", Data("short-goal", config => config["boards"]["items"]["board_1"]["goalPrizes"]["length"] = 10));
+        Boards(shortGoal.Url);
+        Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
+        Searching();
+        var other = Connect(SignIn(shortGoal.Url, "online-other-" + Guid.NewGuid().ToString("N")), "other");
+        Play.Until(() => Aiming(PlayerId.A), what: "the break");
+        other.RequestEnd(PlayerId.A);
+        Play.Until(() => Play.Active("UI/matchPanel/resultGroup"), what: "the result");
+        Assert.Equal("match_win", Play.Text("UI/matchPanel/resultText"));
+        Play.Until(() => Play.Active("UI/BoardPrizePopup(Clone)"), what: "the board's prize");
+        // 500 − the board's cost 50 + its win prize 100 + the daily tower's first step 50.
+        Play.Until(() => Play.Text("UI/Header/coinIndicator/valueText") == "600", what: "the wallet with the prizes and the cost paid");
+        Assert.Equal(1, NakamaConnection.Instance.account.wallet["inv_genielamp"]);
+    }
+
+    [Fact]
     public void AFriendInvitedFromTheFriendsPageGetsTheInvitersNameAndSecretAndIsMatchedByIt()
     {
         Play.Start("SplashScreen", server);
@@ -191,9 +209,12 @@ public class OnlineTests
     }
 
     /// <summary>The server's data with matchmaking rounds of one second each.</summary>
-    static string ShortRounds()
+    static string ShortRounds() => Data("short-rounds", config => config["match"]["waitingDeadlines"] = new JsonArray(1, 1));
+
+    /// <summary>A copy of the server stand-in's data with its config changed by <paramref name="edit"/>.</summary>
+    static string Data(string name, Action<JsonNode> edit)
     {
-        var data = Path.Combine(Path.GetTempPath(), "pool-tests", "short-rounds");
+        var data = Path.Combine(Path.GetTempPath(), "pool-tests", name);
         var source = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"));
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
         {
@@ -202,7 +223,7 @@ public class OnlineTests
             File.Copy(file, copy, true);
         }
         var config = JsonNode.Parse(File.ReadAllText(Path.Combine(source, "config.json")));
-        config["match"]["waitingDeadlines"] = new JsonArray(1, 1);
+        edit(config);
         File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
         return data;
     }
