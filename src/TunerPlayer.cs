@@ -514,7 +514,17 @@ public class TunerPlayer : Player
 	}
 
 	float EvaluateExpectedPath(List<ObjectState> path, Vector3[] expected, Vector3? final) {
-		return 0f;
+		var error = 0f;
+		var node = new LinkedList<ObjectState>(path).First;
+		foreach(var point in expected) {
+			var (nearest, dist) = FindNearestPoint(node, point);
+			error += dist;
+			node = nearest.Previous ?? nearest;
+		}
+		if(final.HasValue) {
+			error += Vector3.Distance(path[path.Count - 1].GetPosition(), final.Value);
+		}
+		return error;
 	}
 	(LinkedListNode<ObjectState>, float) FindNearestPoint(LinkedListNode<ObjectState> start, Vector3 point) {
 		if(start.Next == null) {

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using Nakama.TinyJson;
 using UnityEngine;
@@ -203,6 +205,8 @@ public class GameTests
             Play.Until(() => File.Exists("fitness.txt") && File.ReadAllText("fitness.txt").Contains("A generation is evaluated"), what: "a generation");
             Assert.Contains("\"Cue\"", File.ReadAllText("tuning.json"));
             Assert.Contains("ball mass : 1.701", File.ReadAllText("fitness.txt"));
+            // The sample's expected points lie off the paths the shot takes: an error, not zero.
+            Assert.InRange(float.Parse(Regex.Match(File.ReadAllText("fitness.txt"), @"fitness : ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 1, 10000);
         }
         finally { Environment.CurrentDirectory = before; }
     }
