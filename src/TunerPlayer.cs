@@ -64,7 +64,7 @@ public class TunerPlayer : Player
 			PhysicMaterialCombine value,
 			float mutationChance) {
 			var randVal = Random.Range(0f, 1f);
-			if (randVal >= mutationChance) {
+			if (randVal < mutationChance) {
 				return (PhysicMaterialCombine)Random.Range(0, 4);
 			}
 			return value;

@@ -43,5 +43,7 @@ public class TunerTests
             Assert.Equal(0, c.bedMat.bounciness);
         }
         Assert.True(genes.Select(c => c.ballMass).Distinct().Count() > 10, "mutation changes the genes");
+        // A combine mode is drawn anew at the mutation chance (0.35) only: most keep the default's.
+        Assert.InRange(genes.Where((c, i) => i % 2 == 0).Count(c => c.ballMat.frictionCombine == PhysicMaterialCombine.Multiply), 130, 200);
     }
 }
