@@ -77,12 +77,7 @@ public class GameTests
     [Fact]
     public void ABoardBeyondTheWalletOffersCoinsFromTheShop()
     {
-        var data = Path.Combine(Path.GetTempPath(), "pool-tests", Guid.NewGuid().ToString("N"));
-        CopyDirectory(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"), data);
-        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "config.json")));
-        config["boards"]["items"]["board_1"]["cost"]["coin"] = 600;
-        File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
-        using var rich = new Server("--data", data);
+        using var rich = new Server("--data", Server.Data("dear-board", config => config["boards"]["items"]["board_1"]["cost"]["coin"] = 600));
         Play.Start("SplashScreen", rich.Url);
         Prefs.tutorStep = 20;
         Prefs.SetBool("terms", true);
@@ -93,13 +88,6 @@ public class GameTests
         Assert.Equal("You don't have enough coins for this table.", Play.Text("UI/SimplePopup(Clone)/messageText"));
         Play.Call("UI/SimplePopup(Clone) Popup.OnDecline");
         Play.Until(() => Play.Active("UI/ShopPanel") && !Play.Active("UI/BoardPanel"), what: "the shop");
-    }
-
-    static void CopyDirectory(string from, string to)
-    {
-        Directory.CreateDirectory(to);
-        foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-        foreach (var dir in Directory.GetDirectories(from)) CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
     }
 
     [Fact]

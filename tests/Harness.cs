@@ -37,6 +37,23 @@ public sealed class Server : IDisposable
         throw new Exception("server stand-in did not start");
     }
 
+    /// <summary>A copy of the server stand-in's data with its config changed by <paramref name="edit"/>.</summary>
+    public static string Data(string name, Action<System.Text.Json.Nodes.JsonNode> edit)
+    {
+        var data = Path.Combine(Path.GetTempPath(), "pool-tests", name);
+        var source = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"));
+        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(data, Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy, true);
+        }
+        var config = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(source, "config.json")));
+        edit(config);
+        File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
+        return data;
+    }
+
     static string Configuration => AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
 
     public void Dispose() { try { process.Kill(true); } catch (InvalidOperationException) { } }

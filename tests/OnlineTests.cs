@@ -169,7 +169,7 @@ public class OnlineTests
     [Fact]
     public void AWinWhenTheOtherGivesUpPaysThePrizesAndTheBoardsGoalPrizePopsUpInTheMenu()
     {
-        using var shortGoal = new Server("--data", Data("short-goal", config => config["boards"]["items"]["board_1"]["goalPrizes"]["length"] = 10));
+        using var shortGoal = new Server("--data", Server.Data("short-goal", config => config["boards"]["items"]["board_1"]["goalPrizes"]["length"] = 10));
         Boards(shortGoal.Url);
         Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
         Searching();
@@ -209,24 +209,7 @@ public class OnlineTests
     }
 
     /// <summary>The server's data with matchmaking rounds of one second each.</summary>
-    static string ShortRounds() => Data("short-rounds", config => config["match"]["waitingDeadlines"] = new JsonArray(1, 1));
-
-    /// <summary>A copy of the server stand-in's data with its config changed by <paramref name="edit"/>.</summary>
-    static string Data(string name, Action<JsonNode> edit)
-    {
-        var data = Path.Combine(Path.GetTempPath(), "pool-tests", name);
-        var source = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/NakamaServer/data"));
-        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-        {
-            var copy = Path.Combine(data, Path.GetRelativePath(source, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy, true);
-        }
-        var config = JsonNode.Parse(File.ReadAllText(Path.Combine(source, "config.json")));
-        edit(config);
-        File.WriteAllText(Path.Combine(data, "config.json"), config.ToJsonString());
-        return data;
-    }
+    static string ShortRounds() => Server.Data("short-rounds", config => config["match"]["waitingDeadlines"] = new JsonArray(1, 1));
 
     [Theory]
     [InlineData(false)]
