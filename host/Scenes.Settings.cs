@@ -1,5 +1,5 @@
 // The host's Menu scene, settings and tower: the settings entries and the rows' and buttons' wiring,
-// the tower page's lives and buttons.
+// the tower page's lives, buttons and steps.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +27,8 @@ static partial class Scenes
         Clicks(collect, tower, "Collect");
         collect.SetActive(false);
         Clicks(Build.Get<GameObject>(tower, "exitButton"), tower, "Close");
+        // A step's child 1 is the separator that the right-end step hides; the prize balloon comes after it.
+        Build.Node("separator", Build.Get<TowerStepItem>(tower, "stepTemplate").transform, typeof(Image)).transform.SetSiblingIndex(1);
     }
 
     /// <summary>A button on <paramref name="go"/> whose click calls <paramref name="method"/> of <paramref name="target"/>.</summary>

@@ -50,6 +50,9 @@ static partial class Scenes
             };
             var popup = Build.Prefab(type, mode.ToString());
             if (mode == Popup.Mode.SelectAvatarPopup) Build.Set(popup, "type", 1);
+            if (mode == Popup.Mode.TermsPopup)
+                foreach (var (field, text) in new[] { ("titleText", "Terms"), ("messageText", "By playing you accept our terms, found under Settings > Terms."), ("acceptText", "Accept"), ("declineText", "Decline") })
+                    Build.Get<RTLTMPro.RTLTextMeshPro>(popup, field).text = text;
             Build.Animate(popup.gameObject);
             Resources.Register("Popups/" + mode, popup.gameObject);
         }
@@ -118,9 +121,10 @@ static partial class Scenes
 
         var main = (MainPage)made[0];
         var swiper = Build.Get<Swiper>(main, "swiper");
-        swiper.gameObject.AddComponent<Animator>();
+        swiper.gameObject.AddComponent<Animator>().OnTrigger("close", "ImmediateClose");
         swiper.gameObject.SetActive(false);
         swiper.itemTemplate = Build.Prefab<MainItem>("itemTemplate");
+        swiper.OnChanged.AddPersistentListener(main, nameof(MainPage.OnMenuSelect));
         swiper.dataProvider = new[] { "boards", "miniGames", "towers", "tutorials" }.Select(id => new Card { id = id, sprite = new Sprite { name = id } }).ToList();
         Build.Get<GameObject>(ui.GetComponentInChildren<NetworkHandlingPanel>(true), "friendlyMatchPanel").SetActive(false);
         Build.Animate(ui.gameObject);

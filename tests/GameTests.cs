@@ -29,7 +29,6 @@ public class GameTests
     static void Card(string id)
     {
         Play.Click($"UI/MainPanel/swiper/scrollHolder/{id}/button");
-        Play.Call("UI/MainPanel MainPage.OnMenuSelect");
     }
 
     /// <summary>Pulls the power slider to <paramref name="power"/> and lets go, as the slider's pointer-up does.</summary>
@@ -63,6 +62,7 @@ public class GameTests
     {
         SignIn(20);
         Card("boards");
+        Play.Until(() => !Play.Active("UI/MainPanel/swiper"), what: "the main cards to close");
         Board("board_0");
         Assert.Equal("Park Table", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/titleText"));
         Assert.Equal("50", Play.Text("UI/BoardPanel/swiper/scrollHolder/board_1/costText"));

@@ -65,6 +65,7 @@ public class MenuTests
         Play.Call("UI/Header Header.OpenPage 4");
         Play.Until(() => Play.Active("UI/TowerPanel/exitButton"), what: "the tower without a result");
         Assert.Equal(7, Play.Find("UI/TowerPanel/stepsContainer").transform.childCount);
+        Assert.True(Play.Active("UI/TowerPanel/stepsContainer/stepTemplate(Clone)[6]/balloonImage"));
         Assert.False(Play.Active("UI/TowerPanel/continueButton"));
 
         EndMatch("board_0", true);

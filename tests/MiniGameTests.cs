@@ -118,7 +118,6 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
         Play.Until(() => Play.Active("UI/MainPanel") && Play.Text("UI/Header/coinIndicator/valueText") == (500 + won).ToString(), what: "the menu with the prizes paid");
         // Back on the mini-games page, the lucky shot's card counts down to the next one.
         Play.Click("UI/MainPanel/swiper/scrollHolder/miniGames/button");
-        Play.Call("UI/MainPanel MainPage.OnMenuSelect");
         Play.Until(() => Play.Active("UI/MiniGamesPanel/luckyShotCard/timer") && !Play.Active("UI/MiniGamesPanel/luckyShotCard/counter"), what: "the countdown");
         Assert.StartsWith("03:59:", Play.Text("UI/MiniGamesPanel/luckyShotCard/timer/timerTextLuckyShot"));
     }

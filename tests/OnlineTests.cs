@@ -52,7 +52,6 @@ public class OnlineTests
         Prefs.tutorStep = 30;
         Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
         Play.Click("UI/MainPanel/swiper/scrollHolder/boards/button");
-        Play.Call("UI/MainPanel MainPage.OnMenuSelect");
         Play.Until(() => Play.Active("UI/BoardPanel/swiper/scrollHolder/board_1"), what: "the boards");
     }
 
