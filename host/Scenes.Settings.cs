@@ -27,8 +27,10 @@ static partial class Scenes
         Clicks(collect, tower, "Collect");
         collect.SetActive(false);
         Clicks(Build.Get<GameObject>(tower, "exitButton"), tower, "Close");
-        // A step's child 1 is the separator that the right-end step hides; the prize balloon comes after it.
-        Build.Node("separator", Build.Get<TowerStepItem>(tower, "stepTemplate").transform, typeof(Image)).transform.SetSiblingIndex(1);
+        // A step's child 1 is the separator that the right-end step hides; the prize balloon, holding its text, comes after it.
+        var step = Build.Get<TowerStepItem>(tower, "stepTemplate");
+        Build.Node("separator", step.transform, typeof(Image)).transform.SetSiblingIndex(1);
+        Within(step, "balloonImage", "prizeText");
     }
 
     /// <summary>A button on <paramref name="go"/> whose click calls <paramref name="method"/> of <paramref name="target"/>.</summary>
