@@ -37,7 +37,7 @@ public class MessageBoxPanel : Page
     private void GenerateContent(Message message)
     {
         var newMessageRow = Instantiate(messageRow, messagesContainer).GetComponent<MessageRow>();
-        newMessageRow.Init((Message.Type)message.type,message.sender, message.text);
+        newMessageRow.Init((Message.Type)message.type, message.sender_id, message.sender, message.text);
     }
 
 

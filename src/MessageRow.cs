@@ -13,7 +13,7 @@ public class MessageRow : MonoBehaviour
 
 
 
-    public void Init(Message.Type messageType, string senderName, string message)
+    public void Init(Message.Type messageType, string senderId, string senderName, string message)
     {
         switch (messageType)
         {
@@ -23,16 +23,17 @@ public class MessageRow : MonoBehaviour
                 messageLabel.text = message;
 
                 var acceptButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
-                acceptButton.Init("قبول کردن", SpritesName.Buttons.GreenButton, () =>
+                acceptButton.Init("قبول کردن", SpritesName.Buttons.GreenButton, async () =>
                 {
-                    Debug.Log("مثلا قبول کردیم", Color.green);
+                    await Singleton<NakamaConnection>.Instance.AcceptFriendRequest(senderId);
+                    Destroy(gameObject);
                 });
 
                 var rejectButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
-                rejectButton.Init("رد کردن", SpritesName.Buttons.RedButton, () =>
+                rejectButton.Init("رد کردن", SpritesName.Buttons.RedButton, async () =>
                 {
-                    Debug.Log("مثلا رد کردیم", Color.red);
-
+                    await Singleton<NakamaConnection>.Instance.DeleteFriendRequest(senderId);
+                    Destroy(gameObject);
                 });
 
                 break;

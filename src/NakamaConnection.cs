@@ -210,12 +210,11 @@ public class NakamaConnection : Singleton<NakamaConnection>
             var id = userId == null ? this.account.user_id : userId;
             account = (await RPC("account_get", id)).Payload.FromJson<Account>();
             
-            // 返回后记录
-            PlayerPrefs.SetString("account", account.ToJson());
             if (userId == null)
             {
-                // 自身账号需记录在进程中
+                // 自身账号需记录在进程中，返回后记录
                 this.account = account;
+                PlayerPrefs.SetString("account", account.ToJson());
             }
             Debug.Log(account.ToJson());
         }
@@ -517,7 +516,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
     private void OnApplicationQuit()
     {
         AnalyticsController.LogGameResource(AnalyticsController.GameResource.Coin, account.wallet["coin"]);
-        AnalyticsController.LogGameResource(AnalyticsController.GameResource.Coin, account.wallet["level"]);
+        AnalyticsController.LogGameResource(AnalyticsController.GameResource.Level, account.wallet["level"]);
         AnalyticsController.LogGameResource(AnalyticsController.GameResource.SelectedCue, 
             account.GetSelectedCuePowerData(remoteConfigs).id);
     }

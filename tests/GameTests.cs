@@ -104,7 +104,7 @@ public class GameTests
         Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
         Play.Call("UI/popup Popup.OnDecline");
         Play.Until(() => Play.Active("UI/matchPanel/resultGroup"), what: "the result");
-        Assert.Equal("match_lose", Play.Text("UI/matchPanel/resultText"));
+        Assert.Equal("You lost.", Play.Text("UI/matchPanel/resultText"));
         Play.Until(() => Play.Active("UI/MainPanel") && Play.Text("UI/Header/coinIndicator/valueText") == "450", what: "the menu with the cost paid");
         var records = NakamaConnection.Instance.RPC("board_records_get", "");
         Play.Until(() => records.IsCompleted);

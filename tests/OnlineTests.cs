@@ -163,7 +163,7 @@ public class OnlineTests
         Play.Call("UI/popup Popup.OnDecline");
         Play.Until(() => end != null && Play.Active("UI/matchPanel/resultGroup"), what: "the end on both sides");
         Assert.Equal(PlayerId.B, end);
-        Assert.Equal("match_lose", Play.Text("UI/matchPanel/resultText"));
+        Assert.Equal("You lost.", Play.Text("UI/matchPanel/resultText"));
     }
 
     [Fact]
@@ -177,7 +177,7 @@ public class OnlineTests
         Play.Until(() => Aiming(PlayerId.A), what: "the break");
         other.RequestEnd(PlayerId.A);
         Play.Until(() => Play.Active("UI/matchPanel/resultGroup"), what: "the result");
-        Assert.Equal("match_win", Play.Text("UI/matchPanel/resultText"));
+        Assert.Equal("You won!", Play.Text("UI/matchPanel/resultText"));
         Play.Until(() => Play.Active("UI/BoardPrizePopup(Clone)"), what: "the board's prize");
         // 500 − the board's cost 50 + its win prize 100 + the daily tower's first step 50.
         Play.Until(() => Play.Text("UI/Header/coinIndicator/valueText") == "600", what: "the wallet with the prizes and the cost paid");
