@@ -205,4 +205,30 @@ public class SocialTests
         Assert.Equal("Alice wants to be your friend.", Play.Text(row + "/messageLabel"));
         Assert.Equal(2, Play.Find(row + "/buttonContainer").transform.childCount);
     }
+
+    [Fact]
+    public void TheMessageBoxButtonsAcceptOneRequestAndRejectTheOther()
+    {
+        var device = Guid.NewGuid().ToString("N");
+        SignIn(device);
+        var id = NakamaConnection.Instance.account.user_id;
+        foreach (var name in new[] { "Alice", "Bob" })
+        {
+            var (client, session) = Other(server, Guid.NewGuid().ToString("N"), "account_update", "{\"display_name\":\"" + name + "\"}");
+            Task.Run(() => client.AddFriendsAsync(session, new[] { id })).GetAwaiter().GetResult();
+        }
+
+        SignIn(device);
+        Play.Until(() => Play.Text("UI/MainPanel/messagesPendingBadge/messagesPending") == "2", what: "the message count");
+        Play.Call("UI/MainPanel MainPage.OpenMessageBox");
+        const string row = "UI/MessageBoxPanel/messagesContainer/messageRow(Clone)";
+        Play.Until(() => Play.Active(row + "[1]"), what: "the two rows");
+        var accepted = Play.Text(row + "[0]/senderLabel");
+        Play.Click(row + "[0]/buttonContainer/button(Clone)[0]/button");
+        Play.Click(row + "[1]/buttonContainer/button(Clone)[1]/button");
+        Play.Until(() => Play.Find(row) == null, what: "the rows to go");
+        OpenFriends();
+        Assert.Equal(accepted, Assert.Single(NakamaConnection.Instance.friends[FriendAccount.State.Normal]).display_name);
+        Assert.Empty(NakamaConnection.Instance.friends[FriendAccount.State.RequestPending]);
+    }
 }
