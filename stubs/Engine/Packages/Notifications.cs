@@ -1,14 +1,12 @@
 // Stand-in for Mobile Notifications on Android (Unity.Notifications.Android): the device's notification
-// service. Channels and scheduled notifications are kept in lists that the host and tests read;
-// scheduling prints a line. Nothing is shown and no notification opened the app.
+// service. Scheduled notifications are kept in a list that the host and tests read; scheduling prints a
+// line. Nothing is shown and no notification opened the app.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Unity.Notifications.Android
 {
     public enum Importance { None, Low, Default, High }
-    public enum NotificationStatus { Unavailable = -1, Unknown = 0, Scheduled = 1, Delivered = 2 }
 
     public struct AndroidNotificationChannel
     {
@@ -27,13 +25,9 @@ namespace Unity.Notifications.Android
         public string Title { get; set; }
         public string Text { get; set; }
         public DateTime FireTime { get; set; }
-        public TimeSpan? RepeatInterval { get; set; }
         public string SmallIcon { get; set; }
         public string LargeIcon { get; set; }
-        public int Number { get; set; }
         public string Group { get; set; }
-        public string IntentData { get; set; }
-        public bool ShouldAutoCancel { get; set; }
         public AndroidNotification(string title, string text, DateTime fireTime) : this() { Title = title; Text = text; FireTime = fireTime; }
     }
 
@@ -47,10 +41,6 @@ namespace Unity.Notifications.Android
 
     public static class AndroidNotificationCenter
     {
-        public delegate void NotificationReceivedCallback(AndroidNotificationIntentData data);
-        public static event NotificationReceivedCallback OnNotificationReceived;
-
-        static readonly List<AndroidNotificationChannel> channels = new List<AndroidNotificationChannel>();
         static readonly List<AndroidNotificationIntentData> scheduled = new List<AndroidNotificationIntentData>();
         static int lastId;
 
@@ -58,12 +48,7 @@ namespace Unity.Notifications.Android
         public static IReadOnlyList<AndroidNotificationIntentData> Scheduled => scheduled;
 
         public static bool Initialize() => true;
-        public static void RegisterNotificationChannel(AndroidNotificationChannel channel)
-        {
-            channels.RemoveAll(c => c.Id == channel.Id);
-            channels.Add(channel);
-        }
-        public static AndroidNotificationChannel[] GetNotificationChannels() => channels.ToArray();
+        public static void RegisterNotificationChannel(AndroidNotificationChannel channel) { }
 
         public static int SendNotification(AndroidNotification notification, string channelId)
         {
@@ -77,13 +62,6 @@ namespace Unity.Notifications.Android
             lastId = Math.Max(lastId, id);
             Console.WriteLine($"[Notifications] Scheduled #{id} on {channelId} at {notification.FireTime:yyyy-MM-dd HH:mm}: {notification.Title} - {notification.Text}");
         }
-        public static NotificationStatus CheckScheduledNotificationStatus(int id) =>
-            scheduled.Any(n => n.Id == id) ? NotificationStatus.Scheduled : NotificationStatus.Unknown;
-        public static AndroidNotificationIntentData GetLastNotificationIntent() => null;
-
-        public static void CancelNotification(int id) => CancelScheduledNotification(id);
-        public static void CancelScheduledNotification(int id) => scheduled.RemoveAll(n => n.Id == id);
-        public static void CancelDisplayedNotification(int id) { }
         public static void CancelAllNotifications() => CancelAllScheduledNotifications();
         public static void CancelAllScheduledNotifications() => scheduled.Clear();
         public static void CancelAllDisplayedNotifications() { }

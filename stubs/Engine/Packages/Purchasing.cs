@@ -26,9 +26,6 @@ namespace UnityEngine.Purchasing
     public class ProductMetadata
     {
         public decimal localizedPrice { get; internal set; }
-        public string localizedPriceString { get; internal set; } = "";
-        public string localizedTitle { get; internal set; } = "";
-        public string localizedDescription { get; internal set; } = "";
         public string isoCurrencyCode { get; internal set; } = "";
     }
 
@@ -36,9 +33,7 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; } = new ProductMetadata();
-        public bool availableToPurchase => true;
         public string receipt { get; internal set; }
-        public bool hasReceipt => receipt != null;
         public string transactionID { get; internal set; }
         internal Product(ProductDefinition definition) { this.definition = definition; }
     }

@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro (TMPro) and RTL TextMesh Pro (RTLTMPro): UI text components that keep their
-// text, colour and alignment, and an input field that keeps its text and raises its events; nothing is drawn.
+// text, colour and alignment, and an input field that keeps its text and raises its change event; nothing is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -20,10 +20,8 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         string value = "";
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         /// <summary>Setting a different text raises onValueChanged, as typing does.</summary>
         public string text
         {

@@ -13,7 +13,6 @@ namespace GoogleMobileAds.Api
     public class Reward : EventArgs
     {
         public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     public class AdRequest
@@ -44,8 +43,6 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
 
         internal FullScreenAd(string adUnitId) { this.adUnitId = adUnitId; }
-
-        public bool IsLoaded() => loaded;
 
         public void LoadAd(AdRequest request) => Engine.Context.Post(_ => { loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); }, null);
 
