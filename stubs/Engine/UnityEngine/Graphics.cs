@@ -16,7 +16,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public void Apply() { }
     }
 
     /// <summary>A blank placeholder picture, named after the art it stands for.</summary>
@@ -36,18 +35,13 @@ namespace UnityEngine
         public Material(Material source) { shader = source?.shader; color = source?.color ?? Color.white; name = source?.name; if (source != null) foreach (var p in source.properties) properties[p.Key] = p.Value; }
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
         public void SetFloat(string name, float value) => properties[name] = value;
         public float GetFloat(string name) => properties.TryGetValue(name, out var v) ? (float)v : 0;
-        public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => properties.TryGetValue(name, out var v) ? (Color)v : Color.white;
         public void SetInt(string name, int value) => properties[name] = value;
-        public void SetTexture(string name, Texture value) => properties[name] = value;
     }
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
     }
 
@@ -56,11 +50,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Material material { get; set; }
         public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] materials { get; set; } = new Material[0];
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
     public class MeshRenderer : Renderer { }
     public class MeshFilter : Component { public Mesh mesh { get; set; } public Mesh sharedMesh { get => mesh; set => mesh = value; } }
@@ -69,20 +60,12 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[2];
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPosition(int i, Vector3 p) => points[i] = p;
         public Vector3 GetPosition(int i) => points[i];
-        public void SetPositions(Vector3[] p) => points = p.ToArray();
-        public float startWidth { get; set; }
-        public float endWidth { get; set; }
-        public Color startColor { get; set; }
-        public Color endColor { get; set; }
     }
     public class TrailRenderer : Renderer { public void Clear() { } public float time { get; set; } }
     public class ParticleSystem : Component
@@ -93,18 +76,14 @@ namespace UnityEngine
         public void Clear() { }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     /// <summary>An orthographic camera: screen x, y map along its right and up, screen z along its forward.</summary>
     public class Camera : Behaviour
     {
         public static Camera main => Engine.FindAll<Camera>(false).FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Engine.FindAll<Camera>(false).FirstOrDefault();
         public float orthographicSize { get; set; } = 5;
         public bool orthographic { get; set; } = true;
-        public float fieldOfView { get; set; } = 60;
         public float aspect => (float)Screen.width / Screen.height;
         public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             var x = (p.x / Screen.width - 0.5f) * 2 * orthographicSize * aspect;
@@ -117,21 +96,15 @@ namespace UnityEngine
             return new Vector3((Vector3.Dot(d, transform.right) / (2 * orthographicSize * aspect) + 0.5f) * Screen.width,
                 (Vector3.Dot(d, transform.up) / (2 * orthographicSize) + 0.5f) * Screen.height, Vector3.Dot(d, transform.forward));
         }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 w) => ScreenToViewportPoint(WorldToScreenPoint(w));
         public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0)), transform.forward);
     }
 
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public class RuntimeAnimatorController : Object { }
     /// <summary>Keeps its parameters; a trigger fires, after their delays, the animation events that the scene registered for it.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, List<(float delay, string method)>> events = new Dictionary<string, List<(float, string)>>();
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public float speed { get; set; } = 1;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
         public string lastTrigger { get; private set; }
         /// <summary>What the scene's clip does to the object while the Animator is enabled: it moves it this far a second.</summary>
         public Vector3 motion { get; set; }
@@ -154,18 +127,13 @@ namespace UnityEngine
             foreach (var (delay, method) in list)
                 Engine.Later(delay, () => { if (this && gameObject.activeInHierarchy) gameObject.SendMessage(method); });
         }
-        public void ResetTrigger(string name) { }
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && (bool)v;
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) ? (int)v : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) ? (float)v : 0;
         public void Play(string state, int layer = -1, float time = 0) => lastTrigger = state;
-        public void Rebind() { }
     }
 
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
     [Serializable]
     public struct Keyframe
     {
@@ -180,9 +148,7 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys.OrderBy(k => k.time).ToArray(); }
         public int length => keys.Length;
         public Keyframe this[int i] => keys[i];
-        public int AddKey(float time, float value) { keys = keys.Append(new Keyframe(time, value)).OrderBy(k => k.time).ToArray(); return Array.FindIndex(keys, k => k.time == time); }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
         /// <summary>Linear between keys, held at the ends.</summary>
         public float Evaluate(float t)
         {
@@ -204,7 +170,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, AnimationCurve> curves = new Dictionary<string, AnimationCurve>();
         public bool legacy { get; set; }
-        public WrapMode wrapMode { get; set; }
         public float length => curves.Values.Select(c => c.keys.LastOrDefault().time).DefaultIfEmpty(0).Max();
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => curves[propertyName] = curve;
         internal IReadOnlyDictionary<string, AnimationCurve> Curves => curves;
@@ -217,12 +182,9 @@ namespace UnityEngine
         AnimationClip playing;
         float started;
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; }
-        public WrapMode wrapMode { get; set; }
         public AnimationState this[string name] => new AnimationState { name = name };
         public void AddClip(AnimationClip c, string name) { clips[name] = c; c.name = name; }
         public void RemoveClip(string name) => clips.Remove(name);
-        public int GetClipCount() => clips.Count;
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(string name)
         {
@@ -257,8 +219,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; set; } = 1;
-        public int samples => 44100;
-        public int frequency => 44100;
     }
     public class AudioListener : Behaviour
     {
@@ -273,32 +233,21 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
-        public bool playOnAwake { get; set; }
         public bool isPlaying { get; private set; }
         public string lastPlayed { get; private set; }
         public void Play() { isPlaying = clip != null; lastPlayed = clip?.name; }
         public void PlayOneShot(AudioClip c, float volumeScale = 1) => lastPlayed = c?.name;
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public float scaleFactor { get; set; } = 1;
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { }
     }
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }
