@@ -16,9 +16,7 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad => time;
         public static float timeScale { get; set; } = 1;
         public static int frameCount { get; internal set; }
         public static bool inFixedTimeStep { get; internal set; }
@@ -66,7 +64,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress => isDone ? 1 : 0;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {
             add { if (isDone) value(this); else completedHandlers += value; }
@@ -92,22 +89,18 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e);
         public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
         public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0, bool depthTest = true) { }
         public static void DrawRay(Vector3 a, Vector3 dir, Color color = default, float duration = 0, bool depthTest = true) { }
-        public static bool isDebugBuild => true;
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 a, Vector3 b) { }
     }
 
@@ -144,33 +137,18 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) ? v is float f ? f : v is int i ? i : defaultValue : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public enum RuntimePlatform { WindowsEditor, OSXPlayer, WindowsPlayer, LinuxPlayer, Android, IPhonePlayer }
-    public enum SystemLanguage { English, Persian, Arabic, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "pool-player");
-        public static string dataPath => persistentDataPath;
-        public static string temporaryCachePath => Path.GetTempPath();
         public static string identifier { get; set; } = "com.game.pool";
         public static string version { get; set; } = "1.2.0";
-        public static string productName { get; set; } = "Pool";
-        public static string companyName { get; set; } = "Company";
         public static string installerName => "host";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => true;
-        public static bool isFocused => true;
-        public static int targetFrameRate { get; set; } = 60;
-        public static bool runInBackground { get; set; }
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static event Action<string, string, LogType> logMessageReceived
         {
             add => Debug.Logged += (c, s, t) => value(c, s, t);
@@ -192,68 +170,44 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> registry = new Dictionary<string, Object>();
         static readonly List<Object> assets = new List<Object>();
         public static void Register(string path, Object asset) { registry[path] = asset; assets.Add(asset); }
-        public static void RegisterAsset(Object asset) => assets.Add(asset);
         public static T Load<T>(string path) where T : Object => registry.TryGetValue(path, out var o) ? o as T ?? (o as GameObject)?.GetComponent<T>() : null;
         public static Object Load(string path) => registry.TryGetValue(path, out var o) ? o : null;
-        public static T[] LoadAll<T>(string path) where T : Object => registry.Where(p => p.Key.StartsWith(path)).Select(p => p.Value).OfType<T>().ToArray();
         public static T[] FindObjectsOfTypeAll<T>() where T : Object =>
             assets.OfType<T>().Concat(Engine.FindAll<T>(true)).Distinct().ToArray();
-        public static void UnloadUnusedAssets() { }
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, A = 97, D = 100, S = 115, W = 119, Mouse0 = 323 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch { public Vector2 position; public TouchPhase phase; public int fingerId; }
 
     /// <summary>Keys and the pointer as the host presses them; a press lasts one frame.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>(), mouseHeld = new HashSet<int>();
+        static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>();
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount => 0;
-        public static Touch GetTouch(int i) => default;
-        public static bool multiTouchEnabled { get; set; }
         public static bool anyKeyDown => down.Count > 0 || mouseDown.Count > 0;
-        public static bool anyKey => anyKeyDown;
         public static void Press(KeyCode key) { down.Add(key); up.Add(key); }
         public static void PressMouse(int button, bool pressed)
         {
-            if (pressed) { mouseDown.Add(button); mouseHeld.Add(button); }
-            else { mouseUp.Add(button); mouseHeld.Remove(button); }
+            if (pressed) mouseDown.Add(button);
+            else mouseUp.Add(button);
         }
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
         public static bool GetMouseButtonDown(int b) => mouseDown.Contains(b);
         public static bool GetMouseButtonUp(int b) => mouseUp.Contains(b);
-        public static bool GetMouseButton(int b) => mouseHeld.Contains(b);
-        public static float GetAxis(string axis) => 0;
         internal static void EndFrame() { down.Clear(); up.Clear(); mouseDown.Clear(); mouseUp.Clear(); }
     }
 
-    public enum ScreenOrientation { Portrait, LandscapeLeft, LandscapeRight, AutoRotation }
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 160;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
-        public static Rect safeArea => new Rect(0, 0, width, height);
     }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
     public static class SystemInfo
     {
         /// <summary>The host sets the device id.</summary>
         public static string deviceUniqueIdentifier { get; set; } = Environment.MachineName;
-        public static string deviceModel => "host";
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static DeviceType deviceType => DeviceType.Handheld;
-        public static int systemMemorySize => 4096;
     }
 
     public static class Handheld { public static void Vibrate() { } }
@@ -279,15 +233,11 @@ namespace UnityEngine.SceneManagement
         internal static readonly Scene dontDestroy = new Scene("DontDestroyOnLoad");
         public string name { get; }
         internal Scene(string name) { this.name = name; }
-        public bool isLoaded => loaded.Contains(this);
-        public int buildIndex => 0;
-        public GameObject[] GetRootGameObjects() => Engine.Roots().Where(r => r.scene == this).ToArray();
     }
 
     public static class SceneManager
     {
         public static Scene GetActiveScene() => Scene.active;
-        public static int sceneCount => Scene.loaded.Count;
         public static void LoadScene(string name) => Engine.QueueLoad(name, false, null);
         public static void LoadScene(string name, LoadSceneMode mode) => Engine.QueueLoad(name, mode == LoadSceneMode.Additive, null);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single)
@@ -302,6 +252,5 @@ namespace UnityEngine.SceneManagement
             Engine.QueueLoad(null, true, op);
             return op;
         }
-        public static bool SetActiveScene(Scene scene) { Scene.active = scene; return true; }
     }
 }
