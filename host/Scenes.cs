@@ -113,7 +113,6 @@ static partial class Scenes
         Build.Bare("NetworkHandlingPanel", ui, typeof(NetworkHandlingPanel));
         foreach (var c in ui.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Assembly == typeof(Game).Assembly).ToList()) Build.Wire(c);
         Build.Set(navigator, "pages", made);
-        Build.Set(ui.GetComponentInChildren<Mentor>(true), "figures", Enum.GetNames(typeof(Mentor.Figure)).Select(n => new Sprite { name = n }).ToList());
         foreach (var page in made) page.gameObject.SetActive(false);
 
         var main = (MainPage)made[0];

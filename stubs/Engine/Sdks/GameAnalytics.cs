@@ -1,5 +1,5 @@
 // Stand-in for the GameAnalytics SDK (GameAnalyticsSDK): each event is printed and kept in
-// GameAnalytics.Events. Remote configs are those the host or a test puts in RemoteConfigs; they are
+// GameAnalytics.Events. Remote configs are those a test puts in RemoteConfigs (none otherwise); they are
 // ready once the SDK is initialized and some were given.
 using System.Collections.Generic;
 
