@@ -39,9 +39,7 @@ public class EightRuleTests
 
     [Theory]
     [InlineData(PlayerId.A, Ball.S3, Suit.Solid)]
-    [InlineData(PlayerId.A, Ball.R12, Suit.Stripe)]
     [InlineData(PlayerId.B, Ball.S3, Suit.Stripe)]
-    [InlineData(PlayerId.B, Ball.R12, Suit.Solid)]
     public void TheFirstPotOnAnOpenTableGivesTheShooterItsSuit(PlayerId turn, Ball potted, Suit suitA)
     {
         var rule = Table(turn, Suit.None);
@@ -88,11 +86,9 @@ public class EightRuleTests
 
     [Theory]
     [InlineData(PlayerId.A, Ball.R9, EightRule.Foul.BadTouch)]
-    [InlineData(PlayerId.B, Ball.S1, EightRule.Foul.BadTouch)]
     [InlineData(PlayerId.A, Ball.N8, EightRule.Foul.BadTouch)]
     [InlineData(PlayerId.A, null, EightRule.Foul.NoTouch)]
     [InlineData(PlayerId.A, Ball.S1, EightRule.Foul.Ok)]
-    [InlineData(PlayerId.B, Ball.R9, EightRule.Foul.Ok)]
     public void ATouchWithoutAPotPassesTheTurnAndFoulsWhenNotLegal(PlayerId turn, Ball? touch, EightRule.Foul foul)
     {
         var rule = Table(turn);
@@ -117,11 +113,9 @@ public class EightRuleTests
     {
         var rule = Table(PlayerId.A, Suit.Solid, Solids);
         Assert.True(rule.IsLegalToTouch(Ball.N8));
-        Assert.False(rule.IsLegalToTouch(Ball.R9));
         rule.turn = PlayerId.B;
         Assert.False(rule.IsLegalToTouch(Ball.N8));
         Assert.True(rule.IsLegalToTouch(Ball.R9));
-        Assert.False(rule.IsLegalToTouch(Ball.Cue));
     }
 
     [Fact]

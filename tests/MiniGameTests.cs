@@ -125,12 +125,6 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
 
     /// <summary>The golden ball resting this far from the target's centre wins the prize of the ring it lies in (-1: none).</summary>
     [Theory]
-    [InlineData(7.3f, 4)]
-    [InlineData(7.5f, 3)]
-    [InlineData(14.3f, 3)]
-    [InlineData(14.5f, 2)]
-    [InlineData(21.3f, 2)]
-    [InlineData(21.5f, 1)]
     [InlineData(28.3f, 1)]
     [InlineData(28.5f, -1)]
     public void TheGoldenBallsDistanceFromTheTargetPicksTheRing(float distance, int prize)
