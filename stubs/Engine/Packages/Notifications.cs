@@ -1,5 +1,5 @@
 // Stand-in for Mobile Notifications on Android (Unity.Notifications.Android): the device's notification
-// service. Scheduled notifications are kept in a list that the host and tests read; scheduling prints a
+// service. Scheduled notifications are kept in a list that the tests read; scheduling prints a
 // line. Nothing is shown and no notification opened the app.
 using System;
 using System.Collections.Generic;
