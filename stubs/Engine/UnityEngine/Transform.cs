@@ -38,6 +38,12 @@ namespace UnityEngine
             if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, wasActive);
         }
         internal void SetParentSilently(Transform p) { parentValue = p; p.children.Add(this); }
+        public void SetSiblingIndex(int i)
+        {
+            if (parentValue == null) return;
+            var list = parentValue.children; list.Remove(this);
+            list.Insert(Mathf.Clamp(i, 0, list.Count), this);
+        }
 
         public Transform Find(string path)
         {
