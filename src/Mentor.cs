@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using System.Linq;
 using RTLTMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
 /// The tutor figure that speaks a line over the screen until the player taps it. Lines asked for
-/// while one is showing wait their turn, so every tap callback is called.
+/// while one is showing wait their turn, so every tap callback is called; a line whose message is
+/// already showing or waiting is not queued again.
 /// </summary>
 public class Mentor : MonoBehaviour
 {
@@ -31,6 +33,7 @@ public class Mentor : MonoBehaviour
     public static void Show(Figure figure, string message, object data = null, OnTap onTap = null)
     {
         var mentor = Resources.FindObjectsOfTypeAll<Mentor>()[0];
+        if (mentor.current?.message == message || mentor.lines.Any(l => l.message == message)) return;
         mentor.lines.Enqueue(new Line { figure = figure, message = message, data = data, onTap = onTap });
         if (mentor.current == null)
             mentor.ShowNext();

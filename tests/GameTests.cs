@@ -111,6 +111,24 @@ public class GameTests
         Assert.Equal(1, records.GetAwaiter().GetResult().Payload.FromJson<Dictionary<string, BoardRecord>>()["board_1"].lose);
     }
 
+    [Fact]
+    public void ANewPlayersSuitTipGoesOnToAimingAfterOneTap()
+    {
+        SignIn(12);
+        Card("boards");
+        Play.Until(() =>
+        {
+            if (Play.Active("UI/Mentor") && Play.Text("UI/Mentor/messageText").StartsWith("You have the ")) return true;
+            if (Play.Active("UI/Mentor")) Play.Call("UI/Mentor Mentor.Tap");
+            if (MyTurn) Shoot(0.8f);
+            return false;
+        }, 90, "the suit tip");
+        Play.Run(1);
+        Play.Call("UI/Mentor Mentor.Tap");
+        Assert.False(Play.Active("UI/Mentor"));
+        Assert.Equal("Aiming", State);
+    }
+
     /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
     static void Leave()
     {

@@ -152,7 +152,7 @@ static class Rpcs
         var account = new JsonObject
         {
             ["user_id"] = Guid.NewGuid().ToString(), ["username"] = "bot" + s.Rng.Next(100000, 999999),
-            ["display_name"] = (string)names[s.Rng.Next(names.Count)], ["avatar_url"] = s.Rng.Next(1, 17).ToString(),
+            ["display_name"] = (string)names[s.Rng.Next(names.Count)], ["avatar_url"] = s.Rng.Next(16).ToString(),
             ["timezone"] = me.Timezone, ["location"] = me.Location, ["online"] = true,
             ["wallet"] = wallet, ["metadata"] = new JsonObject { ["cue"] = cue }
         };
