@@ -44,7 +44,7 @@ namespace Unity.Notifications.Android
         static readonly List<AndroidNotificationIntentData> scheduled = new List<AndroidNotificationIntentData>();
         static int lastId;
 
-        /// <summary>The notifications scheduled and not cancelled, for the host and tests.</summary>
+        /// <summary>The notifications scheduled and not cancelled, for the tests.</summary>
         public static IReadOnlyList<AndroidNotificationIntentData> Scheduled => scheduled;
 
         public static bool Initialize() => true;
@@ -52,18 +52,11 @@ namespace Unity.Notifications.Android
 
         public static int SendNotification(AndroidNotification notification, string channelId)
         {
-            SendNotificationWithExplicitID(notification, channelId, ++lastId);
+            scheduled.Add(new AndroidNotificationIntentData(++lastId, channelId, notification));
+            Console.WriteLine($"[Notifications] Scheduled #{lastId} on {channelId} at {notification.FireTime:yyyy-MM-dd HH:mm}: {notification.Title} - {notification.Text}");
             return lastId;
         }
-        public static void SendNotificationWithExplicitID(AndroidNotification notification, string channelId, int id)
-        {
-            scheduled.RemoveAll(n => n.Id == id);
-            scheduled.Add(new AndroidNotificationIntentData(id, channelId, notification));
-            lastId = Math.Max(lastId, id);
-            Console.WriteLine($"[Notifications] Scheduled #{id} on {channelId} at {notification.FireTime:yyyy-MM-dd HH:mm}: {notification.Title} - {notification.Text}");
-        }
-        public static void CancelAllNotifications() => CancelAllScheduledNotifications();
-        public static void CancelAllScheduledNotifications() => scheduled.Clear();
+        public static void CancelAllNotifications() => scheduled.Clear();
         public static void CancelAllDisplayedNotifications() { }
     }
 }
