@@ -99,6 +99,7 @@ static partial class Scenes
             var part = Build.Node(name, designer.transform, typeof(MeshCollider));
             part.tag = tag;
             part.layer = LayerMask.NameToLayer(tag);
+            if (tag == Tags.CUSHION) Cushions(part);
         }
         foreach (var (at, i) in holes.Select((h, i) => (h, i)))
         {
@@ -111,6 +112,24 @@ static partial class Scenes
         }
         Build.Get<MeshRenderer>(designer, "ballRenderer").gameObject.AddComponent<MeshFilter>();
         return designer;
+    }
+
+    // The rails' cushions that the balls bounce off: boxes whose faces lie a ball's radius beyond the balls' reach,
+    // open 12 wide at the side holes and from 2 short of the corners, so that only a ball going into a hole passes.
+    static void Cushions(GameObject part)
+    {
+        var material = new PhysicMaterial { name = "cushion", bounciness = 0.85f, dynamicFriction = 1, staticFriction = 2.25f };
+        void Box(float x, float y, float width, float height)
+        {
+            var box = part.AddComponent<BoxCollider>();
+            (box.center, box.size, box.material) = (new Vector3(x, y, -5.5f), new Vector3(width, height, 9), material);
+        }
+        foreach (var side in new[] { -1, 1 })
+        {
+            Box(side * (TableX + BallRadius + 5), 0, 10, 2 * TableY - 4);
+            Box(-58, side * (TableY + BallRadius + 5), 104, 10);
+            Box(58, side * (TableY + BallRadius + 5), 104, 10);
+        }
     }
 
     // The aim lines across each hole's mouth that the bot aims at.

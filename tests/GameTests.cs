@@ -111,6 +111,19 @@ public class GameTests
         Assert.Equal(1, records.GetAwaiter().GetResult().Payload.FromJson<Dictionary<string, BoardRecord>>()["board_1"].lose);
     }
 
+    [Fact]
+    public void AHardBreakKeepsTheBallsOnTheTableOffItsCushions()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "the break");
+        Shoot(1);
+        PlayUntil(() => Rule.shotNumber == 1 && State == "Aiming", 30, "the next turn");
+        Assert.Contains(Game.GetComponent<Tracker>().collidedBalls, c => c.type == BallCollision.Type.Cushion);
+        Assert.All(Build.Get<BallObj[]>(Game, "balls").Where(b => !b.IsPocketed()).Select(b => b.transform.position),
+            p => Assert.True(Mathf.Abs(p.x) <= 112 && Mathf.Abs(p.y) <= 56, p + " is off the table"));
+    }
+
     /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
     static void Leave()
     {

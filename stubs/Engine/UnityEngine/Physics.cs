@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's physics: plain rigid bodies moved by their velocity and slowed by drag;
-// bodies with sphere colliders bounce off each other, and a trigger sphere without a body on the "Hole"
-// layer stands for a hole in the floor that a body falls through; ray and sphere casts find sphere colliders.
+// bodies with sphere colliders bounce off each other and off box colliders without a body (kept
+// axis-aligned), and a trigger sphere without a body on the "Hole" layer stands for a hole in the floor
+// that a body falls through; ray and sphere casts and OverlapSphere find sphere and box colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -157,15 +158,25 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
-        /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds.</summary>
+        /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds, in parts that take none
+        /// further than a unit, so that a fast ball meets the balls and cushions in its way.</summary>
         public static void Simulate(float step)
         {
             var bodies = Engine.FindAll<Rigidbody>(false).ToList();
+            var parts = Math.Max(1, (int)Math.Ceiling(bodies.Select(b => b.velocity.magnitude * step).DefaultIfEmpty().Max()));
+            for (var i = 0; i < parts; i++) Move(bodies, step / parts);
+        }
+
+        static void Move(List<Rigidbody> bodies, float step)
+        {
             foreach (var rb in bodies) rb.Step(step);
             var spheres = bodies.Where(b => !b.isKinematic).Select(b => (body: b, collider: b.GetComponent<SphereCollider>()))
                 .Where(s => s.collider != null && s.collider.enabled && !s.collider.isTrigger).ToList();
             for (var i = 0; i < spheres.Count; i++)
                 for (var j = i + 1; j < spheres.Count; j++) Bounce(spheres[i].body, spheres[i].collider, spheres[j].body, spheres[j].collider);
+            var boxes = Engine.FindAll<BoxCollider>(false).Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToList();
+            foreach (var (body, collider) in spheres)
+                foreach (var box in boxes) Bounce(body, collider, box);
             var down = gravity.normalized;
             foreach (var hole in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null && c.gameObject.layer == LayerMask.NameToLayer("Hole")).ToList())
                 foreach (var (body, collider) in spheres)
@@ -199,6 +210,32 @@ namespace UnityEngine
             a.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = b.gameObject, collider = cb, rigidbody = b, relativeVelocity = relative });
             b.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = a.gameObject, collider = ca, rigidbody = a, relativeVelocity = -relative });
         }
+
+        /// <summary>A sphere that touches a fixed box and moves into it bounces off the box's nearest point, as off a sphere.</summary>
+        static void Bounce(Rigidbody a, SphereCollider ca, BoxCollider box)
+        {
+            var apart = a.position - Nearest(box, a.position);
+            var r = Radius(ca);
+            if (apart.sqrMagnitude >= r * r || apart.sqrMagnitude < 1e-12f) return;
+            var normal = apart.normalized;
+            var relative = a.velocity;
+            var closing = -Vector3.Dot(relative, normal);
+            if (closing <= 0) return;
+            var bounciness = ((ca.material?.bounciness ?? 1) + (box.material?.bounciness ?? 1)) / 2;
+            a.velocity += normal * ((1 + bounciness) * closing);
+            a.position += normal * (r - apart.magnitude);
+            a.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = box.gameObject, collider = box, relativeVelocity = relative });
+        }
+
+        static (Vector3 min, Vector3 max) Corners(BoxCollider c)
+        {
+            var centre = c.transform.TransformPoint(c.center);
+            var half = Vector3.Scale(c.size, c.transform.lossyScale) / 2;
+            return (centre - half, centre + half);
+        }
+
+        static Vector3 Nearest(BoxCollider c, Vector3 p) { var (min, max) = Corners(c); return Vector3.Min(Vector3.Max(p, min), max); }
+
         public static void SyncTransforms() { }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5) => Raycast(origin, direction, out _, maxDistance, layerMask);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(origin, 0, direction, out hit, maxDistance, layerMask);
@@ -211,12 +248,13 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, layerMask);
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCast(ray.origin, radius, ray.direction, out _, maxDistance, layerMask);
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = -5) => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask);
-        /// <summary>Sweeps a sphere along a ray against the sphere colliders of the mask's layers (those it starts in are passed by).</summary>
+        /// <summary>Sweeps a sphere along a ray against the sphere and box colliders of the mask's layers (those it starts in are passed by).</summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -5)
         {
             var d = direction.normalized;
             var hits = new List<RaycastHit>();
-            foreach (var c in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0))
+            var onMask = OnMask(layerMask);
+            foreach (var c in onMask.OfType<SphereCollider>())
             {
                 var center = c.transform.TransformPoint(c.center);
                 var r = Radius(c);
@@ -230,9 +268,36 @@ namespace UnityEngine
                 var normal = (origin + d * t - center).normalized;
                 hits.Add(new RaycastHit { distance = t, point = center + normal * r, normal = normal, collider = c });
             }
+            // A box grown by the radius: the sweep enters it where it has crossed the last of the three slabs.
+            foreach (var c in onMask.OfType<BoxCollider>())
+            {
+                var (min, max) = Corners(c);
+                float enter = float.NegativeInfinity, leave = float.PositiveInfinity;
+                var normal = Vector3.zero;
+                for (var axis = 0; axis < 3; axis++)
+                {
+                    float o = origin[axis], dir = d[axis], lo = min[axis] - radius, hi = max[axis] + radius;
+                    if (Math.Abs(dir) < 1e-9f) { if (o < lo || o > hi) leave = -1; continue; }
+                    float t0 = (lo - o) / dir, t1 = (hi - o) / dir;
+                    if (t0 > t1) (t0, t1) = (t1, t0);
+                    if (t0 > enter) { enter = t0; normal = Vector3.zero; normal[axis] = -Math.Sign(dir); }
+                    leave = Math.Min(leave, t1);
+                }
+                if (enter > leave || enter < 0 || enter > maxDistance) continue;
+                hits.Add(new RaycastHit { distance = enter, point = origin + d * enter - normal * radius, normal = normal, collider = c });
+            }
             return hits.ToArray();
         }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+        /// <summary>The sphere and box colliders of the mask's layers that the sphere touches.</summary>
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            OnMask(layerMask).Where(c => c switch
+            {
+                SphereCollider s => (c.transform.TransformPoint(s.center) - position).magnitude < Radius(s) + radius,
+                BoxCollider b => (Nearest(b, position) - position).magnitude < radius,
+                _ => false,
+            }).ToArray();
+
+        static List<Collider> OnMask(int layerMask) => Engine.FindAll<Collider>(false).Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0).ToList();
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
     }
 }
