@@ -10,8 +10,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezePosition = 14, FreezeAll = 126 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
@@ -30,23 +28,17 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
         public float maxAngularVelocity { get; set; } = 7;
         public float sleepThreshold { get; set; } = 0.005f;
         public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 centerOfMass { get; set; }
         public float maxDepenetrationVelocity { get; set; } = 10;
         public bool SweepTest(Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity) { hit = default; return false; }
-        bool sleeping;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            sleeping = false;
             switch (mode)
             {
                 case ForceMode.Force: velocity += force * Time.fixedDeltaTime / mass; break;
@@ -67,12 +59,7 @@ namespace UnityEngine
             if (isKinematic) return;
             angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque / mass : torque * Time.fixedDeltaTime / mass;
         }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * force, mode);
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void Sleep() { sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping || velocity.sqrMagnitude < sleepThreshold * sleepThreshold && angularVelocity.sqrMagnitude < sleepThreshold * sleepThreshold;
+        public void WakeUp() { }
 
         const float RollingResistance = 10;
 
@@ -104,14 +91,12 @@ namespace UnityEngine
         public PhysicMaterial sharedMaterial { get => material; set => material = value; }
         public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
-        public Vector3 ClosestPoint(Vector3 p) => transform.position;
     }
     public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; public Vector3 center { get; set; } }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
     public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
     public class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2; }
 
-    public struct ContactPoint { public Vector3 point, normal; public Collider thisCollider, otherCollider; }
     public class Collision
     {
         public GameObject gameObject { get; set; }
@@ -120,9 +105,6 @@ namespace UnityEngine
         public Transform transform => gameObject?.transform;
         public Vector3 relativeVelocity { get; set; }
         public Vector3 impulse { get; set; }
-        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int i) => contacts[i];
     }
 
     public struct RaycastHit
@@ -141,7 +123,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string name) { var i = names.IndexOf(name); if (i < 0) { names.Add(name); i = names.Count - 1; } return i; }
-        public static string LayerToName(int layer) => layer < names.Count ? names[layer] : "";
         public static int GetMask(params string[] layers) => layers.Aggregate(0, (m, n) => m | 1 << NameToLayer(n));
     }
 
@@ -150,13 +131,6 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool autoSimulation { get; set; } = true;
         public static bool autoSyncTransforms { get; set; }
-        public static float bounceThreshold { get; set; } = 2;
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static int defaultSolverIterations { get; set; } = 6;
-        public static int defaultSolverVelocityIterations { get; set; } = 1;
-        public static float sleepThreshold { get; set; } = 0.005f;
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds, in parts that take none
         /// further than a unit, so that a fast ball meets the balls and cushions in its way.</summary>
@@ -298,6 +272,5 @@ namespace UnityEngine
             }).ToArray();
 
         static List<Collider> OnMask(int layerMask) => Engine.FindAll<Collider>(false).Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0).ToList();
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
     }
 }
