@@ -23,7 +23,9 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1;
+        float massValue = 1;
+        /// <summary>Kept above zero, so that an impulse never gives an endless velocity.</summary>
+        public float mass { get => massValue; set => massValue = Math.Max(value, 1e-7f); }
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
@@ -132,27 +134,28 @@ namespace UnityEngine
         public static bool autoSimulation { get; set; } = true;
         public static bool autoSyncTransforms { get; set; }
 
-        /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds, in parts that take none
-        /// further than a unit, so that a fast ball meets the balls and cushions in its way.</summary>
+        /// <summary>Moves every body by its velocity over <paramref name="step"/> seconds, in parts (at most a hundred)
+        /// that take none further than a unit, so that a fast ball meets the balls and cushions in its way.</summary>
         public static void Simulate(float step)
         {
             var bodies = Engine.FindAll<Rigidbody>(false).ToList();
-            var parts = Math.Max(1, (int)Math.Ceiling(bodies.Select(b => b.velocity.magnitude * step).DefaultIfEmpty().Max()));
-            for (var i = 0; i < parts; i++) Move(bodies, step / parts);
+            var boxes = Engine.FindAll<BoxCollider>(false).Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToList();
+            var holes = Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null && c.gameObject.layer == LayerMask.NameToLayer("Hole")).ToList();
+            var parts = Math.Clamp((int)Math.Ceiling(bodies.Select(b => b.velocity.magnitude * step).DefaultIfEmpty().Max()), 1, 100);
+            for (var i = 0; i < parts; i++) Move(bodies, boxes, holes, step / parts);
         }
 
-        static void Move(List<Rigidbody> bodies, float step)
+        static void Move(List<Rigidbody> bodies, List<BoxCollider> boxes, List<SphereCollider> holes, float step)
         {
             foreach (var rb in bodies) rb.Step(step);
             var spheres = bodies.Where(b => !b.isKinematic).Select(b => (body: b, collider: b.GetComponent<SphereCollider>()))
                 .Where(s => s.collider != null && s.collider.enabled && !s.collider.isTrigger).ToList();
             for (var i = 0; i < spheres.Count; i++)
                 for (var j = i + 1; j < spheres.Count; j++) Bounce(spheres[i].body, spheres[i].collider, spheres[j].body, spheres[j].collider);
-            var boxes = Engine.FindAll<BoxCollider>(false).Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToList();
             foreach (var (body, collider) in spheres)
                 foreach (var box in boxes) Bounce(body, collider, box);
             var down = gravity.normalized;
-            foreach (var hole in Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null && c.gameObject.layer == LayerMask.NameToLayer("Hole")).ToList())
+            foreach (var hole in holes)
                 foreach (var (body, collider) in spheres)
                 {
                     var centre = hole.transform.position;
