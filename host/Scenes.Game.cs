@@ -71,10 +71,11 @@ static partial class Scenes
         Build.Node("number", go.transform, typeof(SpriteRenderer));
         // The tuned values that TunerPlayer starts from.
         var body = go.GetComponent<Rigidbody>();
-        (body.mass, body.drag, body.angularDrag) = (1.701f, 0.4f, 0.8f);
+        var tuned = TunerPlayer.Chromosome.Default();
+        (body.mass, body.drag, body.angularDrag) = (tuned.ballMass, tuned.ballDrag, tuned.ballAngDrag);
         var collider = go.GetComponent<SphereCollider>();
         collider.radius = BallRadius;
-        collider.material = new PhysicMaterial { name = "ball", bounciness = 0.95f, dynamicFriction = 0.07f, staticFriction = 0.05f };
+        collider.material = tuned.ballMat;
         go.GetComponent<MeshFilter>().mesh = new Mesh { name = "ball", bounds = new Bounds(Vector3.zero, Vector3.one * BallRadius * 2) };
         go.transform.position = new Vector3(-60, 0, -3.5f);
         // The return-rail clip, played once the ball is pocketed: it takes the ball under the table and down the rail.
@@ -118,7 +119,7 @@ static partial class Scenes
     // open 12 wide at the side holes and from 2 short of the corners, so that only a ball going into a hole passes.
     static void Cushions(GameObject part)
     {
-        var material = new PhysicMaterial { name = "cushion", bounciness = 0.85f, dynamicFriction = 1, staticFriction = 2.25f };
+        var material = TunerPlayer.Chromosome.Default().cushionMat;
         void Box(float x, float y, float width, float height)
         {
             var box = part.AddComponent<BoxCollider>();

@@ -139,17 +139,17 @@ namespace UnityEngine
         public static void Simulate(float step)
         {
             var bodies = Engine.FindAll<Rigidbody>(false).ToList();
+            var spheres = bodies.Where(b => !b.isKinematic).Select(b => (body: b, collider: b.GetComponent<SphereCollider>()))
+                .Where(s => s.collider != null && s.collider.enabled && !s.collider.isTrigger).ToList();
             var boxes = Engine.FindAll<BoxCollider>(false).Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToList();
             var holes = Engine.FindAll<SphereCollider>(false).Where(c => c.enabled && c.isTrigger && c.attachedRigidbody == null && c.gameObject.layer == LayerMask.NameToLayer("Hole")).ToList();
             var parts = Math.Clamp((int)Math.Ceiling(bodies.Select(b => b.velocity.magnitude * step).DefaultIfEmpty().Max()), 1, 100);
-            for (var i = 0; i < parts; i++) Move(bodies, boxes, holes, step / parts);
+            for (var i = 0; i < parts; i++) Move(bodies, spheres, boxes, holes, step / parts);
         }
 
-        static void Move(List<Rigidbody> bodies, List<BoxCollider> boxes, List<SphereCollider> holes, float step)
+        static void Move(List<Rigidbody> bodies, List<(Rigidbody body, SphereCollider collider)> spheres, List<BoxCollider> boxes, List<SphereCollider> holes, float step)
         {
             foreach (var rb in bodies) rb.Step(step);
-            var spheres = bodies.Where(b => !b.isKinematic).Select(b => (body: b, collider: b.GetComponent<SphereCollider>()))
-                .Where(s => s.collider != null && s.collider.enabled && !s.collider.isTrigger).ToList();
             for (var i = 0; i < spheres.Count; i++)
                 for (var j = i + 1; j < spheres.Count; j++) Bounce(spheres[i].body, spheres[i].collider, spheres[j].body, spheres[j].collider);
             foreach (var (body, collider) in spheres)
