@@ -36,7 +36,7 @@ public class AddressableManager : Singleton<AddressableManager>
     public async Task LoadAssets()
     {
         // The flag is only set at the very end, so a second call made before the first finishes
-        // runs again; the ContainsKey checks keep that from adding duplicates.
+        // runs again; the ContainsKey checks and TryAdd keep that from adding duplicates.
         if (initialized) return;
         List<IResourceLocation> loadedLocations = new();
 
@@ -51,7 +51,7 @@ public class AddressableManager : Singleton<AddressableManager>
 
             var asset = await Addressables.LoadAssetAsync<GameObject>(item);
 
-            assetLocations.Add(item.PrimaryKey, asset);
+            assetLocations.TryAdd(item.PrimaryKey, asset);
         }
 
         loadedLocations = new();

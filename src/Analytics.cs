@@ -138,7 +138,7 @@ internal class Analytics
 			eventname = type + "_" + index;
 			GameAnalytics.NewProgressionEvent ((GameAnalyticsSDK.GAProgressionStatus)status, eventname, mode.ToString());
 
-			eventname = type + ">" + index;
+			eventname = type + ">";
 			if (index > 1000)
 				index = Mathf.FloorToInt (index / 1000) * 1000;
 			else if (index > 100)
@@ -146,18 +146,19 @@ internal class Analytics
 			else if (index > 10)
 				index = Mathf.FloorToInt (index / 10) * 10;
 			else
-				eventname = type + "_" + index;
+				eventname = type + "_";
+			eventname += index;
 		}
 
 		eventname += "_" + status.ToString().ToLower();
 
         var design = new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard.order.ToString()} };
 		Design (eventname, design);
-        if(eventname=="play")AppsFlyer.sendEvent (eventname, new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard.order.ToString()} });
+        if(type=="play")AppsFlyer.sendEvent (eventname, new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard.order.ToString()} });
 
-        if(eventname=="play" && (status == GAProgressionStatus.Start ||status == GAProgressionStatus.Complete))
+        if(type=="play" && (status == GAProgressionStatus.Start ||status == GAProgressionStatus.Complete))
         {
-            if(index < metrixPlaysIDs[status].Length && string.IsNullOrEmpty(metrixPlaysIDs[status][index]))         
+            if(index < metrixPlaysIDs[status].Length && !string.IsNullOrEmpty(metrixPlaysIDs[status][index]))         
             Metrix.NewEvent(metrixPlaysIDs[status][index],design);   
         }
 	}
@@ -191,7 +192,7 @@ internal class Analytics
 	{
         float amount = (float)count;
         if(currency=="IRR")
-            amount = Mathf.RoundToInt((float)(count / 1000000));
+            amount = count / 1000000f;
 		GameAnalytics.NewBusinessEvent (currency, Mathf.RoundToInt (amount * 100), itemType, itemId, cartType);
 
 		var wallet = Singleton<NakamaConnection>.Instance.account.wallet;

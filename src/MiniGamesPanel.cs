@@ -88,16 +88,16 @@ public class MiniGamesPanel : Page
 
     public void CheckAndPlayFortunes()
     {
-        if (wheelOfFortuneData.availables > 0 && !isWheelChecked)
+        if (wheelOfFortuneData?.availables > 0 && !isWheelChecked)
         {
             BtnWheelOfFourtune();
         }
-        else if(GameData.fortuneLuckyShotData.availables > 0 && !isLuckyShotChecked)
+        else if(GameData.fortuneLuckyShotData?.availables > 0 && !isLuckyShotChecked)
         {
             BtnLuckyShot();
         }
 
-        if (isWheelChecked && GameData.fortuneLuckyShotData.availables <= 0)
+        if (isWheelChecked && GameData.fortuneLuckyShotData?.availables <= 0)
         {
             isFortunesPlayChecked = true;
         }
@@ -121,7 +121,7 @@ public class MiniGamesPanel : Page
             timerTextLuckyShot.transform.parent.gameObject.SetActive(true);
             isCountingDownLuckyShot = true;
 
-            luckyshotTimeShow = GameData.fortuneLuckyShotData.RemainWaitTimeSeconds();
+            luckyshotTimeShow = GameData.fortuneLuckyShotData?.RemainWaitTimeSeconds() ?? 0;
         }
 
         onComplete?.Invoke();
@@ -142,7 +142,7 @@ public class MiniGamesPanel : Page
             availableCounterWheelOfFortune.transform.parent.gameObject.SetActive(false);
             timerTextWheelOfFortune.transform.parent.gameObject.SetActive(true);
             isCountingDownWheelOfFortune = true;
-            wheelOfFortuneTimeShow = wheelOfFortuneData.RemainWaitTimeSeconds();
+            wheelOfFortuneTimeShow = wheelOfFortuneData?.RemainWaitTimeSeconds() ?? 0;
         }
 
         onComplete?.Invoke();
@@ -155,6 +155,7 @@ public class MiniGamesPanel : Page
             wheelOfFortuneTimeShow = wheelOfFortuneTimer - Time.deltaTime;
             if (wheelOfFortuneTimer <= 0)
             {
+                isCountingDownWheelOfFortune = false;
                 Open(data);
             }
         }
@@ -164,6 +165,7 @@ public class MiniGamesPanel : Page
             luckyshotTimeShow = luckyshotTimer - Time.deltaTime;
             if (luckyshotTimer <= 0)
             {
+                isCountingDownLuckyShot = false;
                 Open(data);
             }
         }
@@ -191,7 +193,7 @@ public class MiniGamesPanel : Page
     public void BtnLuckyShot()
     {
         isLuckyShotChecked = true;
-        Analytics.GUI(Analytics.GUIMode.Click, Analytics.Page.MiniGames, "WheelOfFourtun");
+        Analytics.GUI(Analytics.GUIMode.Click, Analytics.Page.MiniGames, "LuckyShot");
         GameData.playMode = PlayMode.LuckyShot;
         SceneManager.LoadScene("Game");
     }

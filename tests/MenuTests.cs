@@ -227,20 +227,26 @@ public class MenuRulesTests
         Assert.Null(serializer.Deserialize(null));
     }
 
+    /// <summary>Play events also go to AppsFlyer, and to Metrix where the match count has an event id.</summary>
     [Theory]
-    [InlineData("play", 0, GAProgressionStatus.Start, "play_0_start")]
-    [InlineData("play", 10, GAProgressionStatus.Complete, "play_10_complete")]
-    [InlineData("play", 11, GAProgressionStatus.Fail, "play>11_fail")]
-    [InlineData("play", 250, GAProgressionStatus.Start, "play>250_start")]
-    [InlineData("play", 1200, GAProgressionStatus.Complete, "play>1200_complete")]
-    [InlineData("offline", 42, GAProgressionStatus.Start, "offline_start")]
-    public void ProgressNamesItsEventByTheIndex(string type, int index, GAProgressionStatus status, string name)
+    [InlineData("play", 0, GAProgressionStatus.Start, "play_0_start", null)]
+    [InlineData("play", 2, GAProgressionStatus.Complete, "play_2_complete", "vkkov")]
+    [InlineData("play", 10, GAProgressionStatus.Complete, "play_10_complete", null)]
+    [InlineData("play", 11, GAProgressionStatus.Fail, "play>10_fail", null)]
+    [InlineData("play", 250, GAProgressionStatus.Start, "play>200_start", null)]
+    [InlineData("play", 1200, GAProgressionStatus.Complete, "play>1000_complete", null)]
+    [InlineData("offline", 42, GAProgressionStatus.Start, "offline_start", null)]
+    public void ProgressNamesItsEventByTheIndex(string type, int index, GAProgressionStatus status, string name, string metrix)
     {
         GameData.selectedBoard = new Board { order = 2 };
         GameAnalytics.Events.Clear();
+        AppsFlyerSDK.AppsFlyer.Events.Clear();
+        ir.metrix.unity.Metrix.Events.Clear();
         Analytics.Progress(type, status, index, PlayMode.Computer);
         Assert.Equal("Design event: " + name + " {mode=Computer, board=2}", GameAnalytics.Events.Last());
         Assert.Equal(type != "offline", GameAnalytics.Events.Contains($"Progression event: {status} {type}_{index}:Computer"));
+        Assert.Equal(type == "play", AppsFlyerSDK.AppsFlyer.Events.Contains("Event: " + name + " {mode=Computer, board=2}"));
+        Assert.Equal(metrix, ir.metrix.unity.Metrix.Events.SingleOrDefault()?.Split(' ')[1]);
     }
 
     [Theory]

@@ -61,6 +61,27 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
         Play.Until(() => Play.Text("UI/SimplePopup(Clone)/messageText") == "The purchase failed.", what: "the purchase-error popup");
     }
 
+    /// <summary>A card's countdown that ends loads the cards again, once; with the server gone they still load, each card counting down.</summary>
+    [Fact]
+    public void TheCardsLoadAgainWhenACountdownEndsAndWithTheServerGone()
+    {
+        using var gone = new Server("--start-wallet", "xp=300,level=3");
+        var panel = OpenMiniGames(gone.Url);
+        panel.isFortunesPlayChecked = true;
+        var loads = 0;
+        panel.onLoadingFinished += () => loads++;
+        Build.Set(panel, "luckyshotTimer", 0.01f);
+        Build.Set(panel, "isCountingDownLuckyShot", true);
+        Play.Until(() => loads == 1, what: "the cards loaded again");
+        Play.Run(1);
+        Assert.Equal(1, loads);
+
+        gone.Dispose();
+        panel.BtnCloseMiniGamesBasePanel();
+        Play.Until(() => loads > 1, seconds: 40, what: "the cards loaded without the server");
+        Assert.True(Play.Active("UI/MiniGamesPanel/wheelCard/timer") && Play.Active("UI/MiniGamesPanel/luckyShotCard/timer"));
+    }
+
     static Game Game => UnityEngine.Object.FindObjectOfType<Game>();
     static GoldenShotPlayer Player => Game.GetComponent<GoldenShotPlayer>();
     static bool Aiming => Build.Get<object>(Game, "state").ToString() == "Aiming";

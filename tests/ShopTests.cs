@@ -67,6 +67,9 @@ public class ShopTests
         Assert.False(Play.Active("UI/ShopPanel/waitingPanel"));
         Assert.Contains("Resource event: Source Coin 6050 IAP:CoinPack", GameAnalytics.Events);
         Assert.Contains("Business event: USD 400 coin:coin_2 Shop", GameAnalytics.Events);
+        // Rials count in millions, with their fraction.
+        Analytics.Purchase("IRR", 2500000, "coin", "coin_2", "Shop");
+        Assert.Contains("Business event: IRR 250 coin:coin_2 Shop", GameAnalytics.Events);
     }
 
     [Fact]
