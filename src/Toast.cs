@@ -8,7 +8,7 @@ public class Toast : MonoBehaviour
 
     public void Show(string text)
     {
-        if (textDisplay.text == text)
+        if (gameObject.activeSelf && textDisplay.text == text)
             return;
         gameObject.SetActive(true);
         textDisplay.text = text;

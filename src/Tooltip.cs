@@ -15,7 +15,7 @@ public class Tooltip : MonoBehaviour
     public void Show(Sprite sprite, Vector3 position)
     {
         animator.SetTrigger("start");
-        if (imageDisplay.sprite == sprite)
+        if (imageDisplay.gameObject.activeInHierarchy && imageDisplay.sprite == sprite)
             return;
         gameObject.SetActive(true);
         if (textDisplay != null)
@@ -30,7 +30,7 @@ public class Tooltip : MonoBehaviour
 
     public void Show(string text, Vector3 position)
     {
-        if (textDisplay.text == text)
+        if (textDisplay.gameObject.activeInHierarchy && textDisplay.text == text)
             return;
         gameObject.SetActive(true);
         if (imageDisplay != null)

@@ -166,6 +166,30 @@ public class GameTests
     }
 
     [Fact]
+    public void AToastOrTooltipShowsAgainTheMessageItShowedBeforeItWasHidden()
+    {
+        SignIn(20);
+        Card("tutorials");
+        Play.Until(() => State == "Aiming", what: "the practice table");
+        var toast = Play.Get<Toast>("UI/toast");
+        toast.Show("toast_turn".L());
+        toast.Hide();
+        toast.Show("toast_turn".L());
+        Assert.True(toast.gameObject.activeSelf);
+
+        var tip = Build.Get<List<Tooltip>>(Build.Get<Player[]>(Game, "players")[0], "tooltip")[0];
+        tip.Show("tutor_tooltip_1".L(), Vector3.zero);
+        tip.Hide();
+        tip.Show("tutor_tooltip_1".L(), Vector3.zero);
+        Assert.True(Build.Get<RTLTMPro.RTLTextMeshPro>(tip, "textDisplay").gameObject.activeInHierarchy);
+        var emoji = new Sprite { name = "emoji" };
+        tip.Show(emoji, Vector3.zero);
+        tip.ShowAnimation(0, Vector3.zero);
+        tip.Show(emoji, Vector3.zero);
+        Assert.True(Build.Get<Image>(tip, "imageDisplay").gameObject.activeInHierarchy);
+    }
+
+    [Fact]
     public void TheTutorialWalksTheNewPlayerToAPocketedBall()
     {
         SignIn(0);
