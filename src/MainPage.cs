@@ -32,6 +32,7 @@ public class MainPage : Page {
                 Card item = swiper.dataProvider.Find((c) => c.id == "miniGames");
                 if (item != null) swiper.dataProvider.Remove(item);
             } else {
+                PopUpManager.Instance.onAllPopupsClosed -= PlayMinigame;
                 PopUpManager.Instance.onAllPopupsClosed += PlayMinigame;
             }
 
@@ -46,6 +47,7 @@ public class MainPage : Page {
                 Card item = swiper.dataProvider.Find((c) => c.id == "towers");
                 if (item != null) swiper.dataProvider.Remove(item);
             } else {
+                PopUpManager.Instance.onAllPopupsClosed -= OpenTower;
                 PopUpManager.Instance.onAllPopupsClosed += OpenTower;
                 OpenTower();
             }

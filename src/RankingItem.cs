@@ -52,9 +52,9 @@ public class RankingItem : MonoBehaviour
         levelText.text = (itsMe ? account.wallet["level"] : level).N();
         scoreImage.sprite = scoreSprites[mode];
     }
-    public void OnCLick()
+    public async void OnCLick()
     {
-        OpenProfile();
+        await OpenProfile();
     }
 
     async Task OpenProfile()

@@ -31,6 +31,8 @@ public class RankingPanel : Page
             tab.interactable = tab.name != type;
 
         var records = await Singleton<NakamaConnection>.Instance.GetRanks(type.ToLower(), 50);
+        if (System.Array.Exists(tabs, tab => tab.name == type && tab.interactable))
+            return;
         for (var index = 0; index < records.Count; index++)
         {
             var item = records[index];

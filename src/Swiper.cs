@@ -154,15 +154,15 @@ public class Swiper : MonoBehaviour
             LerpToCenter(dist);
         if (distance.Count == 0 && !assigned)
             return;
-        distance.ForEach(x =>
+        for (int i = 0; i < distance.Count; i++)
         {
-            int i = distance.IndexOf(x);
+            var x = distance[i];
             var distanceFromCenter = Mathf.Clamp(Mathf.Abs(x - center.anchoredPosition.x) * 2 / snapDistance, 0, 3);
 
             float scale = Mathf.Clamp((3 - distanceFromCenter) * 0.5f, scaleRatio.x, scaleRatio.y);
             snapPoints[i].transform.localScale = new Vector3(scale, scale, 1);
             snapPoints[i].localPosition = new Vector2(i * space + padding, 0 );
-        });
+        }
     }
     void LerpToCenter(float position)
     {
