@@ -903,7 +903,7 @@ public class BotBrain : MonoBehaviour
                 float angle = Mathf.Abs(Vector3.SignedAngle(cueToVirtualBallDirection, ballToWallDirection, Vector3.forward));
 
                 // to virtual ball & reflect point is free
-                if (!SphereCast(ballPosition, hitPoint + wallFromBallRaycast.normal * cueBall.radius, ballMask))
+                if (!SphereCast(ballPosition, hitPoint + wallFromBallRaycast.normal * cueBall.radius - ballPosition, ballMask))
                 {
                     RaycastHit freeCastHitPoint;
 

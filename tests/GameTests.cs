@@ -142,6 +142,26 @@ public class GameTests
             p => Assert.True(Mathf.Abs(p.x) <= 112 && Mathf.Abs(p.y) <= 56, p + " is off the table"));
     }
 
+    [Fact]
+    public void TheBotBanksABallOffTheCushionOnlyWhereItsWayThereIsFree()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "the break");
+        var brain = UnityEngine.Object.FindObjectOfType<BotBrain>();
+        var balls = Build.Get<BallObj[]>(Game, "balls");
+        var topMiddle = Build.Get<List<HolePoints>>(brain, "holesPoints").First(h => h.fromFront.parent.name == "Hole1");
+        // The 1 ball banks off the bottom cushion into the top middle hole: the 2 ball on its way to the cushion stops the shot, beside that way it does not.
+        List<ShotDetails> Bank(Vector3 two)
+        {
+            for (var i = 3; i < 16; i++) balls[i].transform.position = new Vector3(-100, -45 + 6 * i, -3.5f);
+            (balls[0].transform.position, balls[1].transform.position, balls[2].transform.position) = (new Vector3(45, -10, -3.5f), new Vector3(40, -30, -3.5f), two);
+            return (List<ShotDetails>)typeof(BotBrain).GetMethod("BallWallShoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(brain, new object[] { balls[1], topMiddle });
+        }
+        Assert.Null(Bank(new Vector3(36.3f, -43, -3.5f)));
+        Assert.NotNull(Bank(new Vector3(48, -44, -3.5f)));
+    }
+
     /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
     static void Leave()
     {
