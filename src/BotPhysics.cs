@@ -22,7 +22,7 @@ public class BotPhysics : MonoBehaviour
         rigid.position = new Vector3(-80, rigid.position.y, rigid.position.z);
         ball.position = new Vector3(-35, ball.position.y, ball.position.z);
         alpha = rigid.mass / rigid.drag;
-        teta = Mathf.PI / 2;
+        teta = 0;
         beta = Mathf.Cos(teta) * bounciness;
         velocity = ((alpha * distance2) + vf) / beta + alpha * distance1;
         rigid.AddForce(Vector3.right * velocity, ForceMode.VelocityChange);
