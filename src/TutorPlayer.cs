@@ -49,9 +49,9 @@ public class TutorPlayer : Player
 		this.balls[singleBall].transform.position = new Vector3(110, 54, this.balls[singleBall].transform.position.z);
 
 		this.cueStick.Activation(CueStick.States.Show);		
+		Prefs.tutorStep = 1;
 		ShowPopup("start");
 		this.rule.StartTimeout(Time.realtimeSinceStartup,3000, 15);
-		Prefs.tutorStep = 1;
 	}
 
 	void ShowPopup (string metadata)

@@ -193,7 +193,7 @@ public class GameTests
         Play.Until(() => Play.Text("UI/Mentor/messageText") == "Let's learn how to play.", what: "the mentor");
         Assert.Equal(PlayMode.Tutorial, GameData.playMode);
         Assert.False(Play.Active("UI/MenuButton"));
-        Assert.Equal(1, Prefs.tutorStep);
+        Assert.Equal(2, Prefs.tutorStep);
         Play.Call("UI/Mentor Mentor.Tap");
         Play.Until(() => Play.Text("UI/HintOverlay/messageText") == "Drag to aim the cue.", what: "the hint");
         Play.Until(() => Prefs.tutorStep == 4, what: "the cue handed to the player");
