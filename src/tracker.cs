@@ -176,6 +176,8 @@ public class Tracker : MonoBehaviour
 
                 if (pt - lastPocketedBallTime < 0.4f)
                     replayPocketedBallAtOnceCount++;
+                else
+                    replayPocketedBallAtOnceCount = 0;
 
                 ballObj.GetComponent<ReturnAnimController>().Play(val, replayedPockets == 0, replayPocketedBallAtOnceCount * 0.4f);
 
