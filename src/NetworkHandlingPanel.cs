@@ -218,10 +218,12 @@ public class NetworkHandlingPanel : MonoBehaviour
     public void RejectMatchRequest()
     {
         friendlyMatchPanel.SetActive(false);
-        var data =
-            "{ \"to\": \"" + friendlyMatchData["userid"] + "\", \"notification\" : { \"body\" : \"" +
-            friendlyMatchData["displayname"] +
-            " رقابت تو را رد کرد!\", \"title\": \"رد رقابت\" },\"data\" : { \"body\" : \"reject friendly match\", \"title\": \"Title of Your Notification in Title\", \"type\" : \"rejectMatch\" } }";
+        var data = new PushMessage<Dictionary<string, string>>
+        {
+            to = friendlyMatchData["userid"],
+            notification = new Notification { body = friendlyMatchData["displayname"] + " رقابت تو را رد کرد!", title = "رد رقابت" },
+            data = new Dictionary<string, string> { { "body", "reject friendly match" }, { "title", "Title of Your Notification in Title" }, { "type", "rejectMatch" } }
+        }.ToJson();
         messaging.PushMessage(data);
     }
 

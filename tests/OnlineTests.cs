@@ -174,6 +174,27 @@ public class OnlineTests
         Assert.Equal(me.account.user_id, accepted.matchUsers[0].Presence.UserId);
     }
 
+    [Fact]
+    public void AnInvitationRejectedReachesTheInviterWhateverTheInvitersName()
+    {
+        Play.Start("SplashScreen", server);
+        Prefs.tutorStep = 30;
+        Play.Until(() => Play.Active("UI/MainPanel") && NakamaConnection.Instance.account != null, what: "the main page");
+        var friend = SignIn(server, "online-friend-" + Guid.NewGuid().ToString("N"));
+        Firebase.Messaging.FirebaseMessaging.Deliver(new Dictionary<string, string>
+        {
+            ["type"] = "friendlyMatch", ["body"] = "friendl match", ["friendlySecret"] = "4821", ["displayname"] = "Sam \"Ace\"",
+            ["userid"] = friend.account.user_id, ["board"] = "board_0"
+        });
+        Play.Until(() => Play.Active("UI/NetworkHandlingPanel/friendlyMatchPanel"), what: "the invitation");
+        Play.Call("UI/NetworkHandlingPanel NetworkHandlingPanel.RejectMatchRequest");
+
+        using var http = new HttpClient();
+        JsonNode push = null;
+        Play.Until(() => (push = JsonNode.Parse(http.GetStringAsync(server + "/pushes/" + friend.account.user_id).Result).AsArray().FirstOrDefault()) != null, what: "the rejection at the inviter");
+        Assert.Equal(("rejectMatch", "Sam \"Ace\" رقابت تو را رد کرد!"), ((string)push["data"]["type"], (string)push["notification"]["body"]));
+    }
+
     /// <summary>The server's data with matchmaking rounds of one second each.</summary>
     static string ShortRounds() => Server.Data("short-rounds", config => config["match"]["waitingDeadlines"] = new JsonArray(1, 1));
 
