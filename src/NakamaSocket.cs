@@ -71,7 +71,7 @@ internal class NakamaSocket : MonoBehaviour
     /// <summary>
     /// Newest packet sent by the Send methods that set it; Connected resends it after rejoining a
     /// match. Pings, chat, drag start/end and eight-ball messages are sent directly and never
-    /// stored here.
+    /// stored here, nor is an End without a winner.
     /// </summary>
     NakamaSocket.MatchStatePacket lastMatchStatePacket; 
 
@@ -238,8 +238,8 @@ internal class NakamaSocket : MonoBehaviour
         {
             isReconnecting = false;
             // With no winner this sends an End with an empty payload, which the receiving
-            // DispatchState accepts without raising OnEnd. It also becomes lastMatchStatePacket,
-            // so it is the packet resent below after rejoining.
+            // DispatchState accepts without raising OnEnd; lastMatchStatePacket stays the packet
+            // resent below after rejoining.
             RequestEnd();
             if (match != null)
             {
@@ -251,6 +251,12 @@ internal class NakamaSocket : MonoBehaviour
                     SendMatchState(lastMatchStatePacket);
                 }
 
+            }
+            else if (GameData.friendlySecret > 0)
+            {
+                // A friendly search has no rounds to add a ticket again, and the old ticket went
+                // with the dropped socket.
+                __JoinMatch();
             }
         }
         else
@@ -334,6 +340,8 @@ internal class NakamaSocket : MonoBehaviour
         try
         {
             match = await socket.JoinMatchAsync(matched);
+            // Heartbeat starts the new match's ping timestamps afresh.
+            sentPing = recvPing = null;
             matchUsers = new List<IMatchmakerUser>();
 
             int _index = 0;
@@ -368,9 +376,9 @@ internal class NakamaSocket : MonoBehaviour
     public async void JoinMatch()
     {
         // The server RPC is_force_bot returns a JSON boolean; when true, matchmaking is skipped
-        // entirely and a computer match starts after a random delay.
+        // entirely and a computer match starts after a random delay. A failed call counts as false.
         IApiRpc rpc = await Singleton<NakamaConnection>.Instance.RPC("is_force_bot", "");
-        bool isForceBotEnabled = JsonParser.FromJson<bool>(rpc.Payload);
+        bool isForceBotEnabled = rpc != null && JsonParser.FromJson<bool>(rpc.Payload);
         Debug.Log($"is force bot is {isForceBotEnabled}", Color.cyan, 14f, null);
 
         if (isForceBotEnabled)
@@ -488,6 +496,7 @@ internal class NakamaSocket : MonoBehaviour
             // The leave is not awaited, so failures inside the returned task do not reach this
             // catch.
             socket.LeaveMatchAsync(match);
+            match = null;
         }
         catch (Exception e)
         {
@@ -563,7 +572,9 @@ internal class NakamaSocket : MonoBehaviour
     private void OnPing(Ping ping)
     {
         // Only the arrival time matters here; the number is copied but never compared. Each
-        // received ping clears any lag report through OnPongLag(false).
+        // received ping clears any lag report through OnPongLag(false). A ping that comes before
+        // Heartbeat has started the timestamps of a new match is dropped.
+        if (recvPing == null) return;
         recvPing.number = ping.number;
         recvPing.timestamp = DateTime.Now;
         OnPongLag?.Invoke(false);
@@ -571,11 +582,12 @@ internal class NakamaSocket : MonoBehaviour
 
     public void RequestEnd(PlayerId? suggestWinner = null)
     {
-        // A null winner sends an empty payload, which the receiving DispatchState ignores;
-        // otherwise the PlayerId member's name is sent as text.
+        // A null winner sends an empty payload, which the receiving DispatchState ignores, and
+        // leaves lastMatchStatePacket as it is; otherwise the PlayerId member's name is sent as text.
         var data = Encoding.Default.GetBytes(suggestWinner == null ? "" : suggestWinner.ToString());
-        lastMatchStatePacket = new MatchStatePacket(OpCode.End, data);
-        SendMatchState(lastMatchStatePacket);
+        var packet = new MatchStatePacket(OpCode.End, data);
+        if (suggestWinner != null) lastMatchStatePacket = packet;
+        SendMatchState(packet);
     }
 
     public void SendShots(ShotData data)

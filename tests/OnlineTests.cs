@@ -59,28 +59,55 @@ public class OnlineTests
         Play.Start("Empty", url);
     }
 
-    [Fact]
-    public void ADroppedSocketConnectsAgainAndRejoinsItsMatch()
+    /// <summary>Two devices signed in, searching by this friendly secret (0: by rank) once connected; the game's code finds a's connection.</summary>
+    (NakamaConnection a, NakamaConnection b) Two(uint friendlySecret)
     {
         Empty(server);
-        GameData.friendlySecret = 0;
+        GameData.friendlySecret = friendlySecret;
         var b = SignIn(server, "online-b-" + Guid.NewGuid().ToString("N"));
         var a = SignIn(server, "online-a-" + Guid.NewGuid().ToString("N"));
         current.SetValue(null, a);
+        return (a, b);
+    }
+
+    [Fact]
+    public void ADroppedSocketConnectsAgainRejoinsItsMatchAndResendsItsLastPacket()
+    {
+        var (a, b) = Two(0);
         int? turnA = null, turnB = null;
         var socketB = Connect(b, "socketB");
         socketB.OnMatch += t => turnB = t;
         var socketA = Connect(a, "socketA");
         socketA.OnMatch += t => turnA = t;
         Play.Until(() => turnA != null && turnB != null, what: "both sides matched");
+        var acks = new List<int>();
+        socketB.OnShotAck += s => acks.Add(s.shotNumber);
+        socketA.SendShotAckData(new ShotAckData { shotNumber = 3 });
+        Play.Until(() => acks.Count == 1, what: "the ack before the drop");
 
         var (dropped, joined) = (Build.Get<Nakama.ISocket>(socketA, "socket"), socketA.match);
         dropped.CloseAsync();
         Play.Until(() => socketA.match != joined && socketA.IsConnected, what: "the match rejoined");
-        ShotAckData ack = null;
-        socketB.OnShotAck += s => ack = s;
         socketA.SendShotAckData(new ShotAckData { shotNumber = 4 });
-        Play.Until(() => ack?.shotNumber == 4, what: "the other side reached after the rejoin");
+        Play.Until(() => acks.Count == 3, what: "the other side reached after the rejoin");
+        Assert.Equal(new[] { 3, 3, 4 }, acks);
+    }
+
+    [Fact]
+    public void ASocketDroppedWhileSearchingByAFriendsSecretSearchesAgain()
+    {
+        var (a, b) = Two((uint)System.Random.Shared.Next(10000, int.MaxValue));
+        int? turnA = null, turnB = null;
+        var socketA = Connect(a, "socketA");
+        socketA.OnMatch += t => turnA = t;
+        Play.Until(() => Build.Get<Nakama.IMatchmakerTicket>(socketA, "matchmakerTicket") != null, what: "the search");
+
+        var dropped = Build.Get<Nakama.ISocket>(socketA, "socket");
+        dropped.CloseAsync();
+        Play.Until(() => Build.Get<Nakama.ISocket>(socketA, "socket") != dropped && socketA.IsConnected, what: "the socket connected again");
+        var socketB = Connect(b, "socketB");
+        socketB.OnMatch += t => turnB = t;
+        Play.Until(() => turnA != null && turnB != null, what: "both sides matched by the secret");
     }
 
     static void Searching() => Play.Until(() => Build.Get<Nakama.IMatchmakerTicket>(UnityEngine.Object.FindObjectOfType<NakamaSocket>(), "matchmakerTicket") != null, what: "the search");
