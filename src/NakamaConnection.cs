@@ -73,8 +73,10 @@ public class NakamaConnection : Singleton<NakamaConnection>
         if (e is ApiResponseException apex)
         {
             if(apex.StatusCode == 403)
+            {
                 OnBan?.Invoke(apex.Message);
-            return;
+                return;
+            }
         }
 
         Debug.LogError(e.Message + "\n" + e.StackTrace);
@@ -87,7 +89,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
     public async Task<Result<List<Account>>> FindUsers(string user)
     {
         var query = new Dictionary<string, string> {{"p", user}};
-        return (await RPC("account_search", query.ToJson())).Payload.FromJson<Result<List<Account>>>();
+        return (await RPC("account_search", query.ToJson()))?.Payload.FromJson<Result<List<Account>>>();
     }
 
 #endregion
@@ -183,6 +185,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
             PlayerPrefs.SetString("account", account.ToJson());
 
             var data = await RPC("get_config_data", account.location);
+            if (data == null) return;
             PlayerPrefs.SetString("remoteConfigs", data.Payload);
             remoteConfigs = data.Payload.FromJson<RemoteConfigs>();
             remoteConfigs.Init();
@@ -235,7 +238,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
     public async Task<bool> UpdateAccount(AbstractAccount changes)
     {
         var response = await RPC("account_update", changes.ToJson());
-        var result =  response.Payload == "true";
+        var result =  response?.Payload == "true";
         if (result)
         {
             PlayerPrefs.SetString("account", account.ToJson());
@@ -369,9 +372,9 @@ public class NakamaConnection : Singleton<NakamaConnection>
             outcomes = outcomes
         };
 
-        var result = (await RPC("account_exchange", pack.ToJson())).Payload.FromJson<Result<ExchangePack>>();
+        var result = (await RPC("account_exchange", pack.ToJson()))?.Payload.FromJson<Result<ExchangePack>>();
 
-        if (result.response == 0)
+        if (result?.response == 0)
         {
             foreach (var each in result.data.costs)
                 account.wallet[each.Key] -= each.Value;
@@ -407,7 +410,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
     public async Task UnBlockFriendRequest(string userid, string username = null)
     {
-        await client.BlockFriendsAsync(session, UserList(userid), UserList(username));
+        await client.DeleteFriendsAsync(session, UserList(userid), UserList(username));
     }
 
     private List<string> UserList(string user)
@@ -418,7 +421,9 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
     public async Task<Dictionary<FriendAccount.State, List<FriendAccount>>> FetchFriends()
     {
-        var rawFriends = FriendAccount.FromJson((await RPC("account_friends", "")).Payload);
+        var response = await RPC("account_friends", "");
+        if (response == null) return friends;
+        var rawFriends = FriendAccount.FromJson(response.Payload);
 
         friends = new Dictionary<FriendAccount.State, List<FriendAccount>>();
         for (var i = 0; i < 4; i++)
@@ -432,7 +437,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
     public async Task<List<Message>> GetMessages()
     {
-        return (await RPC("message_get", "")).Payload.FromJson<List<Message>>();
+        return (await RPC("message_get", ""))?.Payload.FromJson<List<Message>>();
     }
 
 #endregion
@@ -515,6 +520,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
     private void OnApplicationQuit()
     {
+        if (account == null) return;
         AnalyticsController.LogGameResource(AnalyticsController.GameResource.Coin, account.wallet["coin"]);
         AnalyticsController.LogGameResource(AnalyticsController.GameResource.Level, account.wallet["level"]);
         AnalyticsController.LogGameResource(AnalyticsController.GameResource.SelectedCue, 

@@ -91,6 +91,23 @@ public class SocialTests
     }
 
     [Fact]
+    public void WithTheServerGoneTheFriendsPageListsTheFriendsKnownAndTheConnectionProblem()
+    {
+        using var gone = new Server();
+        var device = Guid.NewGuid().ToString("N");
+        SignIn(device, gone.Url);
+        var (client, session) = Other(gone.Url, Guid.NewGuid().ToString("N"));
+        Task.Run(() => client.AddFriendsAsync(session, new[] { NakamaConnection.Instance.account.user_id })).GetAwaiter().GetResult();
+        SignIn(device, gone.Url);
+
+        gone.Dispose();
+        Play.Call("UI/MainPanel Page.OpenPage 3");
+        Play.Until(() => Play.Text("UI/SimplePopup(Clone)/messageText") == "Connection problem!" && Play.Active(Friends + "/NormalPage/list/errorFallback"), what: "the problem and the friends page");
+        Play.Call(Friends + " FriendsPanel.SelectTab 1");
+        Assert.True(Play.Active(Row("RequestPending") + "/addFriendItems"));
+    }
+
+    [Fact]
     public void ReopenedFriendsPageShowsAFriendWhoAcceptedMeanwhile()
     {
         var (client, session) = Other(server, Guid.NewGuid().ToString("N"));
