@@ -87,7 +87,7 @@ public class OnlineTests
 
         var (dropped, joined) = (Build.Get<Nakama.ISocket>(socketA, "socket"), socketA.match);
         dropped.CloseAsync();
-        Play.Until(() => socketA.match != joined && socketA.IsConnected, what: "the match rejoined");
+        Play.Until(() => socketA.match != joined && socketA.IsConnected && acks.Count == 2, what: "the match rejoined and the last packet resent");
         socketA.SendShotAckData(new ShotAckData { shotNumber = 4 });
         Play.Until(() => acks.Count == 3, what: "the other side reached after the rejoin");
         Assert.Equal(new[] { 3, 3, 4 }, acks);
