@@ -395,7 +395,7 @@ public class Game : MonoBehaviour
         var response = await NakamaConnection.Instance.RPC("match_end", args.ToJson());
 
         state = State.Disposed;
-        GameData.endMatchResult = response.Payload.FromJson<MatchResult>();
+        GameData.endMatchResult = response?.Payload.FromJson<MatchResult>();
         Debug.Log(args.ToJson());
         Debug.Log(GameData.endMatchResult.ToJson());
         matchPanel.End(players, args.isWinner);
@@ -463,7 +463,7 @@ public class Game : MonoBehaviour
             if (!balls[i].IsPocketed())
             {
                 float range = Vector3.Distance(balls[0].transform.position, balls[i].transform.position);
-                if (range < balls[0].radius * 4) { return Mathf.Pow(range, 3) * Time.fixedDeltaTime * 0.00001f; }
+                if (range < balls[0].radius * 4 && balls[0].velocity.magnitude * Time.fixedDeltaTime > range - balls[0].radius * 2) { return Mathf.Pow(range, 3) * Time.fixedDeltaTime * 0.00001f; }
             }
         }
         return Time.fixedDeltaTime;
@@ -623,6 +623,7 @@ public class Game : MonoBehaviour
     void Leave()
     {
         if (players[1] == null || players[1].self == null) { ForceQuit(); return; }
+        state = State.DeadEnd;
         rule.winner = players[1].self;
         players[1].EndGame();
         SendEndResult();

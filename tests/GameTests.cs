@@ -142,6 +142,44 @@ public class GameTests
             p => Assert.True(Mathf.Abs(p.x) <= 112 && Mathf.Abs(p.y) <= 56, p + " is off the table"));
     }
 
+    [Fact]
+    public void ASoftShotRollingBesideBallsIsSimulatedAtOnce()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "the break");
+        // The cue ball, from mid-table, rolls to rest along a row of four balls six to its side; the rest stand behind it.
+        var balls = Build.Get<BallObj[]>(Game, "balls").Where(b => !b.IsPocketed()).ToList();
+        balls[0].transform.position = new Vector3(0, 0, -3.5f);
+        Play.Run(0.1f);
+        var along = Play.Get<CueStick>("CueStick").CueDirection;
+        var across = new Vector3(-along.y, along.x, 0);
+        for (var i = 1; i < balls.Count; i++)
+            balls[i].transform.position = balls[0].transform.position + (i <= 4 ? along * 8 * i + across * 6 : along * (i % 2 == 0 ? -20 : -30) + across * (7 * (i / 2) - 28));
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Shoot(0.06f);
+        Play.Until(() => State == "Animating", what: "the shot's replay");
+        Assert.True(clock.Elapsed.TotalSeconds < 2, "the shot took " + clock.Elapsed);
+    }
+
+    [Fact]
+    public void LeavingAfterTheServerIsGoneStillShowsTheResult()
+    {
+        using var gone = new Server();
+        Play.Start("SplashScreen", gone.Url);
+        Prefs.tutorStep = 12;
+        Prefs.SetBool("terms", true);
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "a turn");
+        gone.Dispose();
+        Play.Click("UI/MenuButton");
+        Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
+        Play.Call("UI/popup Popup.OnDecline");
+        Play.Until(() => Play.Active("UI/matchPanel/resultGroup"), what: "the result");
+        Assert.Equal("You lost.", Play.Text("UI/matchPanel/resultText"));
+    }
+
     /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
     static void Leave()
     {
