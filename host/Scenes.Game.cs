@@ -29,6 +29,9 @@ static partial class Scenes
         Build.Node("sprite", Build.Get<Transform>(Build.Get<HintLine>(cueStick, "line"), "cleaner"), typeof(SpriteRenderer));
         var drag = Build.Make<DraggableObject>("DraggableObject");
         drag.gameObject.tag = Tags.DRAG;
+        // The hand that picks up the cue ball: a ball-sized sphere that the pointer's ray finds.
+        drag.gameObject.layer = LayerMask.NameToLayer(Tags.DRAG);
+        drag.gameObject.AddComponent<SphereCollider>().radius = BallRadius;
         drag.Kitchen = Area(-TableX, TableY, -TableX / 2, -TableY);
         drag.full = Area(-TableX, TableY, TableX, -TableY);
         Build.Node("BallShadow", null, typeof(BallShadow));

@@ -56,6 +56,7 @@ public class DraggableObject : MonoBehaviour
     public void Init(List<BallObj> balls, Action<SVector> DragSend = null, Action DragStart = null, Action DragEnd = null)
     {
         balls.Remove(cueBall);
+        ballsTree.Clear();
         foreach (BallObj ball in balls) ballsTree.Add(ball);
 
         SendDragStart += DragStart;
@@ -209,6 +210,7 @@ public class DraggableObject : MonoBehaviour
         switch (moveState)
         {
             case MoveState.Disable:
+                dragging = false;
                 return;
             default:
                 cueStick.Move(true);

@@ -163,6 +163,27 @@ public class GameTests
     }
 
     [Fact]
+    public void ACueBallLetGoWhileItsHandIsOffStaysPutWhenTheHandComesBack()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "a turn");
+        // The cue ball in hand is picked up, the hand is taken away (as the next turn does) and the ball let go; the hand comes back.
+        var cueBall = Play.Find("Cue").transform;
+        Play.Call("DraggableObject DraggableObject.Movable Full");
+        Commands.Run("mouse @Cue down");
+        Play.Run(0.1f);
+        Play.Call("DraggableObject DraggableObject.Movable Disable");
+        Commands.Run("mouse @Cue up");
+        Play.Run(0.1f);
+        Play.Call("DraggableObject DraggableObject.Movable Full");
+        var at = cueBall.position;
+        Commands.Run("mouse 100 100 move");
+        Play.Run(0.1f);
+        Assert.Equal(at, cueBall.position);
+    }
+
+    [Fact]
     public void LeavingAfterTheServerIsGoneStillShowsTheResult()
     {
         using var gone = new Server();
@@ -200,6 +221,7 @@ public class GameTests
         Assert.Equal(new[] { "Player 1", "Player 2" }, new[] { Play.Text("UI/scoreBoard/side0/nameText"), Play.Text("UI/scoreBoard/side1/nameText") });
         Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<LocalPlayer>(p));
         Assert.Contains(PlayerId.B, shooters);
+        Assert.Equal(15, Build.Get<KdTree<BallObj>>(Play.Get<DraggableObject>("DraggableObject"), "ballsTree").Count);
         Leave();
     }
 
