@@ -46,7 +46,10 @@ public class GoldenShotPlayer : Player
         for (int i = 0; i < target.childCount; i++)
         {
             if (!goldenShotPopUp.gotPrizes.Contains(4 - i))
+            {
                 target.GetChild(i).GetComponent<MeshRenderer>().enabled = true;
+                radiuses[i] = 7 * (i + 1) + .4f;
+            }
         }
 
         LuckyShotConfig item = fortuneLuckyShot.item;

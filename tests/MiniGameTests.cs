@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>A server whose new accounts are at level 3, where the mini-games card shows.</summary>
@@ -120,6 +121,34 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
         Play.Click("UI/MainPanel/swiper/scrollHolder/miniGames/button");
         Play.Until(() => Play.Active("UI/MiniGamesPanel/luckyShotCard/timer") && !Play.Active("UI/MiniGamesPanel/luckyShotCard/counter"), what: "the countdown");
         Assert.StartsWith("03:59:", Play.Text("UI/MiniGamesPanel/luckyShotCard/timer/timerTextLuckyShot"));
+    }
+
+    /// <summary>A ring won pays no more, till a golden shot bought brings all four prizes back.</summary>
+    [Fact]
+    public void ARingWonPaysAgainAfterAGoldenShotIsBought()
+    {
+        OpenLuckyShot(server);
+        var checkResult = typeof(GoldenShotPlayer).GetMethod("CheckResult", BindingFlags.Instance | BindingFlags.NonPublic);
+        void InOuterRing()
+        {
+            var target = GameData.fortuneLuckyShotData.item.targetPosition;
+            Play.Find("S1").transform.position = new Vector3(target.x, target.y, -3.5f) + new Vector3(0, 28.3f);
+        }
+        // The first shot ends with the golden ball in the outer ring; the second is played out.
+        InOuterRing();
+        Player.ShotEnd();
+        Assert.Equal(-1, checkResult.Invoke(Player, null));
+        if (Shot(0) > 0) Play.Call("UI/goldenShotPopUp GoldenShotPopUp.CollectPrize false");
+        Play.Until(() => Play.Active("UI/goldenShotPopUp/body/purchaseButton"), what: "the golden shot's price");
+        UnityPurchasing.paid = true;
+        try
+        {
+            Play.Call("UI/goldenShotPopUp GoldenShotPopUp.BuyShot");
+            Play.Until(() => GameData.fortuneLuckyShotData.isVIP && Play.Active("UI/goldenShotPopUp/body/playButton"), what: "the golden shots");
+        }
+        finally { UnityPurchasing.paid = false; }
+        InOuterRing();
+        Assert.Equal(1, checkResult.Invoke(Player, null));
     }
 
     /// <summary>The golden ball resting this far from the target's centre wins the prize of the ring it lies in (-1: none).</summary>
