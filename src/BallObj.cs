@@ -169,7 +169,7 @@ public class BallObj : MonoBehaviour
         if (collision.collider.tag == Tags.UNTAGGED)
             return;
 
-        // Any tagged collider other than a ball is recorded as a Rail, with ball 0.
+        // Any tagged collider other than a ball is recorded as a Cushion, with ball 0.
         touches.Add(new BallCollision
         {
             ball = collision.collider.tag == Tags.BALL ? collision.collider.GetComponent<BallObj>().ball : 0,
