@@ -162,6 +162,65 @@ public class GameTests
         Assert.NotNull(Bank(new Vector3(48, -44, -3.5f)));
     }
 
+    [Fact]
+    public void ASoftShotRollingBesideBallsIsSimulatedAtOnce()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "the break");
+        // The cue ball, from mid-table, rolls to rest along a row of four balls six to its side; the rest stand behind it.
+        var balls = Build.Get<BallObj[]>(Game, "balls").Where(b => !b.IsPocketed()).ToList();
+        balls[0].transform.position = new Vector3(0, 0, -3.5f);
+        Play.Run(0.1f);
+        var along = Play.Get<CueStick>("CueStick").CueDirection;
+        var across = new Vector3(-along.y, along.x, 0);
+        for (var i = 1; i < balls.Count; i++)
+            balls[i].transform.position = balls[0].transform.position + (i <= 4 ? along * 8 * i + across * 6 : along * (i % 2 == 0 ? -20 : -30) + across * (7 * (i / 2) - 28));
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Shoot(0.06f);
+        Play.Until(() => State == "Animating", what: "the shot's replay");
+        Assert.True(clock.Elapsed.TotalSeconds < 2, "the shot took " + clock.Elapsed);
+    }
+
+    [Fact]
+    public void ACueBallLetGoWhileItsHandIsOffStaysPutWhenTheHandComesBack()
+    {
+        SignIn(12);
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "a turn");
+        // The cue ball in hand is picked up, the hand is taken away (as the next turn does) and the ball let go; the hand comes back.
+        var cueBall = Play.Find("Cue").transform;
+        Play.Call("DraggableObject DraggableObject.Movable Full");
+        Commands.Run("mouse @Cue down");
+        Play.Run(0.1f);
+        Play.Call("DraggableObject DraggableObject.Movable Disable");
+        Commands.Run("mouse @Cue up");
+        Play.Run(0.1f);
+        Play.Call("DraggableObject DraggableObject.Movable Full");
+        var at = cueBall.position;
+        Commands.Run("mouse 100 100 move");
+        Play.Run(0.1f);
+        Assert.Equal(at, cueBall.position);
+    }
+
+    [Fact]
+    public void LeavingAfterTheServerIsGoneStillShowsTheResult()
+    {
+        using var gone = new Server();
+        Play.Start("SplashScreen", gone.Url);
+        Prefs.tutorStep = 12;
+        Prefs.SetBool("terms", true);
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        Card("boards");
+        PlayUntil(() => MyTurn, 30, "a turn");
+        gone.Dispose();
+        Play.Click("UI/MenuButton");
+        Play.Until(() => Play.Active("UI/popup"), what: "the confirmation");
+        Play.Call("UI/popup Popup.OnDecline");
+        Play.Until(() => Play.Active("UI/matchPanel/resultGroup"), what: "the result");
+        Assert.Equal("You lost.", Play.Text("UI/matchPanel/resultText"));
+    }
+
     /// <summary>Back to the menu from the table: the menu button, then the confirmation's leave.</summary>
     static void Leave()
     {
@@ -182,6 +241,7 @@ public class GameTests
         Assert.Equal(new[] { "Player 1", "Player 2" }, new[] { Play.Text("UI/scoreBoard/side0/nameText"), Play.Text("UI/scoreBoard/side1/nameText") });
         Assert.All(Build.Get<Player[]>(Game, "players"), p => Assert.IsType<LocalPlayer>(p));
         Assert.Contains(PlayerId.B, shooters);
+        Assert.Equal(15, Build.Get<KdTree<BallObj>>(Play.Get<DraggableObject>("DraggableObject"), "ballsTree").Count);
         Leave();
     }
 
