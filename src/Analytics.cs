@@ -152,7 +152,7 @@ internal class Analytics
 
 		eventname += "_" + status.ToString().ToLower();
 
-        var design = new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard.order.ToString()} };
+        var design = new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard?.order.ToString()} };
 		Design (eventname, design);
         if(type=="play")AppsFlyer.sendEvent (eventname, new Dictionary<string, string>{{ "mode", mode.ToString()},{"board", GameData.selectedBoard.order.ToString()} });
 

@@ -116,6 +116,7 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
         Assert.Equal(new Vector2[] { item.cueBallPosition, item.goldenBallPosition, item.targetPosition },
             new[] { "Cue", "S1", "Target" }.Select(name => (Vector2)Play.Find(name).transform.position));
         Assert.Equal("goldenBallMaterial", Play.Get<MeshRenderer>("S1").material.name);
+        Assert.Contains("Design event: luckyshot_0_start {mode=LuckyShot, board=}", GameAnalyticsSDK.GameAnalytics.Events);
 
         var won = 0;
         foreach (var left in new[] { 1, 0 })
@@ -140,8 +141,8 @@ public class MiniGameTests : IClassFixture<MiniGamesServer>, IDisposable
         Play.Until(() => Play.Active("UI/MainPanel") && Play.Text("UI/Header/coinIndicator/valueText") == (500 + won).ToString(), what: "the menu with the prizes paid");
         // Back on the mini-games page, the lucky shot's card counts down to the next one.
         Play.Click("UI/MainPanel/swiper/scrollHolder/miniGames/button");
-        Play.Until(() => Play.Active("UI/MiniGamesPanel/luckyShotCard/timer") && !Play.Active("UI/MiniGamesPanel/luckyShotCard/counter"), what: "the countdown");
-        Assert.StartsWith("03:59:", Play.Text("UI/MiniGamesPanel/luckyShotCard/timer/timerTextLuckyShot"));
+        Play.Until(() => Play.Active("UI/MiniGamesPanel/luckyShotCard/timer") && !Play.Active("UI/MiniGamesPanel/luckyShotCard/counter")
+            && Play.Text("UI/MiniGamesPanel/luckyShotCard/timer/timerTextLuckyShot").StartsWith("03:59:"), what: "the countdown");
     }
 
     /// <summary>A ring won pays no more, till a golden shot bought brings all four prizes back.</summary>
