@@ -56,7 +56,7 @@ public class FriendsPanel : Page
 	public async void Search(TMP_InputField input)
 	{
 		var response = await Singleton<NakamaConnection>.Instance.FindUsers(input.text);
-		var success = response.response == Error.None && !Utils.IsNullOrEmpty(response.data);
+		var success = response?.response == Error.None && !Utils.IsNullOrEmpty(response.data);
 		
 		lists[3].Clear();
 		lists[3].errorFallback.SetActive(!success);

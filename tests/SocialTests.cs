@@ -105,6 +105,8 @@ public class SocialTests
         Play.Until(() => Play.Text("UI/SimplePopup(Clone)/messageText") == "Connection problem!" && Play.Active(Friends + "/NormalPage/list/errorFallback"), what: "the problem and the friends page");
         Play.Call(Friends + " FriendsPanel.SelectTab 1");
         Assert.True(Play.Active(Row("RequestPending") + "/addFriendItems"));
+        Search("no-such-player");
+        Play.Until(() => Play.Active(Friends + "/searchBox/list/errorFallback"), what: "the search's fallback");
     }
 
     [Fact]
