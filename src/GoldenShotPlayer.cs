@@ -22,9 +22,11 @@ public class GoldenShotPlayer : Player
 
         for (int i = 0; i < 4; i++)
         {
-            radiuses.Add(7 * (i + 1) + .4f);
+            radiuses.Add(RingRadius(i));
         }
     }
+
+    static float RingRadius(int ring) => 7 * (ring + 1) + .4f;
 
     void CloseHoles()
     {
@@ -48,7 +50,7 @@ public class GoldenShotPlayer : Player
             if (!goldenShotPopUp.gotPrizes.Contains(4 - i))
             {
                 target.GetChild(i).GetComponent<MeshRenderer>().enabled = true;
-                radiuses[i] = 7 * (i + 1) + .4f;
+                radiuses[i] = RingRadius(i);
             }
         }
 
