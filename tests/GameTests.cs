@@ -18,7 +18,9 @@ public class GameTests
     static bool MyTurn => State == "Aiming" && Play.Get<Slider>("UI/powerSlider/slider").interactable;
 
     /// <summary>A player who has come this far in the tutorials signs in and sees the main page.</summary>
-    void SignIn(int tutorStep, params (string, string)[] options)
+    void SignIn(int tutorStep, params (string, string)[] options) => SignIn(server, tutorStep, options);
+
+    static void SignIn(string server, int tutorStep, params (string, string)[] options)
     {
         Play.Start("SplashScreen", server, options);
         Prefs.tutorStep = tutorStep;
@@ -207,10 +209,7 @@ public class GameTests
     public void LeavingAfterTheServerIsGoneStillShowsTheResult()
     {
         using var gone = new Server();
-        Play.Start("SplashScreen", gone.Url);
-        Prefs.tutorStep = 12;
-        Prefs.SetBool("terms", true);
-        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards"), what: "the main page");
+        SignIn(gone.Url, 12);
         Card("boards");
         PlayUntil(() => MyTurn, 30, "a turn");
         gone.Dispose();
