@@ -134,9 +134,12 @@ public class GameTests
     [Fact]
     public void AHardBreakKeepsTheBallsOnTheTableOffItsCushions()
     {
-        SignIn(12);
+        // On the practice table the player always breaks.
+        SignIn(20);
         Card("boards");
+        Board("board_0");
         PlayUntil(() => MyTurn, 30, "the break");
+        Assert.Equal(0, Rule.shotNumber);
         Shoot(1);
         PlayUntil(() => Rule.shotNumber == 1 && State == "Aiming", 30, "the next turn");
         Assert.Contains(Game.GetComponent<Tracker>().collidedBalls, c => c.type == BallCollision.Type.Cushion);
