@@ -152,7 +152,7 @@ public class GameTests
     {
         SignIn(12);
         Card("boards");
-        PlayUntil(() => MyTurn, 30, "the break");
+        PlayUntil(() => MyTurn, 30, "a turn");
         var brain = UnityEngine.Object.FindObjectOfType<BotBrain>();
         var balls = Build.Get<BallObj[]>(Game, "balls");
         var topMiddle = Build.Get<List<HolePoints>>(brain, "holesPoints").First(h => h.fromFront.parent.name == "Hole1");
@@ -172,7 +172,7 @@ public class GameTests
     {
         SignIn(12);
         Card("boards");
-        PlayUntil(() => MyTurn, 30, "the break");
+        PlayUntil(() => MyTurn, 30, "a turn");
         // The cue ball, from mid-table, rolls to rest along a row of four balls six to its side; the rest stand behind it.
         var balls = Build.Get<BallObj[]>(Game, "balls").Where(b => !b.IsPocketed()).ToList();
         balls[0].transform.position = new Vector3(0, 0, -3.5f);
