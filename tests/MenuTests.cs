@@ -14,7 +14,8 @@ public class MenuTests
     void SignIn()
     {
         Play.Start("SplashScreen", server);
-        Play.Until(() => Play.Active("UI/MainPanel") && Play.Text("UI/Header/levelText") != null, what: "the main page");
+        // The boards card shows once the main page has its account and has looked for a tower result.
+        Play.Until(() => Play.Active("UI/MainPanel/swiper/scrollHolder/boards") && Play.Text("UI/Header/levelText") != null, what: "the main page");
     }
 
     /// <summary>Ends a match on the server as the Game scene does, then goes back to the menu.</summary>
