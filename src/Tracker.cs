@@ -30,7 +30,7 @@ public class Tracker : MonoBehaviour
 
     private float replayDelay;
 
-    private int replayedSnapshots;
+    private int replayedBalls;
 
     private int replayedCollisions;
 
@@ -105,7 +105,7 @@ public class Tracker : MonoBehaviour
 
     public void StartReplay(float delay = 1)
     {
-        replayedSnapshots = 0;
+        replayedBalls = 0;
         replaying = true;
         replayTime = 0;
         replayedCollisions = 0;
@@ -134,7 +134,7 @@ public class Tracker : MonoBehaviour
             {
                 if (pottedBalls.ContainsKey((Ball)i) && pottedBalls[(Ball)i] == 0)
                 {
-                    replayedSnapshots++;
+                    replayedBalls++;
                     continue;
                 }
                 if (snapshots[i].Count <= 0) continue;
@@ -146,45 +146,43 @@ public class Tracker : MonoBehaviour
         ReplaySounds();
         ReplayPocketAnimations();
 
-        if (replayedSnapshots != balls.Length) return false;
+        if (replayedBalls != balls.Length) return false;
         StopReplay();
         return true;
     }
 
     private bool ReplayPocketAnimations()
     {
-        foreach (var pb in pottedBalls.ToList())
+        foreach (var pottedBall in pottedBalls.ToList())
         {
-            var (i, pt) = (pb.Key, pb.Value);
-            if (pt <= 0) continue;
-            if (i == Ball.Cue)
+            var (ball, pocketTime) = (pottedBall.Key, pottedBall.Value);
+            if (pocketTime <= 0) continue;
+            if (ball == Ball.Cue)
                 balls[0].transform.DOScale(0, 0.5f)
-                    .SetDelay(pt - 0.1f)
+                    .SetDelay(pocketTime - 0.1f)
                     .OnStart(() => { Sounds.Instance.PlaySound(AudioClips.BallOnTableLow); });
-            else if (i == Ball.N8 && rule.foul == EightRule.Foul.EightBallPocketInBreakShot)
+            else if (ball == Ball.N8 && rule.foul == EightRule.Foul.EightBallPocketInBreakShot)
                 balls[8].transform.DOScale(0, 0.5f)
-                    .SetDelay(pt - 0.1f)
+                    .SetDelay(pocketTime - 0.1f)
                     .OnStart(() => { Sounds.Instance.PlaySound(AudioClips.BallOnTableLow); });
-            else if (pt <= replayTime && pottedBalls[i] != -1)
+            else if (pocketTime <= replayTime && pottedBalls[ball] != -1)
             {
-                var ballObj = balls[(int)i];
-                var val = -52.8f + replayedPockets * ballObj.radius * 2;
+                var ballObj = balls[(int)ball];
+                var destination = -52.8f + replayedPockets * ballObj.radius * 2;
 
-                var anim = ballObj.GetComponent<Animation>();
+                ballObj.GetComponent<Animation>()?.Stop();
 
-                anim?.Stop();
-
-                if (pt - lastPocketedBallTime < 0.4f)
+                if (pocketTime - lastPocketedBallTime < 0.4f)
                     replayPocketedBallAtOnceCount++;
                 else
                     replayPocketedBallAtOnceCount = 0;
 
-                ballObj.GetComponent<ReturnAnimController>().Play(val, replayedPockets == 0, replayPocketedBallAtOnceCount * 0.4f);
+                ballObj.GetComponent<ReturnAnimController>().Play(destination, replayedPockets == 0, replayPocketedBallAtOnceCount * 0.4f);
 
-                lastPocketedBallTime = pt;
+                lastPocketedBallTime = pocketTime;
 
                 Sounds.Instance.PlaySound(AudioClips.PocketRun);
-                pottedBalls[i] = -1;
+                pottedBalls[ball] = -1;
                 replayedPockets++;
             }
         }
@@ -288,7 +286,7 @@ public class Tracker : MonoBehaviour
         animation.Play(clip.name);
         yield return Utils.WhilePlaying(animation, clip.name);
         animation.RemoveClip(clip.name);
-        replayedSnapshots++;
+        replayedBalls++;
     }
 
     public void SimulationIsDone()

@@ -19,19 +19,19 @@ public static class SettingsExtensions
 
     public static string GetName(this SettingsData.Type type)
     {
-        switch((int)type)
+        switch(type)
         {
-            case (int)SettingsData.Type.Instagram:
+            case SettingsData.Type.Instagram:
                 return "instagram";
-            case (int)SettingsData.Type.Music:
+            case SettingsData.Type.Music:
                 return "music";
-            case (int)SettingsData.Type.SFX:
+            case SettingsData.Type.SFX:
                 return "sfx";
-            case (int)SettingsData.Type.Support:
+            case SettingsData.Type.Support:
                 return "support";
-            case (int)SettingsData.Type.Telegram:
+            case SettingsData.Type.Telegram:
                 return "telegram";
-            case (int)SettingsData.Type.Terms:
+            case SettingsData.Type.Terms:
                 return "terms";
         }
         return null;
@@ -47,10 +47,10 @@ public static class SettingsExtensions
 
     public static string GetPrefsKey(this SettingsData.Type type)
     {
-        switch((int)type)
+        switch(type)
         {
-            case (int)SettingsData.Type.Music:
-            case (int)SettingsData.Type.SFX:
+            case SettingsData.Type.Music:
+            case SettingsData.Type.SFX:
                 return type.GetName() + "IsMute";
         }
         return null;
