@@ -46,7 +46,7 @@ public class Account : AbstractAccount
 
     public int GetWins()
     {
-        return (int) wallet["wins"];
+        return wallet["wins"];
     }
 
     public string MetaAsString(string key)

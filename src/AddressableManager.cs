@@ -18,10 +18,10 @@ using System.Threading.Tasks;
 public class AddressableManager : Singleton<AddressableManager>
 {
     /// <summary>
-    /// Despite the name, holds loaded prefab assets keyed by full asset path, such as
+    /// Holds loaded prefab assets keyed by full asset path, such as
     /// "Assets/Prefabs/UI/Button.prefab".
     /// </summary>
-    private readonly Dictionary<string, GameObject> assetLocations = new();
+    private readonly Dictionary<string, GameObject> loadedPrefabs = new();
     private Dictionary<string, IResourceLocation> soundsLocations = new();
     private Dictionary<string, AudioClip> cachedAudioClips = new();
     private Dictionary<string, IResourceLocation> spritesLocations = new();
@@ -44,14 +44,14 @@ public class AddressableManager : Singleton<AddressableManager>
 
         foreach (var item in loadedLocations)
         {
-            if (assetLocations.ContainsKey(item.PrimaryKey))
+            if (loadedPrefabs.ContainsKey(item.PrimaryKey))
             {
                 continue;
             }
 
             var asset = await Addressables.LoadAssetAsync<GameObject>(item);
 
-            assetLocations.TryAdd(item.PrimaryKey, asset);
+            loadedPrefabs.TryAdd(item.PrimaryKey, asset);
         }
 
         loadedLocations = new();
@@ -93,13 +93,11 @@ public class AddressableManager : Singleton<AddressableManager>
         // Matches by path prefix under the prefab folder; each match is then instantiated again by
         // its folder key plus the prefab's name, so that name must match the file name.
         var pathPrefix = "Assets/" + prefabLabel + "/" + key;
-        var list = assetLocations
+        return loadedPrefabs
             .Where(pair => pair.Key.StartsWith(pathPrefix))
             .ToList()
             .Select(prefab => InstantiateByKey<T>(key + "/" + prefab.Value.name, parent, usePool))
             .ToList();
-
-        return list;
     }
 
     public T InstantiateByKey<T>(string key, Transform parent, bool usePool) where T : UnityEngine.Object
@@ -111,10 +109,10 @@ public class AddressableManager : Singleton<AddressableManager>
 
         if (!usePool)
         {
-            var t = Instantiate(assetLocations[prefabFullName], parent).GetComponent<T>();
+            var component = Instantiate(loadedPrefabs[prefabFullName], parent).GetComponent<T>();
             // Replaces Unity's default "(Clone)" name with the prefab's own name.
-            t.name = assetLocations[prefabFullName].name;
-            return t;
+            component.name = loadedPrefabs[prefabFullName].name;
+            return component;
         }
         else
         {
@@ -126,8 +124,8 @@ public class AddressableManager : Singleton<AddressableManager>
             }
             else
             {
-                var instance = Instantiate(assetLocations[prefabFullName], parent);
-                instance.name = assetLocations[prefabFullName].name;
+                var instance = Instantiate(loadedPrefabs[prefabFullName], parent);
+                instance.name = loadedPrefabs[prefabFullName].name;
 
                 // The instance returned here is not itself pooled; the pool gets one separate
                 // inactive copy.
@@ -159,10 +157,10 @@ public class AddressableManager : Singleton<AddressableManager>
         {
 
             // Instances are created one after another, in list order.
-            var obj = await Addressables.InstantiateAsync(item).Task;
+            var instance = await Addressables.InstantiateAsync(item).Task;
             // InstantiateAsync yields a GameObject, so for any T that GameObject is not assignable
             // to, the list receives null.
-            objects.Add(obj as T);
+            objects.Add(instance as T);
         }
     }
 
@@ -209,8 +207,7 @@ public class AddressableManager : Singleton<AddressableManager>
     {
         if (cachedSprites.ContainsKey(key))
         {
-            Sprite cachedSprite = cachedSprites[key];
-            onComplete?.Invoke(cachedSprite);
+            onComplete?.Invoke(cachedSprites[key]);
         }
         else
         {

@@ -34,7 +34,7 @@ public class Ads : MonoBehaviour
 
         public TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool>();
         [HideInInspector] public State state;
-        public static int MAN_ATTEMPS = 3;
+        public static int MAX_ATTEMPTS = 3;
         public int attemps;
         public object ad;
         public Reward reward;
@@ -133,7 +133,7 @@ public class Ads : MonoBehaviour
             return;
         }
 
-        if (place.attemps > Ad.MAN_ATTEMPS) 
+        if (place.attemps > Ad.MAX_ATTEMPTS) 
         { 
             place.attemps = 0;
             return;
@@ -170,7 +170,7 @@ public class Ads : MonoBehaviour
             return;
         }
 
-        if (place.attemps > Ad.MAN_ATTEMPS) 
+        if (place.attemps > Ad.MAX_ATTEMPTS) 
         { 
             place.attemps = 0;
             return;

@@ -23,9 +23,9 @@ static public class AdsExtensions {
             default: return GAAdAction.Undefined;
         }
     }
-    public static GAAdType GA (this Ads.Placement state) 
+    public static GAAdType GA (this Ads.Placement placement) 
     {
-        switch (state)
+        switch (placement)
         {
             case Ads.Placement.Banner: return GAAdType.Banner;
             case Ads.Placement.Interstitial: return GAAdType.Interstitial;
@@ -136,7 +136,7 @@ internal class Analytics
 		string eventname = type;
 		if (type != PlayMode.Offline.ToString().ToLower ()) {
 			eventname = type + "_" + index;
-			GameAnalytics.NewProgressionEvent ((GameAnalyticsSDK.GAProgressionStatus)status, eventname, mode.ToString());
+			GameAnalytics.NewProgressionEvent (status, eventname, mode.ToString());
 
 			eventname = type + ">";
 			if (index > 1000)
@@ -190,7 +190,7 @@ internal class Analytics
 
 	public static void Purchase (string currency, int count, string itemType, string itemId, string cartType)
 	{
-        float amount = (float)count;
+        float amount = count;
         if(currency=="IRR")
             amount = count / 1000000f;
 		GameAnalytics.NewBusinessEvent (currency, Mathf.RoundToInt (amount * 100), itemType, itemId, cartType);
@@ -211,10 +211,10 @@ internal class Analytics
 		AppsFlyer.sendEvent("has_purchase", args);
 		Funnel("af-purchase-ir", null, args);
 		Funnel("has_purchase", null);
-		int val = 0;
-		if(currency=="USD")val=1;
-		else if(currency=="EUR")val=2;
-        Metrix.NewRevenue("fxsnj", amount, val, itemId);
+		int metrixCurrency = 0;
+		if(currency=="USD")metrixCurrency=1;
+		else if(currency=="EUR")metrixCurrency=2;
+        Metrix.NewRevenue("fxsnj", amount, metrixCurrency, itemId);
 
         Metrix.NewEvent("xpful", args);
 	}

@@ -1,8 +1,8 @@
 /// <summary>
 /// Identifiers for the sound effects and the two music tracks. No member has an explicit value, so
 /// C# numbers them from 0 in declaration order: BallCollision is 0, Button is 3. The effects are
-/// listed roughly alphabetically, and the two music entries come after them; the return-rail
-/// sounds card and ball_return were added at the end. Inserting or reordering a member changes the number of every member
+/// listed roughly alphabetically, and the two music entries come after them, then the return-rail
+/// sounds card and ball_return. Inserting or reordering a member changes the number of every member
 /// after it. Anything that stores these as integers, such as Unity inspector fields, would then
 /// point at a different clip, so add new members at the end.
 /// </summary>

@@ -11,11 +11,11 @@ public class BallShadow : MonoBehaviour
     private GameObject[] balls;
     private void Awake()
     {
-        balls = GameObject.FindGameObjectsWithTag("Ball");
+        balls = GameObject.FindGameObjectsWithTag(Tags.BALL);
         for (int i = 0; i < balls.Length; i++)
         {
             var ball = balls[i];
-            var shadowObject = Instantiate(ballShadowPrefab, ball.transform);
+            Instantiate(ballShadowPrefab, ball.transform);
         }
     }
 }

@@ -35,8 +35,7 @@ public class BoardItem : SwipeItem
         data = (Board)owner.dataProvider[index];
         available = Singleton<NakamaConnection>.Instance.account.wallet["maxTrophy"] >= data.unlockAt;
 
-        var goalPrizeMaterialTemp = new Material(goalPrize.material);
-        goalPrize.material = goalPrizeMaterialTemp;
+        goalPrize.material = new Material(goalPrize.material);
 
         //setting the goal image
         if (Singleton<NakamaConnection>.Instance.account.Inventory().Contains(data.goalPrize))
@@ -47,7 +46,7 @@ public class BoardItem : SwipeItem
         else
         {
             var remaining = Mathf.Clamp(data.goalPrizes["length"] - data.record.step, 0, data.goalPrizes["length"]);
-            remainingTrophy.transform.GetChild(0).GetComponent<RTLTMPro.RTLTextMeshPro>().text = $"board_remaining_trophy".L(remaining);
+            remainingTrophy.transform.GetChild(0).GetComponent<RTLTMPro.RTLTextMeshPro>().text = "board_remaining_trophy".L(remaining);
             progressBar.fillAmount = (float)data.record.step / data.goalPrizes["length"];
             goalPrize.material.SetFloat("_GrayscaleAmount", 1);
         }
@@ -66,10 +65,10 @@ public class BoardItem : SwipeItem
             backgroundImage.color = backgroundColor;
         }
 
-        var waterMarkSprite = watermarks.Find(c => c.id == $"board_{data.order}_name".L());
-        if (waterMarkSprite != null)
+        var watermarkCard = watermarks.Find(c => c.id == $"board_{data.order}_name".L());
+        if (watermarkCard != null)
         {
-            watermarkImage.sprite = waterMarkSprite.sprite;
+            watermarkImage.sprite = watermarkCard.sprite;
         }
 
         lockSign.SetActive(!available);

@@ -41,8 +41,8 @@ public class BoardPanel : Page
         {
             PopUpManager.Instance.PopUp(new Popup.Data
             {
-                message  = $"board_enought_message".L(),
-                decline  = $"buy_coin".L(),
+                message  = "board_enought_message".L(),
+                decline  = "buy_coin".L(),
                 onDecline = GotoShop
             });
             return;

@@ -52,7 +52,7 @@ public class BoardSide : MonoBehaviour
     {
         if (suit == Suit.None) return;
         var index = 0;
-        var ball = suit == Suit.Solid ? 1 : 9;
+        var ball = suit == Suit.Solid ? (int) Ball.S1 : (int) Ball.R9;
         var limit = ball + 7;
         for (int i = ball; i < limit; i++, ball++)
         {
