@@ -378,7 +378,7 @@ public class CueStick : MonoBehaviour
             line.SetCueBallHint(cueBall.transform.position, CueDirection, hit.distance, pos);
             var vector1 = (hit.collider.GetComponent<Rigidbody>().position - pos).normalized;
             var vector2 = Mathica.Rotate180(CueDirection);
-            float angle = Mathica.Dot(vector1, vector2);
+            float angle = Mathica.Angle(vector1, vector2);
             pos.z = transform.position.z; // keep pos z pos same
             if (angle < 90)
             {

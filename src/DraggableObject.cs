@@ -141,11 +141,11 @@ public class DraggableObject : MonoBehaviour
         position = new Vector3(Mathf.Clamp(position.x, activeArea.Left, activeArea.Right),
             Mathf.Clamp(position.y, activeArea.Bottom, activeArea.Top), -3.5f);
 
-        var ResBall = ForceBall(position, ballsTree);
-        if (ResBall.Item1 == 0)
+        var forced = ForceBall(position, ballsTree);
+        if (forced.Item1 == 0)
             cueBall.transform.position = position;
-        else if (ResBall.Item1 == 2)
-            cueBall.transform.position = ResBall.Item2.Value;
+        else if (forced.Item1 == 2)
+            cueBall.transform.position = forced.Item2.Value;
 
 
         transform.position = position;
@@ -176,22 +176,22 @@ public class DraggableObject : MonoBehaviour
             return (0, null);
 
         float dist = cueBall.radius * 2 + 1;
-        var res = ballsTree.FindClosest(origin);
+        var closest = ballsTree.FindClosest(origin);
 
-        if (Vector2.Distance(origin, res.transform.position) > dist)
+        if (Vector2.Distance(origin, closest.transform.position) > dist)
             return (0, null);
 
-        var directions = origin - res.transform.position;
+        var directions = origin - closest.transform.position;
         directions.z = 0;
         directions = directions.normalized;
 
-        var whitePos = res.transform.position +
+        var whitePos = closest.transform.position +
                        directions *
                        dist; // Здесь хранится координату в которую не должен попасть центральный шар
 
         for (int i = 0; i < ballsTree.Count; i++)
         {
-            if (ballsTree[i].ball != res.ball && Vector2.Distance(whitePos, ballsTree[i].transform.position) < dist ||
+            if (ballsTree[i].ball != closest.ball && Vector2.Distance(whitePos, ballsTree[i].transform.position) < dist ||
                 (whitePos.x < activeArea.Left || whitePos.x > activeArea.Right ||
                  whitePos.y < activeArea.Bottom || whitePos.y > activeArea.Top))
                 return (1, null);

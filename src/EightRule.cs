@@ -80,17 +80,17 @@ public class EightRule {
         shotTimeoutSeconds = -1f;
     }
 
-    public void Load(EightRule obj) {
-        turn = obj.turn;
-        shooter = obj.shooter;
-        suitPlayerA = obj.suitPlayerA;
-        pocketed = new HashSet<Ball>(obj.pocketed);
-        breakShot = obj.breakShot;
-        winner = obj.winner;
-        foul = obj.foul;
-        shotNumber = obj.shotNumber;
-        shotTimestamp = obj.shotTimestamp;
-        shotTimeoutSeconds = obj.shotTimeoutSeconds;
+    public void Load(EightRule other) {
+        turn = other.turn;
+        shooter = other.shooter;
+        suitPlayerA = other.suitPlayerA;
+        pocketed = new HashSet<Ball>(other.pocketed);
+        breakShot = other.breakShot;
+        winner = other.winner;
+        foul = other.foul;
+        shotNumber = other.shotNumber;
+        shotTimestamp = other.shotTimestamp;
+        shotTimeoutSeconds = other.shotTimeoutSeconds;
     }
 
     public void PreShot() {
@@ -164,14 +164,14 @@ public class EightRule {
                     if (shotNumber == 1) {
                         foul = Foul.Ok;
                     } else {
-                        Suit r = shotPocketed.First().GetSuit();
+                        Suit pocketedSuit = shotPocketed.First().GetSuit();
                         foreach (var ball in shotPocketed) {
-                            if (ball.GetSuit() != r) {
-                                r = Suit.None;
+                            if (ball.GetSuit() != pocketedSuit) {
+                                pocketedSuit = Suit.None;
                                 break;
                             }
                         }
-                        suitPlayerA = turn == PlayerId.A ? r : r.GetToggle();
+                        suitPlayerA = turn == PlayerId.A ? pocketedSuit : pocketedSuit.GetToggle();
                         foul = Foul.Ok;
                     }
                 }
@@ -260,12 +260,12 @@ public class EightRule {
     }
 
     public override string ToString() {
-        string p = "";
+        string pocketedText = "";
 
         foreach (var ball in pocketed) {
-            p += ball.ToString() + "/";
+            pocketedText += ball.ToString() + "/";
         }
 
-        return $"ShotNo:[{shotNumber}], Turn:[{turn}], Foul:[{foul}], SuitA:[{suitPlayerA}], Pocket:[{p}], Winner:[{(winner == null ? "None" : winner.ToString())}], Time:[UnknownByMarlo]";
+        return $"ShotNo:[{shotNumber}], Turn:[{turn}], Foul:[{foul}], SuitA:[{suitPlayerA}], Pocket:[{pocketedText}], Winner:[{(winner == null ? "None" : winner.ToString())}], Time:[UnknownByMarlo]";
     }
 }

@@ -158,7 +158,7 @@ public class Game : MonoBehaviour
         if (!CheckFoul())
         {
             int wins = players[0].account.GetWins();
-            bool mayPlayerTurn = (rule.turn == players[0].self);
+            bool isMyTurn = (rule.turn == players[0].self);
             if (rule.suitPlayerA != Suit.None && scoreBoard.sides[0].suit == Suit.None)
             {
                 Suit suit = (players[0].self == PlayerId.A ? rule.suitPlayerA : rule.suitPlayerA.GetToggle());
@@ -171,9 +171,9 @@ public class Game : MonoBehaviour
             }
             else if (rule.turn != scoreBoard.turn)
             {
-                toast.Show(("toast_turn" + (mayPlayerTurn ? "_me" : "")).L());
+                toast.Show(("toast_turn" + (isMyTurn ? "_me" : "")).L());
             }
-            else if (mayPlayerTurn && rule.IsLegalToTouch(Ball.N8) && wins <= 1)
+            else if (isMyTurn && rule.IsLegalToTouch(Ball.N8) && wins <= 1)
             {
                 Mentor.Show(Mentor.Figure.Wonder, "tutor_8ball".L(), null, (a, b) => ReadyForAim());
                 return;
@@ -614,10 +614,7 @@ public class Game : MonoBehaviour
 
     public void MainMenu()
     {
-        string message = "popup_confirm_message".L();
-        string accept = "button_decline".L();
-        string decline = "button_accept".L();
-        popup.Show(new Data { message = message, accept = accept, declineColor = Colors.Red, decline = decline, onDecline = Leave });
+        popup.Show(new Data { message = "popup_confirm_message".L(), accept = "button_decline".L(), declineColor = Colors.Red, decline = "button_accept".L(), onDecline = Leave });
     }
 
     void Leave()

@@ -30,7 +30,7 @@ public class GoldenShotPlayer : Player
 
     void CloseHoles()
     {
-        var holes = GameObject.FindGameObjectsWithTag("Hole");
+        var holes = GameObject.FindGameObjectsWithTag(Tags.HOLE);
         int layer = LayerMask.NameToLayer("Caushion");
 
         foreach (var hole in holes)
@@ -127,7 +127,7 @@ public class GoldenShotPlayer : Player
     private async void SendResult(int prize)
     {
         var result = await NakamaConnection.Instance.PerformFortune<Result<FortuneLuckyShot>>(Fortune.Type.luckyShot, prize);
-        if (result != null && result.response == 0)
+        if (result != null && result.response == Error.None)
         {
             GameData.fortuneLuckyShotData = result.data;
         }
@@ -159,14 +159,14 @@ public class GoldenShotPlayer : Player
         return prize;
     }
 
-    private void AnimatePrize(int index)
+    private void AnimatePrize(int prize)
     {
-        if (index < 0)
+        if (prize < 0)
             return;
 
         var target = GameObject.FindGameObjectWithTag("Target").transform;
-        var prize = target.GetChild(4 - index).GetComponent<MeshRenderer>();
-        prize.enabled = false;
+        var ring = target.GetChild(4 - prize).GetComponent<MeshRenderer>();
+        ring.enabled = false;
 
     }
 

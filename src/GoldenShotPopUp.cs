@@ -53,8 +53,8 @@ public class GoldenShotPopUp : MonoBehaviour
         }
         firstTime = true;
 
-        var product = Singleton<NakamaConnection>.Instance.remoteConfigs.shop.items[goldenPurchaseSku].costs["real"].ToString();
-        purchaseButton.GetComponentInChildren<RTLTextMeshPro>().text = LocalizationExt.N("golden_shot_price".L(product), false);
+        var price = Singleton<NakamaConnection>.Instance.remoteConfigs.shop.items[goldenPurchaseSku].costs["real"].ToString();
+        purchaseButton.GetComponentInChildren<RTLTextMeshPro>().text = LocalizationExt.N("golden_shot_price".L(price), false);
         Prizes(false);
 
         //Schedule notification

@@ -32,7 +32,7 @@ public static class Mathica
     }
 
     /// <summary>The angle in degrees (0 to 180) between a and b, from their dot product.</summary>
-    public static float Dot(Vector3 a, Vector3 b)
+    public static float Angle(Vector3 a, Vector3 b)
     {
         return Vector3.Angle(a, b);
     }

@@ -75,7 +75,7 @@ public abstract class Player : MonoBehaviour
         {
             if (rule.foul == EightRule.Foul.CueBallPocket || cueBall.IsPocketed())
             {
-                cueBall.transform.position = Utils.FindFreePositionForBall(balls[0].radius, rule.shotNumber == 1);
+                cueBall.transform.position = Utils.FindFreePositionForBall(cueBall.radius, rule.shotNumber == 1);
                 cueBall.GetComponent<SphereCollider>().enabled = true;
                 cueBall.transform.DOKill();
                 cueBall.transform.localScale = Vector3.one;
@@ -83,7 +83,7 @@ public abstract class Player : MonoBehaviour
             else if (rule.foul == EightRule.Foul.EightBallPocketInBreakShot)
             {
                 var ball = balls[8];
-                ball.transform.position = Utils.FindFreePositionForBall(balls[0].radius, rule.shotNumber == 1);
+                ball.transform.position = Utils.FindFreePositionForBall(cueBall.radius, rule.shotNumber == 1);
                 ball.GetComponent<SphereCollider>().enabled = true;
                 ball.transform.DOKill();
                 ball.transform.localScale = Vector3.one;

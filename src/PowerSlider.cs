@@ -66,10 +66,10 @@ public class PowerSlider : MonoBehaviour
     private IEnumerator AnimateSlider(float to = 0.0f, float fps = 10.0f, IEnumerator routin = null,
                                       Action action = null)
     {
-        var val = slider.value;
+        var from = slider.value;
         for (var i = 0; i < fps; i++)
         {
-            slider.value = Mathf.Lerp(val, to, i / fps);
+            slider.value = Mathf.Lerp(from, to, i / fps);
             yield return new WaitForEndOfFrame();
         }
 

@@ -124,10 +124,10 @@ public class RemotePlayer : Player
 
 	void OnEightReceived(SVector position)
 	{
-		var bObj = balls[8];
-		bObj.transform.position = position.ToVector3();
-		bObj.transform.DOKill();
-		bObj.transform.localScale = Vector3.one;
+		var eightBall = balls[8];
+		eightBall.transform.position = position.ToVector3();
+		eightBall.transform.DOKill();
+		eightBall.transform.localScale = Vector3.one;
 	}
 
 	void OnShotTimeout(ShotTimeoutData shotTimeoutData)
@@ -147,10 +147,10 @@ public class RemotePlayer : Player
 
 	IEnumerator Lerp(Vector3 pos)
 	{
-		Vector3 cpos = cueBall.transform.position;
+		Vector3 startPos = cueBall.transform.position;
 		for (int i = 0; i < 10; i++)
 		{
-			cueBall.transform.position = Vector3.Lerp(cpos, pos, i/10f);
+			cueBall.transform.position = Vector3.Lerp(startPos, pos, i/10f);
 			yield return new WaitForEndOfFrame();
 		}
 		cueBall.transform.position = pos;
@@ -178,17 +178,17 @@ public class RemotePlayer : Player
 		CancelInvoke("ShotAckTimeout");
 	}
 
-	void OnMatchReceived(int self)
+	void OnMatchReceived(int side)
 	{
-		var lastSelf = (PlayerId)self;
-		self = 1 - self;
-		this.self = (PlayerId)self;
-		account = socket.matchUsers[self].StringProperties["account"].FromJson<Account>();
+		var localId = (PlayerId)side;
+		side = 1 - side;
+		this.self = (PlayerId)side;
+		account = socket.matchUsers[side].StringProperties["account"].FromJson<Account>();
 		playerCueStick = account.GetSelectedPlayerCueStick(Singleton<NakamaConnection>.Instance.remoteConfigs);
 		localPlayerCueStick = Singleton<NakamaConnection>.Instance.account.GetSelectedPlayerCueStick(Singleton<NakamaConnection>.Instance.remoteConfigs);
-		cueStick.SetPlayerCueStick((PlayerId)self, playerCueStick.stickID, playerCueStick.aim);
+		cueStick.SetPlayerCueStick((PlayerId)side, playerCueStick.stickID, playerCueStick.aim);
 		otherPlayerGameData = new OtherPlayerGameData(playerCueStick.time, false);
-		cueStick.SetPlayerCueStick(lastSelf, localPlayerCueStick.stickID, localPlayerCueStick.aim);
+		cueStick.SetPlayerCueStick(localId, localPlayerCueStick.stickID, localPlayerCueStick.aim);
 		peerOnline = true;
 		SendOtherPlayerGameData(delay: 1);
 	}
@@ -393,8 +393,8 @@ public class RemotePlayer : Player
 
 	void OnChatReceived(int chatId)
 	{
-		var p = scoreBoard.sides[(int)self].transform.position;
-		p.y -= 50;
-		tooltip[(int)self].ShowAnimation(chatId, p);
+		var pos = scoreBoard.sides[(int)self].transform.position;
+		pos.y -= 50;
+		tooltip[(int)self].ShowAnimation(chatId, pos);
 	}
 }

@@ -52,15 +52,14 @@ public class SpinSelector : MonoBehaviour, IDragHandler, IPointerClickHandler {
     public void Maximize()
     {
         if(!enable) return;
-        var gCanvas = getCanvas(gameObject);
-        transform.position = gCanvas.pixelRect.center;
+        var canvas = getCanvas(gameObject);
+        transform.position = canvas.pixelRect.center;
         transform.localScale = Vector3.one;
         deltaValue = value;
     }
     public void Minimize()
     {
         if(!enable) return;
-        var gCanvas = getCanvas(gameObject);
         transform.position = defaultPosition;
         transform.localScale = defaultScale;
          if(value.magnitude < 20)
@@ -73,27 +72,27 @@ public class SpinSelector : MonoBehaviour, IDragHandler, IPointerClickHandler {
     {
         if(!enable) return;
         deltaValue += (Vector3)eventData.delta;
-        Vector3 v = deltaValue - center;
-        if (v.magnitude > radius)
+        Vector3 offset = deltaValue - center;
+        if (offset.magnitude > radius)
         {
-            v.Normalize();
-            v *= radius;
+            offset.Normalize();
+            offset *= radius;
         }
-        if(v.magnitude < 20){
+        if(offset.magnitude < 20){
             value = Vector3.zero;
         }
         else{
-            if (Mathf.Abs(v.y) < 20)
+            if (Mathf.Abs(offset.y) < 20)
             {
-                value = new Vector3(v.x, 0, v.z);
+                value = new Vector3(offset.x, 0, offset.z);
             } else {
-                if (Mathf.Abs(v.x) < 20)
+                if (Mathf.Abs(offset.x) < 20)
                 {
-                    value = new Vector3(0, v.y, v.z);
+                    value = new Vector3(0, offset.y, offset.z);
                 }
                 else
                 {
-                    value = v;
+                    value = offset;
                 }
             }
         }

@@ -43,7 +43,7 @@ public class Tooltip : MonoBehaviour
         rectTransform.sizeDelta = new Vector2(500, 100);
     }
     
-    public void ShowAnimation(int animation, Vector3 position)
+    public void ShowAnimation(int animationIndex, Vector3 position)
     {
         animator.SetTrigger("start");
         gameObject.SetActive(true);
@@ -53,7 +53,7 @@ public class Tooltip : MonoBehaviour
             textDisplay.gameObject.SetActive(false);
         spineDisplay.gameObject.SetActive(true);
         var animations = spineDisplay.skeletonDataAsset.GetSkeletonData(false).Animations.ToArray();
-        spineDisplay.AnimationState.SetAnimation(0, animations[animation], true);
+        spineDisplay.AnimationState.SetAnimation(0, animations[animationIndex], true);
         rectTransform.position = position;
         rectTransform.sizeDelta = new Vector2(150, 150);
     }

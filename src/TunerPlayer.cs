@@ -451,7 +451,7 @@ public class TunerPlayer : Player
 	Collider bedCollider;
 	Collider cushionCollider;
 	bool tuning;
-	Chromosome bestChro;
+	Chromosome bestChromosome;
 	float bestFitness = Mathf.Infinity;
 
 	void ApplyChromosome(Chromosome chromosome) {
@@ -714,9 +714,9 @@ public class TunerPlayer : Player
 				if (population[currentChromosome].fitness < bestFitness)
 				{
 					bestFitness = population[currentChromosome].fitness;
-					bestChro = population[currentChromosome];
-					print(">>>>" + bestChro);
-					System.IO.File.AppendAllText("fitness.txt", bestChro + "\n\n");
+					bestChromosome = population[currentChromosome];
+					print(">>>>" + bestChromosome);
+					System.IO.File.AppendAllText("fitness.txt", bestChromosome + "\n\n");
 				}
 			}
 			else {
