@@ -50,7 +50,7 @@ public class LocalNotification
         }
         notification.Title = title;
         notification.Body = body;
-        notification.DeliveryTime = new DateTime?(deliveryTime);
+        notification.DeliveryTime = deliveryTime;
         // Null or empty icon names fall back to the default icon resources.
         notification.SmallIcon = string.IsNullOrEmpty(smallIcon) ? "default_icon_small" : smallIcon;
         notification.LargeIcon = string.IsNullOrEmpty(largeIcon) ? "default_icon_large" : largeIcon;
@@ -79,8 +79,7 @@ public class LocalNotification
         {
             string title = LocalizationExt.L($"noti_day_title_{i}");
             string body = LocalizationExt.L($"noti_day_message_{i}");
-            DateTime time = DateTime.Now;
-            time = time.AddDays(i);
+            DateTime time = DateTime.Now.AddDays(i);
             // Run at 10:00, i = 3 gives a reminder three days later between 10:50 and 11:39,
             // because the integer Range excludes 100.
             AddNotification(title, body, time.AddMinutes(UnityEngine.Random.Range(50, 100)));
@@ -112,13 +111,13 @@ public class LocalNotification
         DateTime time = DateTime.Now.AddSeconds(duration);
         switch (type)
         {
-        case global::Fortune.Type.luckyShot:
+        case Fortune.Type.luckyShot:
             luckyShotTime = time;
             break;
-        case global::Fortune.Type.rewardedAds:
+        case Fortune.Type.rewardedAds:
             rewardedAdTime = time;
             break;
-        case global::Fortune.Type.wheel:
+        case Fortune.Type.wheel:
             wheelOfFourtuneTime = time;
             break;
         }

@@ -135,7 +135,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
             if (Utils.IsCloned())
                 uniqueId += "_clone";
 
-            client = new global::Nakama.Client(configs.scheme, configs.host, configs.port, configs.serverKey);
+            client = new Client(configs.scheme, configs.host, configs.port, configs.serverKey);
             await Authenticate();
         }
         catch (Exception e)
@@ -288,7 +288,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
             
             var result = (await RPC("match_get_bot", "{\"board\":\"" + GameData.selectedBoard.id + "\"}"))
                 .Payload.FromJson<Result<BotOptions>>();
-            if (result.response == 0)
+            if (result.response == Error.None)
             {
                 GameData.options = result.data;
                 GameData.playMode = PlayMode.Computer;
@@ -374,7 +374,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
         var result = (await RPC("account_exchange", pack.ToJson()))?.Payload.FromJson<Result<ExchangePack>>();
 
-        if (result?.response == 0)
+        if (result?.response == Error.None)
         {
             foreach (var each in result.data.costs)
                 account.wallet[each.Key] -= each.Value;
@@ -504,7 +504,7 @@ public class NakamaConnection : Singleton<NakamaConnection>
 
     public ISocket NewSocket()
     {
-        return Socket.From(client, new global::Nakama.WebSocketAdapter(30, 10));
+        return Socket.From(client, new WebSocketAdapter(30, 10));
     }
 
 #endregion

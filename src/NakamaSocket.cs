@@ -18,22 +18,9 @@ using Nakama.TinyJson;
 using Color = UnityEngine.Color;
 
 
-#region Packets
-
-
-#endregion
-
 internal class NakamaSocket : MonoBehaviour
 {
     private ISerializer serializer { get; set; }
-
-    #region Summary
-
-    #endregion
-
-    #region Match Iteration
-
-    #endregion
 
     #region Events
 
@@ -73,7 +60,7 @@ internal class NakamaSocket : MonoBehaviour
     /// match. Pings, chat, drag start/end and eight-ball messages are sent directly and never
     /// stored here, nor is an End without a winner.
     /// </summary>
-    NakamaSocket.MatchStatePacket lastMatchStatePacket; 
+    MatchStatePacket lastMatchStatePacket; 
 
     #region Agents
 
@@ -114,7 +101,7 @@ internal class NakamaSocket : MonoBehaviour
     /// Time.time at which the current ranked matchmaking round gives up; any negative value means
     /// no round is being timed.
     /// </summary>
-    private float __matchIterationTime = -1;
+    private float matchIterationTime = -1;
     /// <summary>
     /// Member values are the message ids on the wire, counted from Start = 0 in declaration order.
     /// Both players need the same order, so inserting or reordering members changes every later id.
@@ -215,7 +202,7 @@ internal class NakamaSocket : MonoBehaviour
             else if (state is IMatchmakerMatched matchmakerMatched) DispatchMatchAsync(matchmakerMatched);
         }
         Heartbeat();
-        __IterateMatchRequest();
+        IterateMatchRequest();
     }
 
 
@@ -256,7 +243,7 @@ internal class NakamaSocket : MonoBehaviour
             {
                 // A friendly search has no rounds to add a ticket again, and the old ticket went
                 // with the dropped socket.
-                __JoinMatch();
+                AddMatchmakerTicket();
             }
         }
         else
@@ -334,9 +321,9 @@ internal class NakamaSocket : MonoBehaviour
 
     private async void DispatchMatchAsync(IMatchmakerMatched matched)
     {
-        // Stopping the round timer first keeps __IterateMatchRequest from removing the ticket or
+        // Stopping the round timer first keeps IterateMatchRequest from removing the ticket or
         // requesting a computer match while the join is awaited.
-        __matchIterationTime = -1;
+        matchIterationTime = -1;
         try
         {
             match = await socket.JoinMatchAsync(matched);
@@ -344,7 +331,7 @@ internal class NakamaSocket : MonoBehaviour
             sentPing = recvPing = null;
             matchUsers = new List<IMatchmakerUser>();
 
-            int _index = 0;
+            int userIndex = 0;
 
             foreach (var user in matched.Users)
             {
@@ -354,9 +341,9 @@ internal class NakamaSocket : MonoBehaviour
                 // of the two users, turn = 1. If no user matches, turn keeps its earlier value.
                 if (user.Presence.UserId == match.Self.UserId)
                 {
-                    turn = _index;
+                    turn = userIndex;
                 }
-                _index++;
+                userIndex++;
             }
 
             OnMatch?.Invoke(turn);
@@ -369,7 +356,7 @@ internal class NakamaSocket : MonoBehaviour
     }
 
     #region Match Iteration
-    private int __matchIterationIndex = 0;
+    private int matchIterationIndex = 0;
 
     private IMatchmakerTicket matchmakerTicket;
 
@@ -389,9 +376,9 @@ internal class NakamaSocket : MonoBehaviour
         {
             // Ranked play starts at round 0, so its first ticket uses waitingDeadlines[0]; a
             // friendly search never reads the index.
-            if (GameData.friendlySecret > 0) __matchIterationIndex = -1;
-            else __matchIterationIndex = 0;
-            __JoinMatch();
+            if (GameData.friendlySecret > 0) matchIterationIndex = -1;
+            else matchIterationIndex = 0;
+            AddMatchmakerTicket();
         }
     }
 
@@ -401,7 +388,7 @@ internal class NakamaSocket : MonoBehaviour
         // deadline is 10, so the bot seems to be found by matchmaking.
         yield return new WaitForSeconds(UnityEngine.Random.Range(2f, connection.remoteConfigs.match.waitingDeadlines[0] + 2));
 
-        __matchIterationTime = -1;
+        matchIterationTime = -1;
         connection.RequestComputerMatch();
     }
 
@@ -410,33 +397,32 @@ internal class NakamaSocket : MonoBehaviour
     /// its ticket is removed and a new one runs until 25; at 25 the index is 2, equal to Count, so
     /// a computer match is requested and timing stops.
     /// </summary>
-    private void __IterateMatchRequest()
+    private void IterateMatchRequest()
     {
-        if (__matchIterationTime < 0)
+        if (matchIterationTime < 0)
             return;
 
-        if (Time.time < __matchIterationTime)
+        if (Time.time < matchIterationTime)
             return;
 
         // The removal is not awaited; the next round's ticket is added right after it.
         if (matchmakerTicket != null)
             socket.RemoveMatchmakerAsync(matchmakerTicket);
 
-        if (__matchIterationIndex >= connection.remoteConfigs.match.waitingDeadlines.Count)
+        if (matchIterationIndex >= connection.remoteConfigs.match.waitingDeadlines.Count)
         {
-            __matchIterationTime = -1;
+            matchIterationTime = -1;
             connection.RequestComputerMatch();
             return;
         }
-        __JoinMatch(); 
+        AddMatchmakerTicket(); 
     }
 
-    private async void __JoinMatch()
+    private async void AddMatchmakerTicket()
     {
         // Clears any previous match result before a new search begins.
         GameData.endMatchResult = null;
 
-        var account = Singleton<NakamaConnection>.Instance.account;
         var wallet = Singleton<NakamaConnection>.Instance.account.wallet;
 
         // In a Nakama matchmaker query a leading + marks a required term; this string ends in "+",
@@ -446,8 +432,7 @@ internal class NakamaSocket : MonoBehaviour
         Dictionary<string, string> stringProperties = new Dictionary<string, string>();
         Dictionary<string, double> numericProperties = new Dictionary<string, double>();
         stringProperties.Add("region", "global");
-        var boardID = GameData.selectedBoard.id;
-        stringProperties.Add("board", boardID); 
+        stringProperties.Add("board", GameData.selectedBoard.id); 
         stringProperties.Add("account", JsonWriter.ToJson(connection.account));
 
         if (GameData.friendlySecret > 0)
@@ -459,7 +444,7 @@ internal class NakamaSocket : MonoBehaviour
         }
         else
         {
-            __matchIterationTime = Time.time + connection.remoteConfigs.match.waitingDeadlines[__matchIterationIndex]; 
+            matchIterationTime = Time.time + connection.remoteConfigs.match.waitingDeadlines[matchIterationIndex]; 
             int minRank;
             int maxRank;
              
@@ -468,7 +453,7 @@ internal class NakamaSocket : MonoBehaviour
             // from the wallet is published as its rank.
             maxRank = int.MaxValue; 
 
-            print($"{__matchIterationIndex} -> {__matchIterationTime}  [ {minRank} ... {maxRank} ]");
+            print($"{matchIterationIndex} -> {matchIterationTime}  [ {minRank} ... {maxRank} ]");
             query += "properties.rank:>=" + minRank + " " + "+properties.rank:<=" + maxRank;
             numericProperties.Add("rank", wallet["trophy"]); 
 
@@ -485,7 +470,7 @@ internal class NakamaSocket : MonoBehaviour
         {
             UnityEngine.Debug.LogError($"{e.Message}\n{e.StackTrace}");
         }
-        __matchIterationIndex++;
+        matchIterationIndex++;
     }
 
     public void LeaveMatch()

@@ -165,7 +165,7 @@ public class NetworkHandlingPanel : MonoBehaviour
         Application.OpenURL(StoreData.data[PurchaseManager.instance.appStore].downloadURL);
     }
 
-    void NakamaConnection_BanHandler(string obj)
+    void NakamaConnection_BanHandler(string message)
     {
         PopUpManager.Instance.PopUp(new Popup.Data
         {
