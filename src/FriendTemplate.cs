@@ -16,12 +16,12 @@ public class FriendTemplate : MonoBehaviour
 	Account account;
 	Action<FriendTemplate, int > OnAction;
 
-	public void Init(Account account, Action<FriendTemplate, int> Action)
+	public void Init(Account account, Action<FriendTemplate, int> action)
 	{
 		this.account = account;
 		if (account is FriendAccount) state = ((FriendAccount)account).state;
 		username.text = account.display_name;
-		OnAction = Action;
+		OnAction = action;
 
 		Singleton<AddressableManager>.Instance.LoadSprite(((SpritesName.Avatars)(account.GetAvatar() - 1)).ToString(), (sprite) => avatar.sprite = sprite, 0);
 		if(account.online)
@@ -56,14 +56,14 @@ public class FriendTemplate : MonoBehaviour
 		using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create()) rng.GetBytes(secretBytes);
 		GameData.friendlySecret = 10000u + BitConverter.ToUInt32(secretBytes, 0) % (uint)(int.MaxValue - 10000);
 			
-			var m = new PushMessage<MatchRequest>()
+			var pushMessage = new PushMessage<MatchRequest>()
 			{
 				to = account.user_id,
 				notification = new Notification() { body = Singleton<NakamaConnection>.Instance.account.display_name + " تو را به رقابت دعوت می کنه", title = "رقابت بکنیم" },
 				data = new MatchRequest() { @type = "friendlyMatch", body = "friendl match", title = "Title of Your Notification in Title", displayname = Singleton<NakamaConnection>.Instance.account.display_name, friendlySecret = GameData.friendlySecret, userid = Singleton<NakamaConnection>.Instance.account.user_id, board = "board_0" }
 			};
 			
-			FindObjectOfType<Messaging>().PushMessage(m.ToJson());
+			FindObjectOfType<Messaging>().PushMessage(pushMessage.ToJson());
 			GameData.playMode = PlayMode.Online;
 			GameData.selectedBoard = Singleton<NakamaConnection>.Instance.remoteConfigs.boards.items["board_0"];
 			SceneManager.LoadScene("Game");

@@ -40,7 +40,7 @@ public class FriendsPanel : Page
 
 	void Activate(int index)
 	{
-		var active = index == (int)selectedTab;
+		var active = index == selectedTab;
 		pages[index].SetActive(active);
 		if (!active) return;
 

@@ -29,7 +29,7 @@ public class LevelupPopup : Popup
     {
         base.Hide();
         var result = await Singleton<NakamaConnection>.Instance.RPC("update_level", "");
-        if (result.Payload.FromJson<Result<Dictionary<string, int>>>().response != 0)
+        if (result.Payload.FromJson<Result<Dictionary<string, int>>>().response != Error.None)
         {
             return;
         }

@@ -26,9 +26,9 @@ public class MainPage : Page {
         Account user = await NakamaConnection.Instance.GetAccount();
         if (user != null) {
             int level = user.GetLevel();
-            int levelAcume = Header.GetLevelPreperties(user.GetXP()).Item3;
+            int xpLevel = Header.GetLevelPreperties(user.GetXP()).Item3;
 
-            if (levelAcume < 3) {
+            if (xpLevel < 3) {
                 Card item = swiper.dataProvider.Find((c) => c.id == "miniGames");
                 if (item != null) swiper.dataProvider.Remove(item);
             } else {
@@ -36,9 +36,9 @@ public class MainPage : Page {
                 PopUpManager.Instance.onAllPopupsClosed += PlayMinigame;
             }
 
-            if (level < levelAcume && levelAcume == 3) {
+            if (level < xpLevel && xpLevel == 3) {
                 Result<FortuneLuckyShot> result = await NakamaConnection.Instance.PerformFortune<Result<FortuneLuckyShot>>(Fortune.Type.luckyShot, 0);
-                if (result != null && result.response == 0) {
+                if (result != null && result.response == Error.None) {
                     GameData.fortuneLuckyShotData = result.data;
                 }
             }

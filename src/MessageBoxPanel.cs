@@ -36,7 +36,7 @@ public class MessageBoxPanel : Page
 
     private void GenerateContent(Message message)
     {
-        var newMessageRow = Instantiate(messageRow, messagesContainer).GetComponent<MessageRow>();
+        var newMessageRow = Instantiate(messageRow, messagesContainer);
         newMessageRow.Init((Message.Type)message.type, message.sender_id, message.sender, message.text);
     }
 

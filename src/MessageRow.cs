@@ -22,14 +22,14 @@ public class MessageRow : MonoBehaviour
                 senderLabel.text = senderName;
                 messageLabel.text = message;
 
-                var acceptButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
+                var acceptButton = Instantiate(button, buttonContainer);
                 acceptButton.Init("قبول کردن", SpritesName.Buttons.GreenButton, async () =>
                 {
                     await Singleton<NakamaConnection>.Instance.AcceptFriendRequest(senderId);
                     Destroy(gameObject);
                 });
 
-                var rejectButton = Instantiate(button, buttonContainer).GetComponent<ButtonManager>();
+                var rejectButton = Instantiate(button, buttonContainer);
                 rejectButton.Init("رد کردن", SpritesName.Buttons.RedButton, async () =>
                 {
                     await Singleton<NakamaConnection>.Instance.DeleteFriendRequest(senderId);

@@ -105,10 +105,10 @@ public class ProfilePanel : Page
 
     public void CopyToClipboard()
     {
-        TextEditor obj = new TextEditor();// Instantiate the TextEditor
-        obj.text = usernameText.text;
-            obj.SelectAll();
-        obj.Copy();
+        TextEditor textEditor = new TextEditor();// Instantiate the TextEditor
+        textEditor.text = usernameText.text;
+            textEditor.SelectAll();
+        textEditor.Copy();
     }
     public void UpdateName()
     {

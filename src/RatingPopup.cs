@@ -37,8 +37,8 @@ public class RatingPopup : Popup
         }
         finally{
             var account = Singleton<NakamaConnection>.Instance.account;
-            var value = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalHours;
-            account.metadata["nextRateTime"] = (1440 + value);
+            var epochHours = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalHours;
+            account.metadata["nextRateTime"] = (1440 + epochHours);
             Singleton<NakamaConnection>.Instance.UpdateAccount(new AbstractAccount{metadata = account.metadata});
             Analytics.GUI(Analytics.GUIMode.Click, Analytics.Page.RateUsPopup, "RateAccept");
             Hide();
@@ -46,8 +46,8 @@ public class RatingPopup : Popup
     }
     public void DeclineRating(){
         var account = Singleton<NakamaConnection>.Instance.account;
-        var value = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalHours;
-        account.metadata["nextRateTime"] = (24 + value);
+        var epochHours = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalHours;
+        account.metadata["nextRateTime"] = (24 + epochHours);
         Singleton<NakamaConnection>.Instance.UpdateAccount(new AbstractAccount{metadata = account.metadata});
         Analytics.GUI(Analytics.GUIMode.Click, Analytics.Page.RateUsPopup, "RateDecline");
         Hide();

@@ -33,8 +33,8 @@ public class ScoreBoard : MonoBehaviour
         prizeText.text = GameData.selectedBoard.winPrizes["coin"].N();
         if (myTurn != PlayerId.A)
             sides.Reverse();
-        for (var isides = 0; isides < sides.Count; isides += 1)
-            sides[isides].Init((PlayerId)isides, players[isides]);
+        for (var i = 0; i < sides.Count; i += 1)
+            sides[i].Init((PlayerId)i, players[i]);
         
         isInitialized = true;
     }

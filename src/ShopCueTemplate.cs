@@ -50,11 +50,11 @@ public class ShopCueTemplate : MonoBehaviour
             GetComponent<Button>().interactable = value;
             
             // Disabled cards are tinted to 70% gray rather than hidden.
-            Color value1 = value ? Color.white : new Color(0.7f,0.7f,0.7f,1.0f);
-            buttonImage.color = value1;
-            buttonText.color = value1;
-            costText.color = value1;
-            coinImage.color = value1;
+            Color tint = value ? Color.white : new Color(0.7f,0.7f,0.7f,1.0f);
+            buttonImage.color = tint;
+            buttonText.color = tint;
+            costText.color = tint;
+            coinImage.color = tint;
         }
     }
 

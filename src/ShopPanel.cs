@@ -29,12 +29,12 @@ public class ShopPanel : Page
     private List<ShopItem> cues;
     public void SelectTab(int selectedTab)
     {
-        Tabs tSelectedTab = (Tabs) selectedTab;
+        Tabs tab = (Tabs) selectedTab;
         // Returning on the current tab means a repeat call does not rebuild the list; the selected
         // tab's button is disabled below so it cannot be clicked again.
-        if(this.selectedTab == tSelectedTab) return;
+        if(this.selectedTab == tab) return;
 
-        this.selectedTab = tSelectedTab;
+        this.selectedTab = tab;
         
         for (int i = 0; i < tabs.Length; i++)
         {

@@ -61,7 +61,7 @@ public class Swiper : MonoBehaviour
     float dragStartTime;
     float xPosEnd;
     float contentWidth;
-    private int dist;
+    private int targetPosition;
 
 	bool assigned;
 
@@ -94,19 +94,19 @@ public class Swiper : MonoBehaviour
         for(int i = 0; i < dataProvider.Count; i++)
         {
             var current = scrollHolder.Find(dataProvider[i].id);
-            SwipeItem template = null;
+            SwipeItem item = null;
 	        if(current == null)
 	        {
-		        template = Instantiate(itemTemplate, scrollHolder);
-                template.name = dataProvider[i].id;
+		        item = Instantiate(itemTemplate, scrollHolder);
+                item.name = dataProvider[i].id;
 	        }
 	        else{
-                template = current.GetComponent<SwipeItem>();
+                item = current.GetComponent<SwipeItem>();
             }
 			
 
-            template.Init(this, i, dataProvider[i].id);
-            swipeItems.Add(template);
+            item.Init(this, i, dataProvider[i].id);
+            swipeItems.Add(item);
         }
         selectedIndex = -1;
         snapPoints = swipeItems.Select(x => x.GetComponent<RectTransform>()).ToList();
@@ -139,7 +139,7 @@ public class Swiper : MonoBehaviour
         }
         minSnapNum = initialFocusedIndex;
 
-        dist = minSnapNum * -snapDistance;
+        targetPosition = minSnapNum * -snapDistance;
         xPosEnd = xPos = 0;
     }
 
@@ -151,7 +151,7 @@ public class Swiper : MonoBehaviour
         for (int i = 0; i < snapPoints.Count; i++)
             distance[i] = Mathf.Abs(center.transform.position.x - snapPoints[i].transform.position.x);
         if (!dragging)
-            LerpToCenter(dist);
+            LerpToCenter(targetPosition);
         if (distance.Count == 0 && !assigned)
             return;
         for (int i = 0; i < distance.Count; i++)
@@ -210,19 +210,19 @@ public class Swiper : MonoBehaviour
             minSnapNum = Mathf.Clamp(minSnapNum, 0, snapPoints.Count - 1);
         }
 
-        dist = minSnapNum * -snapDistance;
+        targetPosition = minSnapNum * -snapDistance;
 
         dragging = false;
     }
 
     public void ResetPos(){
-        minSnapNum = dist = 0;
+        minSnapNum = targetPosition = 0;
         scrollHolder.localPosition = new Vector3(0, scrollHolder.localPosition.y, scrollHolder.localPosition.z);
     }
     public void SetFocusIndex(int index)
     {
         minSnapNum = index;
-        dist = minSnapNum * -snapDistance;
+        targetPosition = minSnapNum * -snapDistance;
     }
 
     public bool IsFocusedOnIndex(int index) => index == minSnapNum;

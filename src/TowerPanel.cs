@@ -41,8 +41,7 @@ public class TowerPanel : Page
 
         currentTower = Singleton<NakamaConnection>.Instance.currentTower;
         
-        var stepValue = currentTower.step;
-        var currentStep = Mathf.Clamp(stepValue - (result.response == 0 ? 1 : 0), 0, currentTower.steps.Count);
+        var currentStep = Mathf.Clamp(currentTower.step - (result.response == Error.None ? 1 : 0), 0, currentTower.steps.Count);
 
         var health = currentTower.health + (result.response == -7 ? 1 : 0);
 
@@ -58,9 +57,9 @@ public class TowerPanel : Page
         for (var t = 0; t < currentTower.steps.Count; t++)
         {
             if (steps.Count <= t)
-                steps.Add(Instantiate(stepTemplate, stepsContainer).GetComponent<TowerStepItem>());
+                steps.Add(Instantiate(stepTemplate, stepsContainer));
 
-            var align = (TowerStepItem.Align) (t == 0 ? 0 : (t == currentTower.steps.Count - 1 ? 2 : 1));
+            var align = t == 0 ? TowerStepItem.Align.left : (t == currentTower.steps.Count - 1 ? TowerStepItem.Align.right : TowerStepItem.Align.center);
             steps[t].Init("coin", currentTower.GetCoins(t), t < currentStep, align);
         }
 
@@ -69,7 +68,7 @@ public class TowerPanel : Page
             continueButton.SetActive(false);
             exitButton.SetActive(true);
         }
-        else if (result.response == 0)
+        else if (result.response == Error.None)
             StartCoroutine(Fill(currentStep));
         else if (result.response == -7)
             StartCoroutine(ReduceHealth(healthes[health - 1]));
@@ -79,17 +78,17 @@ public class TowerPanel : Page
     {
         coinsText.text = (Singleton<NakamaConnection>.Instance.account.wallet["coin"] - currentTower.GetCoins(step)).N(true);
 
-        var n = step;
-        while (n < currentTower.steps.Count && currentTower.steps[n] == null)
-            n++;
+        var prizeStep = step;
+        while (prizeStep < currentTower.steps.Count && currentTower.steps[prizeStep] == null)
+            prizeStep++;
 
-        if (n >= currentTower.steps.Count)
+        if (prizeStep >= currentTower.steps.Count)
         {
             prizeText.text = "tower_passed".L();
         }
         else
         {
-            prizeText.text = "<sprite name=\"coins\"> +" + currentTower.steps[n]["coin"].N(true);
+            prizeText.text = "<sprite name=\"coins\"> +" + currentTower.steps[prizeStep]["coin"].N(true);
         }
 
     }

@@ -21,7 +21,7 @@ public class UpdateProfilePopup : Popup
         base.Show(data);
         closeButton?.gameObject.SetActive(data.closable);
     }
-    public async void UpdateProfile(GameObject arg)
+    public async void UpdateProfile(GameObject sender)
     {
         var isValid = true;
         if (type == Type.displayName)
@@ -48,7 +48,7 @@ public class UpdateProfilePopup : Popup
         }
         else if (type == Type.avatarURL)
         {
-            await Singleton<NakamaConnection>.Instance.UpdateAccount(new AbstractAccount { avatar_url = arg.name.Substring(7) });
+            await Singleton<NakamaConnection>.Instance.UpdateAccount(new AbstractAccount { avatar_url = sender.name.Substring(7) });
         }
         if(isValid)
         {

@@ -215,7 +215,7 @@ public class WheelOfFortune : MonoBehaviour
         while (retry < maxRetry)
         {
             Result<FortuneWheelData> result = await Singleton<NakamaConnection>.Instance.PerformFortune<Result<FortuneWheelData>>(Fortune.Type.wheel, -1);
-            if (result != null && result.response == 0)
+            if (result != null && result.response == Error.None)
             {
                 StartCoroutine(SetDataDelayed(result.data));
                 break;

@@ -1,4 +1,4 @@
-// Online play (J5): matches between two devices through NakamaSocket and the server stand-in, and the
+// Online play: matches between two devices through NakamaSocket and the server stand-in, and the
 // fallback to a computer match when no one comes.
 using System.Reflection;
 using System.Text.Json.Nodes;

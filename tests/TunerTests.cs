@@ -1,4 +1,4 @@
-// The tuning mode's genetic search (J19): how a recorded shot's path is scored, and the bounds mutation keeps.
+// The tuning mode's genetic search: how a recorded shot's path is scored, and the bounds mutation keeps.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
