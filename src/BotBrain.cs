@@ -142,7 +142,7 @@ public class BotBrain : MonoBehaviour
 
         int ballNum = Random.Range(1, 16);
 
-        if (ballNum == 8) ballNum++;
+        if (ballNum == (int)Ball.N8) ballNum++;
 
         BallObj targetBall = balls.First(x => (int)x.ball == ballNum);
 
@@ -156,12 +156,10 @@ public class BotBrain : MonoBehaviour
 
     Vector3 FindPosition(Vector2 leftTop, Vector2 rightBottom)
     {
-        Vector3 ballPosition = new Vector3(
+        return new Vector3(
             Random.Range(leftTop.x, rightBottom.x),
             Random.Range(rightBottom.y, leftTop.y),
             cueBall.transform.position.z);
-
-        return ballPosition;
     }
 
     public void BotTurn(List<Ball> pocketed)
@@ -174,8 +172,8 @@ public class BotBrain : MonoBehaviour
             return;
         }
 
-        IEnumerable<BallObj> toRemove = balls.Where(x => !pocketed.Contains(x.ball));
-        balls = new List<BallObj>(toRemove);
+        IEnumerable<BallObj> remaining = balls.Where(x => !pocketed.Contains(x.ball));
+        balls = new List<BallObj>(remaining);
 
         balls = Utils.Shuffle(balls);
         possibleShots.Clear();
@@ -634,7 +632,7 @@ public class BotBrain : MonoBehaviour
 
             float angle = Mathf.Abs(Vector3.SignedAngle(cueToVirtualBallDirection, ballToHoleDirection, Vector3.forward));
 
-            if (angle > 80) continue;
+            if (angle > angleCondition) continue;
 
             RaycastHit raycast;
             if (!SphereCast(ballPosition, ballToHoleDirection, out raycast, tableContentMask) ||
@@ -807,12 +805,12 @@ public class BotBrain : MonoBehaviour
 
                     float dotValue = Vector3.Dot(virtualCueDirection, direction);
 
-                    RaycastHit hitPointFromCue;
+                    RaycastHit ballToHoleHit;
 
                     //pocket check
-                    if (SphereCast(ballPosition, ballToHoleDirection, out hitPointFromCue, tableContentMask))
+                    if (SphereCast(ballPosition, ballToHoleDirection, out ballToHoleHit, tableContentMask))
                     {
-                        if (hitPointFromCue.collider.CompareTag(Tags.BALL) || hitPointFromCue.collider.CompareTag(Tags.CUSHION)) continue;
+                        if (ballToHoleHit.collider.CompareTag(Tags.BALL) || ballToHoleHit.collider.CompareTag(Tags.CUSHION)) continue;
                     }
 
                     RaycastHit sendPoint;
@@ -1062,22 +1060,22 @@ public class BotBrain : MonoBehaviour
                     {
                         sign *= -1;
                         perpendWallVirtualBallPosition = ballPosition + perpend * (a / 2) * sign * dist;
-                        RaycastHit hit;
+                        RaycastHit cushionHit;
 
-                        Physics.Raycast(centerHoleLine, -direct, out hit, Mathf.Infinity, cushionMask);
-                        directionVector = (Mathica.ReflectPoint(perpendWallVirtualBallPosition - (direct * cueBall.radius), direct, hit.point) - (cuePosition - (direct * cueBall.radius))).normalized;
-                        RaycastHit hit2, hit3, hit4;
+                        Physics.Raycast(centerHoleLine, -direct, out cushionHit, Mathf.Infinity, cushionMask);
+                        directionVector = (Mathica.ReflectPoint(perpendWallVirtualBallPosition - (direct * cueBall.radius), direct, cushionHit.point) - (cuePosition - (direct * cueBall.radius))).normalized;
+                        RaycastHit cueToCushionHit, bankToBallHit, cueToBankHit;
 
-                        if (Physics.Raycast(cuePosition, directionVector, out hit2, Mathf.Infinity, cushionMask))
+                        if (Physics.Raycast(cuePosition, directionVector, out cueToCushionHit, Mathf.Infinity, cushionMask))
                         {
-                            if (Vector3.Dot(direct, hit2.normal) >= 0.9f)
+                            if (Vector3.Dot(direct, cueToCushionHit.normal) >= 0.9f)
                             {
-                                Vector3 virtualPosition = hit2.point + direct * cueBall.radius;
+                                Vector3 virtualPosition = cueToCushionHit.point + direct * cueBall.radius;
 
-                                if (!SphereCastWithoutDirection(cuePosition, virtualPosition, out hit4, tableContentMask | holeMask) ||
-                                    hit4.collider.CompareTag(Tags.CUSHION))
+                                if (!SphereCastWithoutDirection(cuePosition, virtualPosition, out cueToBankHit, tableContentMask | holeMask) ||
+                                    cueToBankHit.collider.CompareTag(Tags.CUSHION))
                                 {
-                                    if (!SphereCastWithoutDirection(virtualPosition, perpendWallVirtualBallPosition, out hit3, ballMask) || hit3.collider.transform == ball.transform)
+                                    if (!SphereCastWithoutDirection(virtualPosition, perpendWallVirtualBallPosition, out bankToBallHit, ballMask) || bankToBallHit.collider.transform == ball.transform)
                                     {
                                         if (Physics.OverlapSphere(perpendWallVirtualBallPosition, cueBall.radius, cushionMask).Length == 0 &&
                                             Physics.OverlapSphere(virtualPosition, cueBall.radius, holeMask).Length == 0)

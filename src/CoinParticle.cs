@@ -32,8 +32,8 @@ public class CoinParticle : MonoBehaviour
                distanceTravelled < pathCreator.path.length)
         {
             distanceTravelled += speed * Time.deltaTime;
-            var endOfPathInstruction = pathCreator.path.GetPointAtDistance(distanceTravelled, EndOfPathInstruction.Stop);
-            transform.position = endOfPathInstruction + offset;
+            var pointOnPath = pathCreator.path.GetPointAtDistance(distanceTravelled, EndOfPathInstruction.Stop);
+            transform.position = pointOnPath + offset;
             await UniTask.WaitForEndOfFrame();
         }
         

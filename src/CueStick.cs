@@ -25,7 +25,7 @@ public class CueStick : MonoBehaviour
 
     private LayerMask ballMask,
         wallMask,
-        holeMask;
+        pocketMask;
 
     private Vector3 lastDirection;
     private float timer;
@@ -95,7 +95,7 @@ public class CueStick : MonoBehaviour
         screenSquarDistance = Mathf.Sqrt(pos.x * pos.x + pos.y * pos.y) * 2;
         wallMask = LayerMask.GetMask(Tags.CUSHION);
         ballMask = LayerMask.GetMask(Tags.BALL);
-        holeMask = LayerMask.GetMask(Tags.POCKET);
+        pocketMask = LayerMask.GetMask(Tags.POCKET);
         Physics.SyncTransforms();
         this.cueBall = cueBall;
         this.rule = rule;
@@ -354,12 +354,12 @@ public class CueStick : MonoBehaviour
         float angle = Vector3.SignedAngle(vector1, vector2, Vector3.back) *
                       (2 * Mathf.PI) / 360 * speedCoef;
 
-        var a = Mathica.RotateVector(lastDirection, angle);
-        lastDirection = a;
+        var rotatedDirection = Mathica.RotateVector(lastDirection, angle);
+        lastDirection = rotatedDirection;
 
         lastMousePos = currentMousePos;
 
-        transform.up = Vector3.Lerp(transform.up, a, 10 * Time.deltaTime);
+        transform.up = Vector3.Lerp(transform.up, rotatedDirection, 10 * Time.deltaTime);
     }
 
     private void SphereCollider()
@@ -400,14 +400,14 @@ public class CueStick : MonoBehaviour
             }
 
             // Вызывать только при выборе шара
-            var ballObj = hit.collider.GetComponent<BallObj>().ball;
-            isLegalBall = rule.IsLegalToTouch(ballObj);
+            var aimedBall = hit.collider.GetComponent<BallObj>().ball;
+            isLegalBall = rule.IsLegalToTouch(aimedBall);
 
-            OnAimBall?.Invoke(ballObj);
+            OnAimBall?.Invoke(aimedBall);
         }
         else
         {
-            var hits = Physics.SphereCastAll(ray, radius, rayDistance, holeMask | wallMask);
+            var hits = Physics.SphereCastAll(ray, radius, rayDistance, pocketMask | wallMask);
             if (hits.Length != 0)
             {
                 var hitLine = hits.OrderBy(x => x.distance).ToList()[0];

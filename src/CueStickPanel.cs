@@ -29,7 +29,7 @@ public class CueStickPanel: Page
 		if (Prefs.tutorStep == 20) UpdateTutorHints(21);
 		else if (Prefs.tutorStep == 21) UpdateTutorHints(22);
 
-		Tabs tab = (Tabs) selectedTab; this.selectedTab = tab;
+		this.selectedTab = (Tabs) selectedTab;
 		for (int i = 0; i < tabs.Length; i++) tabs[i].interactable = i != selectedTab;
 		foreach (Transform item in list.transform) Destroy(item.gameObject);
 		for (int i = 0; i < items.Count; i++)
@@ -80,7 +80,7 @@ public class CueStickPanel: Page
 		waitingPanel.SetActive(false);
 		if (coinIndicator.gameObject.activeSelf) coinIndicator.value = Singleton<NakamaConnection>.Instance.account.GetCoin();
 		Navigator.instance?.UpdateHeader();
-		SelectTab((int)0);
+		SelectTab((int)Tabs.OwnedCues);
 	}
 
 	void UpdateTutorHints(int step) {

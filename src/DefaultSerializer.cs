@@ -23,34 +23,34 @@ public class DefaultSerializer : IPendingNotificationsSerializer
         // FileMode.Create replaces any earlier file. Every notification needs a DeliveryTime,
         // since .Value on an empty nullable throws InvalidOperationException.
         using (var stream = new FileStream(filename, FileMode.Create))
-        using (var stringWriter = new BinaryWriter(stream))
+        using (var writer = new BinaryWriter(stream))
         {
-            stringWriter.Write((Byte)0); //version
+            writer.Write((Byte)0); //version
 
-            stringWriter.Write(notifications.Count);
+            writer.Write(notifications.Count);
             foreach (var p in notifications)
             {
                 IGameNotification notification = p.Notification;
 
-                stringWriter.Write(notification.Id.HasValue);
+                writer.Write(notification.Id.HasValue);
                 if (notification.Id.HasValue)
                 {
-                    stringWriter.Write(notification.Id.Value);
+                    writer.Write(notification.Id.Value);
                 }
                 // Null strings are written as empty, so they load back as empty strings rather
                 // than null.
-                stringWriter.Write(notification.Title != null ? notification.Title : "");
-                stringWriter.Write(notification.Body != null ? notification.Body : "");
-                stringWriter.Write(notification.Subtitle != null ? notification.Subtitle : "");
-                stringWriter.Write(notification.Group != null ? notification.Group : "");
-                stringWriter.Write(notification.BadgeNumber.HasValue);
+                writer.Write(notification.Title != null ? notification.Title : "");
+                writer.Write(notification.Body != null ? notification.Body : "");
+                writer.Write(notification.Subtitle != null ? notification.Subtitle : "");
+                writer.Write(notification.Group != null ? notification.Group : "");
+                writer.Write(notification.BadgeNumber.HasValue);
                 if (notification.BadgeNumber.HasValue)
                 {
-                    stringWriter.Write(notification.BadgeNumber.Value);
+                    writer.Write(notification.BadgeNumber.Value);
                 }
                 // Only ticks are stored and the DateTimeKind is lost; loading marks every time as
                 // Local.
-                stringWriter.Write(notification.DeliveryTime.Value.Ticks);
+                writer.Write(notification.DeliveryTime.Value.Ticks);
             }
         }
     }
@@ -64,12 +64,12 @@ public class DefaultSerializer : IPendingNotificationsSerializer
         }
 
         using (var stream = new FileStream(filename, FileMode.Open))
-        using (var stringReader = new BinaryReader(stream))
+        using (var reader = new BinaryReader(stream))
         {
             // The version byte is read and not checked.
-            stringReader.ReadByte(); //version
+            reader.ReadByte(); //version
 
-            var count = stringReader.ReadInt32();
+            var count = reader.ReadInt32();
             var notifications = new List<IGameNotification>(count);
             for (int i = 0; i < count; ++i)
             {
@@ -77,21 +77,21 @@ public class DefaultSerializer : IPendingNotificationsSerializer
                 // platform's defaults.
                 var notification = platform.CreateNotification();
 
-                var id = stringReader.ReadBoolean();
-                if (id)
+                var hasId = reader.ReadBoolean();
+                if (hasId)
                 {
-                    notification.Id = stringReader.ReadInt32();
+                    notification.Id = reader.ReadInt32();
                 }
-                notification.Title = stringReader.ReadString();
-                notification.Body = stringReader.ReadString();
-                notification.Subtitle = stringReader.ReadString();
-                notification.Group = stringReader.ReadString();
-                var hasBadge = stringReader.ReadBoolean();
+                notification.Title = reader.ReadString();
+                notification.Body = reader.ReadString();
+                notification.Subtitle = reader.ReadString();
+                notification.Group = reader.ReadString();
+                var hasBadge = reader.ReadBoolean();
                 if (hasBadge)
                 {
-                    notification.BadgeNumber = stringReader.ReadInt32();
+                    notification.BadgeNumber = reader.ReadInt32();
                 }
-                notification.DeliveryTime = new DateTime(stringReader.ReadInt64(), DateTimeKind.Local);
+                notification.DeliveryTime = new DateTime(reader.ReadInt64(), DateTimeKind.Local);
 
                 notifications.Add(notification);
             }
