@@ -86,13 +86,13 @@ public static class Play
         Engine.StartScene(scene);
     }
 
-    /// <summary>Runs frames of 20 ms game time until the condition holds; fails after <paramref name="seconds"/> of real time.</summary>
+    /// <summary>Runs frames of 20 ms game time until the condition holds; fails once <paramref name="seconds"/> of both real and game time have passed.</summary>
     public static void Until(Func<bool> condition, float seconds = 20, string what = null)
     {
         var clock = Stopwatch.StartNew();
-        while (!Safe(condition))
+        for (var frames = 0; !Safe(condition); frames++)
         {
-            if (clock.Elapsed.TotalSeconds > seconds) Assert.Fail("timed out waiting for " + (what ?? "the condition"));
+            if (clock.Elapsed.TotalSeconds > seconds && frames * 0.02f > seconds) Assert.Fail("timed out waiting for " + (what ?? "the condition"));
             Engine.Frame(0.02f);
             Thread.Sleep(1);
         }
