@@ -168,8 +168,6 @@ public class RemotePlayer : Player
 		if (bufferedShotData == shotData)
 			return;
 		bufferedShotData = shotData;
-		rule.Load(bufferedShotData.rule);
-		tracker.Load(bufferedShotData.snapshots, bufferedShotData.pocketeds, bufferedShotData.collisions);
 	}
 
 	void OnShotAckReceived(ShotAckData shotAckData)
@@ -295,6 +293,8 @@ public class RemotePlayer : Player
 			if (bufferedShotData != null)
 			{
 				print("shot data received...");
+				rule.Load(bufferedShotData.rule);
+				tracker.Load(bufferedShotData.snapshots, bufferedShotData.pocketeds, bufferedShotData.collisions);
 				shotMethod.Invoke(Vector3.zero, Vector3.zero, true, bufferedShotData.impulse.ToVector3());
 			}
 		}

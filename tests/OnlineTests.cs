@@ -116,31 +116,38 @@ public class OnlineTests
     static EightRule Rule => Build.Get<EightRule>(Game, "rule");
     static bool Aiming(PlayerId shooter) => Build.Get<object>(Game, "state").ToString() == "Aiming" && Rule.shooter == shooter;
 
-    [Fact]
-    public void AnOnlineMatchSendsAndReplaysShotsAndChatAndLeavingEndsItOnTheOtherSide()
+    ShotData shot;
+    ShotAckData ack;
+
+    /// <summary>This device matched on board_1 with another device, which receives the break and acks it.</summary>
+    NakamaSocket Break()
     {
         Boards(server);
         Play.Click("UI/BoardPanel/swiper/scrollHolder/board_1/button");
         Searching();
         var other = Connect(SignIn(server, "online-other-" + Guid.NewGuid().ToString("N")), "other");
-        ShotData shot = null;
-        ShotAckData ack = null;
-        int? chat = null;
-        PlayerId? end = null;
         other.OnShot += s => shot = s;
         other.OnShotAck += s => ack = s;
-        other.OnChat += c => chat = c;
-        other.OnEnd += w => end = w;
-
         Play.Until(() => Aiming(PlayerId.A) && Play.Get<UnityEngine.UI.Slider>("UI/powerSlider/slider").interactable, what: "the break");
-        Assert.Equal(1, other.turn);
         Play.Call("UI/powerSlider/slider Slider.set_value 0.08");
         Play.Call("UI/powerSlider PowerSlider.MouseUp");
         Play.Until(() => shot != null, what: "the shot on the other side");
-        Assert.Equal((0, 1, 16), (shot.shotNumber, shot.rule.shotNumber, shot.snapshots.Length));
-        Assert.Equal(PlayerId.B, shot.rule.turn);
         other.SendShotAckData(new ShotAckData { shotNumber = shot.shotNumber });
         Play.Until(() => Aiming(PlayerId.B), what: "the other's turn");
+        return other;
+    }
+
+    [Fact]
+    public void AnOnlineMatchSendsAndReplaysShotsAndChatAndLeavingEndsItOnTheOtherSide()
+    {
+        var other = Break();
+        int? chat = null;
+        PlayerId? end = null;
+        other.OnChat += c => chat = c;
+        other.OnEnd += w => end = w;
+        Assert.Equal(1, other.turn);
+        Assert.Equal((0, 1, 16), (shot.shotNumber, shot.rule.shotNumber, shot.snapshots.Length));
+        Assert.Equal(PlayerId.B, shot.rule.turn);
 
         (shot.rule.shooter, shot.rule.turn, shot.rule.shotNumber) = (PlayerId.B, PlayerId.A, 2);
         other.SendShots(new ShotData { shotNumber = 1, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
@@ -157,6 +164,21 @@ public class OnlineTests
         Play.Until(() => end != null && Play.Active("UI/matchPanel/resultGroup"), what: "the end on both sides");
         Assert.Equal(PlayerId.B, end);
         Assert.Equal("You lost.", Play.Text("UI/matchPanel/resultText"));
+    }
+
+    [Fact]
+    public void AShotThatArrivesWhileANewPlayerReadsTheSuitTipIsReplayedOnceItIsTapped()
+    {
+        var other = Break();
+        // The other pots a ball, the suits are set and the other shoots again while the tip still shows.
+        (shot.rule.shooter, shot.rule.turn, shot.rule.shotNumber, shot.rule.suitPlayerA, shot.rule.foul) = (PlayerId.B, PlayerId.B, 2, Suit.Solid, EightRule.Foul.Ok);
+        other.SendShots(new ShotData { shotNumber = 1, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        Play.Until(() => ack?.shotNumber == 1 && Play.Active("UI/Mentor") && Play.Text("UI/Mentor/messageText").StartsWith("You have the "), what: "the suit tip");
+        (shot.rule.turn, shot.rule.shotNumber) = (PlayerId.A, 3);
+        other.SendShots(new ShotData { shotNumber = 2, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        Play.Until(() => Build.Get<ShotData>(UnityEngine.Object.FindObjectOfType<RemotePlayer>(), "bufferedShotData") != null, what: "the next shot");
+        Play.Call("UI/Mentor Mentor.Tap");
+        Play.Until(() => ack.shotNumber == 2 && Aiming(PlayerId.A), what: "the replay and its ack");
     }
 
     [Fact]
