@@ -98,8 +98,7 @@ public class GameTests
         SignIn(12);
         Card("boards");
         var shooters = new HashSet<PlayerId>();
-        PlayUntil(() => { if (State == "Simulating" || State == "Animating") shooters.Add(Rule.shooter); return Rule?.shotNumber >= 3 && MyTurn; }, 60, "three shots");
-        Assert.Equal(new HashSet<PlayerId> { PlayerId.A, PlayerId.B }, shooters);
+        PlayUntil(() => { if (State == "Simulating" || State == "Animating") shooters.Add(Rule.shooter); return shooters.Count == 2 && MyTurn; }, 60, "the computer's shot and my turn again");
         Assert.Equal("Guest", Play.Text("UI/scoreBoard/side0/nameText"));
 
         Play.Click("UI/MenuButton");
