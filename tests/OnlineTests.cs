@@ -137,6 +137,10 @@ public class OnlineTests
         return other;
     }
 
+    /// <summary>The break's replay, sent by the other device as its shot <paramref name="number"/> under the break's rule as the test has set it.</summary>
+    void SendShot(NakamaSocket other, int number) =>
+        other.SendShots(new ShotData { shotNumber = number, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+
     [Fact]
     public void AnOnlineMatchSendsAndReplaysShotsAndChatAndLeavingEndsItOnTheOtherSide()
     {
@@ -150,7 +154,7 @@ public class OnlineTests
         Assert.Equal(PlayerId.B, shot.rule.turn);
 
         (shot.rule.shooter, shot.rule.turn, shot.rule.shotNumber) = (PlayerId.B, PlayerId.A, 2);
-        other.SendShots(new ShotData { shotNumber = 1, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        SendShot(other, 1);
         Play.Until(() => ack?.shotNumber == 1 && Aiming(PlayerId.A), what: "the replay and its ack");
 
         other.SendChat(5);
@@ -172,10 +176,10 @@ public class OnlineTests
         var other = Break();
         // The other pots a ball, the suits are set and the other shoots again while the tip still shows.
         (shot.rule.shooter, shot.rule.turn, shot.rule.shotNumber, shot.rule.suitPlayerA, shot.rule.foul) = (PlayerId.B, PlayerId.B, 2, Suit.Solid, EightRule.Foul.Ok);
-        other.SendShots(new ShotData { shotNumber = 1, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        SendShot(other, 1);
         Play.Until(() => ack?.shotNumber == 1 && Play.Active("UI/Mentor") && Play.Text("UI/Mentor/messageText").StartsWith("You have the "), what: "the suit tip");
         (shot.rule.turn, shot.rule.shotNumber) = (PlayerId.A, 3);
-        other.SendShots(new ShotData { shotNumber = 2, impulse = shot.impulse, rule = shot.rule, snapshots = shot.snapshots, collisions = new(), pocketeds = new() });
+        SendShot(other, 2);
         Play.Until(() => Build.Get<ShotData>(UnityEngine.Object.FindObjectOfType<RemotePlayer>(), "bufferedShotData") != null, what: "the next shot");
         Play.Call("UI/Mentor Mentor.Tap");
         Play.Until(() => ack.shotNumber == 2 && Aiming(PlayerId.A), what: "the replay and its ack");
